@@ -1,0 +1,96 @@
+using System;
+using System.Linq;
+using Android.App;
+using Android.Content;
+using Android.Preferences;
+using Android.Util;
+using Android.Views;
+using Android.Views.InputMethods;
+using Android.Widget;
+using ObsaNex.Droid.Activities;
+
+namespace ObsaNex.Droid.Dialogs
+{
+    /// <summary>
+    /// Preference that picks a geoid by its display name and stores the matching value from a
+    /// parallel array.
+    /// </summary>
+    public class CustomGeoideListPreference : Android.Preferences.DialogPreference
+    {
+        ObsaNex.Droid.Activities.AttributesActivity.InstantAutoCompleteTextView autocomplete;
+        Context _context;
+        string[] arrayGeoidesName;
+        string[] arrayGeoidesValue;
+        bool dismiss = true;
+
+        public CustomGeoideListPreference(Context context, IAttributeSet attSet) : base(context, attSet)
+        {
+            this._context = context;
+        }
+
+        public static void hideSoftKeyboard(Android.Views.View v)
+        {
+            InputMethodManager imm = (InputMethodManager)v.Context.GetSystemService(Context.InputMethodService);
+            imm.HideSoftInputFromWindow(v.ApplicationWindowToken, HideSoftInputFlags.NotAlways);
+        }
+
+        protected override void OnDialogClosed(bool positiveResult)
+        {
+            base.OnDialogClosed(positiveResult);
+
+            if (positiveResult)
+            {
+                // Only a name that is exactly in the list is saved; free text typed into the box
+                // is ignored.
+                if (arrayGeoidesName.Contains(autocomplete.Text))
+                {
+                    string newValue = "";
+                    string t = autocomplete.Text;
+                    int i = arrayGeoidesName.ToList().IndexOf(t);
+                    // Since Contains passed above, the index is always found and this branch never
+                    // runs.
+                    if (i < 0)
+                    { //pas de géoide
+                        newValue = t;
+                    }
+                    else
+                    {
+                        // Names and values are parallel arrays, so the same index gives the stored
+                        // value.
+                        newValue = arrayGeoidesValue.ElementAt(i);
+                    }
+                    if (CallChangeListener(newValue))
+                    {
+                        PersistString(newValue);
+                    }
+                }
+            }
+        }
+
+        private void OnItemClick(object sender, AdapterView.ItemClickEventArgs e)
+        {
+            dismiss = false;
+        }
+
+        /// <summary>
+        /// The drop-down closes both after a pick and on other dismissals; the flag toggles so that
+        /// only a dismissal not caused by a pick reopens the list and hides the keyboard.
+        /// </summary>
+        void onDismiss(object sender, EventArgs e)
+        {
+            if (dismiss)
+            {
+                autocomplete.ShowDropDown();
+                hideSoftKeyboard(autocomplete);
+            }
+
+            dismiss = !dismiss;
+        }
+
+        void OnClick(object sender, EventArgs e)
+        {
+            (sender as AutoCompleteTextView).Text = "";
+            (sender as AutoCompleteTextView).ShowDropDown();
+        }
+    }
+}
