@@ -1,0 +1,4 @@
+using Xunit;
+
+// Global, ProjectControler and the activity stack are static: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
