@@ -5,7 +5,7 @@ using System.Globalization;
 
 namespace ObsaNex.Core
 {
-    public class XmlHelper
+    public static class XmlHelper
     {
         public static string GetSureXmlNodeText(XmlNode nRoot, string xpath = "")
         {
@@ -43,7 +43,7 @@ namespace ObsaNex.Core
                 return "";
         }
 
-        public static int GetSafeAttributeAsInt(XmlNode xmlNode, string attrib)
+        public static int GetSafeAttributeAsInt(this XmlNode xmlNode, string attrib)
         {
             var strResult = xmlNode.Attributes[attrib]?.InnerText;
 

@@ -280,6 +280,9 @@ namespace ObsaNex.Core.AltitudeGrid
             //Get the point from where X and Y begins
             var unitX = (long)Math.Floor((x84 - _xMin) / _xPas);
             var unitY = (long)Math.Floor((y84 - _yMin) / _yPas);
+            // A point on the east or north edge uses the last cell.
+            if (unitX == _mGrid.GetLength(0) - 1) unitX--;
+            if (unitY == _mGrid.GetLength(1) - 1) unitY--;
 
             var x1 = unitX * _xPas + _xMin;
             var y1 = unitY * _yPas + _yMin;

@@ -306,7 +306,7 @@ namespace ObsaNex.file.agi
                 {
                     // Order is 1-based, so Order 1 removes the first vertex. Only the first
                     // matching entity is changed.
-                    entity.objGeo.removeSommetAt(Order - 1);
+                    entity.objGeo.removeSommetAt(Order);
                     return;
                 }
             }
@@ -363,13 +363,10 @@ namespace ObsaNex.file.agi
             foreach (fdiClass fc in dico.Classes)
             {
                 agiClass ac = new agiClass(fc.Name, fc.Type);
-                // When a class with this name already exists, ac is a new object that may not be
-                // the one in ListClass, so the columns below can land on an instance that is not
-                // stored.
                 ListClass.AddIfNew(ac);
                 foreach (fdiAttribute fa in fc.Attributes)
                 {
-                    ac.ListColumn.AddColumnIfNew(fa.Name, fa.getType());
+                    ListClass.getClassByName(fc.Name).ListColumn.AddColumnIfNew(fa.Name, fa.getType());
                 }
             }
         }
@@ -407,10 +404,10 @@ namespace ObsaNex.file.agi
             {
                 foreach (agiEntity entity in entities)
                 {
-                    // Class names match case sensitively here; entities whose class is not in the
+                    // Class names match ignoring case; entities whose class is not in the
                     // dictionary are left unchanged. Existing attribute values are never
                     // overwritten, missing ones are added as empty strings.
-                    List<fdiAttribute> attributes = dico.Classes.Find(x => x.Name == entity.classe)?.Attributes;
+                    List<fdiAttribute> attributes = dico.Classes.Find(x => x.Name.Equals(entity.classe, StringComparison.InvariantCultureIgnoreCase))?.Attributes;
                     if (attributes != null)
                     {
                         foreach (fdiAttribute attribute in attributes)

@@ -28,6 +28,8 @@ namespace ObsaNex.file.agi
 		{
 			base.List.Add(value);
 		}
+        // Typed enumeration, so foreach (var p in points) gives agiPoint items.
+        public new System.Collections.Generic.IEnumerator<agiPoint> GetEnumerator() { foreach (agiPoint p in List) yield return p; }
         public void Insert(int index, agiPoint value) 
         {
 		    List.Insert(index, value);

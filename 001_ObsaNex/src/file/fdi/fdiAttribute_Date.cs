@@ -126,11 +126,11 @@ namespace ObsaNex.file.fdi
             switch (Format)
             {
                 case DateEnum.dd_mm_yyyy:
-                    return value.ToString("dd/MM/yyyy");
+                    return value.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                 case DateEnum.yyyy_mm_dd:
-                    return value.ToString("yyyy/MM/dd");
+                    return value.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                 case DateEnum.mm_dd_yyyy:
-                    return value.ToString("MM/dd/yyyy");
+                    return value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture);
 
                 default:
                     return "";

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
-using ObsaNex.file.fml;
 using MultiLang;
 
 namespace ObsaNex.file.fdi
@@ -92,9 +91,8 @@ namespace ObsaNex.file.fdi
             switch (Format)
             {
                 case TimeEnum.H_12:
-                    // "hh" gives a 12-hour clock with no AM/PM marker, so 14:30 is shown as
-                    // "02:30".
-                    return value.ToString("hh:mm");
+                    // "hh" gives a 12-hour clock, "tt" the AM/PM marker: 14:30 is "02:30 PM".
+                    return value.ToString("hh:mm tt", System.Globalization.CultureInfo.InvariantCulture);
 
                 case TimeEnum.H_24:
                     return value.ToString("HH:mm");

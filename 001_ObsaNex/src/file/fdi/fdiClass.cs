@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using ObsaNex.Core;
-using ObsaNex.file.fml;
+using System.ComponentModel;
 using ObsaNex.Tools;
 using MultiLang;
 
@@ -96,5 +96,38 @@ namespace ObsaNex.file.fdi
             Symbole = new GeoSymbol();
         }
 
+    }
+
+    public class fdiClass_Area : fdiClass
+    {
+        public fdiClass_Area() : base() 
+        {
+            // Assigned after the base constructor runs, so it replaces any type the base sets.
+            Type = ClassType.Surface;
+        }
+
+        /// <summary>
+        /// Shown in property grids; the width is in metres and stays 0 until set.
+        /// </summary>
+        [Browsable(true)]
+        [CategoryAttribute("Propriété")]
+        [DisplayName("Epaisseur en m")]
+        [DescriptionAttribute("Défini la largeur de l'objet")]
+        public float Buffer { get; set; }
+    }
+
+    public class fdiClass_Line : fdiClass
+    {
+        public fdiClass_Line() : base()
+        {
+            // Assigned after the base constructor, replacing any type it sets.
+            Type = ClassType.Ligne;
+        }
+
+        [Browsable(true)]
+        [CategoryAttribute("Propriété")]
+        [DisplayName("Epaisseur en m")]
+        [DescriptionAttribute("Défini la largeur de l'objet")]
+        public float Buffer { get; set; }
     }
 }

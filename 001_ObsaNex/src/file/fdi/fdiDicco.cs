@@ -33,7 +33,7 @@ namespace ObsaNex.file.fdi
             fdiDicco dico = new fdiDicco();
 
             //load from .afs
-            if (Path.GetExtension(filePath) == ".afs")
+            if (Path.GetExtension(filePath).Equals(".afs", StringComparison.OrdinalIgnoreCase))
             {
                 if (dico.readAFS(filePath))
                     return dico;
@@ -97,8 +97,7 @@ namespace ObsaNex.file.fdi
         /// <returns></returns>
         private bool readAFS(string filePath)
         {
-            // readAFS does not set FilePath, so a dictionary loaded from .afs saves to an empty
-            // path unless SaveAs is used.
+            FilePath = filePath;
             XmlDocument rawdra = new XmlDocument();
             rawdra.Load(filePath);
 
@@ -162,7 +161,7 @@ namespace ObsaNex.file.fdi
                 // A missing or unparsable buffer falls back to 0 instead of rejecting the layer.
                 try
                 {
-                    fl.Buffer = float.Parse(node.SelectSingleNode("./buffer").InnerText);
+                    fl.Buffer = float.Parse(node.SelectSingleNode("./buffer").InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -175,7 +174,7 @@ namespace ObsaNex.file.fdi
                 var fa = fclass as fdiClass_Area;
                 try
                 {
-                    fa.Buffer = float.Parse(node.SelectSingleNode("./buffer").InnerText);
+                    fa.Buffer = float.Parse(node.SelectSingleNode("./buffer").InnerText, System.Globalization.CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -310,12 +309,12 @@ namespace ObsaNex.file.fdi
 
                 if (feature.Type == ClassType.Ligne)
                 {
-                    w.WriteElementString("buffer", ((feature as fdiClass_Line).Buffer).ToString());
+                    w.WriteElementString("buffer", ((feature as fdiClass_Line).Buffer).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 if (feature.Type == ClassType.Surface)
                 {
-                    w.WriteElementString("buffer", ((feature as fdiClass_Area).Buffer).ToString());
+                    w.WriteElementString("buffer", ((feature as fdiClass_Area).Buffer).ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 w.WriteStartElement("attributes");
@@ -346,9 +345,9 @@ namespace ObsaNex.file.fdi
             try
             {
                 FilePath = filePath;
-                // Encoding.Default is used on both read and write so that accented names
+                // ISO-8859-1 is used on both read and write so that accented names
                 // round-trip through the same code page.
-                using (var sr = new StreamReader(filePath, Encoding.Default)) // pour les fdi on utilise ANSI, fichiers généré sous PC 
+                using (var sr = new StreamReader(filePath, Encoding.GetEncoding("ISO-8859-1"))) // pour les fdi on utilise ANSI, fichiers généré sous PC 
                 {
                     string line;
                     int i = 0;
@@ -594,7 +593,7 @@ namespace ObsaNex.file.fdi
         {
             var filePath = Path.ChangeExtension(this.FilePath, ".fdi");
 
-            using (StreamWriter outf = new StreamWriter(filePath, false, Encoding.Default))
+            using (StreamWriter outf = new StreamWriter(filePath, false, Encoding.GetEncoding("ISO-8859-1")))
             {
                 // The header is written in the form that ParseDiccoDesc reads back, with tracelog
                 // in the fourth field.
