@@ -99,14 +99,13 @@ namespace MockGnssAdapters
             {
                 var specificAntenna = (AntennaExternal)antenna;
                 mockSensor.Simulator.SetAntennaInfo(specificAntenna.ID, specificAntenna.SerialNumber);
-                // The height of an external antenna is handed to SetInternalAntennaHeight and that
-                // of other antennas to SetExternalAntennaHeight; changing either call changes what
-                // GetAntenna later reports.
-                mockSensor.Simulator.SetInternalAntennaHeight(antenna.HeightConfiguration);
+                // The height of an external antenna is handed to SetExternalAntennaHeight and that
+                // of other antennas to SetInternalAntennaHeight, which GetAntenna later reports.
+                mockSensor.Simulator.SetExternalAntennaHeight(antenna.HeightConfiguration);
             }
             else
             {
-                mockSensor.Simulator.SetExternalAntennaHeight(antenna.HeightConfiguration);
+                mockSensor.Simulator.SetInternalAntennaHeight(antenna.HeightConfiguration);
             }
         }
     }

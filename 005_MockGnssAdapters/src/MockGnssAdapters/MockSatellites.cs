@@ -154,7 +154,7 @@ namespace MockGnssAdapters
               break;
           }
         }
-        _sensor.Simulator.SetValues(minElevation, trackGPS, trackGlonass, trackGalileo, trackQZSS);
+        _sensor.Simulator.SetValues(minElevation, trackGPS, trackGlonass, trackGalileo, trackBeiDou, trackQZSS);
       }
     }
 

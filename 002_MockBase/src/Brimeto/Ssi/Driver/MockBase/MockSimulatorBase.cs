@@ -154,7 +154,7 @@ namespace Brimeto.Ssi.Driver.MockBase
                     mainAngles = SphericalAngles.Add(angleAdjustment, -turningSpeedHorizontal * Math.Sign(hdiff), 0);
                 var vdiff = mainAngles.VerticalAngle - targetedAngles.VerticalAngle;
                 if (Math.Abs(vdiff) > 0.1)
-                    mainAngles = SphericalAngles.Add(angleAdjustment, 0, -turningSpeedVertical * Math.Sign(vdiff));
+                    mainAngles = SphericalAngles.Add(mainAngles, 0, -turningSpeedVertical * Math.Sign(vdiff));
                 WaitTimeOut(200);
             }
             mainAngles = targetedAngles;

@@ -160,7 +160,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                                 continue;
                             // A Galileo satellite passes only while Galileo tracking is on. Any
                             // other satellite is skipped only when none of its system rules let it
-                            // through. GPS, Omnistar and Sbas satellites always pass the final
+                            // through. Omnistar and Sbas satellites always pass the final
                             // clause, so they are never dropped by the system switches.
                             if (s.SatelliteType != SatelliteType.Galileo || !_trackGalileo)
                             {
@@ -168,7 +168,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                                     && (s.SatelliteType != SatelliteType.GPS || !_trackGps)
                                     && (s.SatelliteType != SatelliteType.Beidou || !_trackBeidou)
                                     && (s.SatelliteType != SatelliteType.QZSS || !_trackQzss)
-                                    && (s.SatelliteType != SatelliteType.GPS && s.SatelliteType != SatelliteType.Omnistar && s.SatelliteType != SatelliteType.Sbas)
+                                    && (s.SatelliteType != SatelliteType.Omnistar && s.SatelliteType != SatelliteType.Sbas)
                                     )
                                     continue;
                             }
@@ -335,10 +335,9 @@ namespace Brimeto.Ssi.Driver.MockGnss
                 double lat = double.Parse(m[0].Groups[1].Value, CultureInfo.InvariantCulture);
                 double lon = double.Parse(m[0].Groups[2].Value, CultureInfo.InvariantCulture);
                 double h = double.Parse(m[0].Groups[3].Value, CultureInfo.InvariantCulture);
-                // The Coordinates constructor receives lon first and lat second, which is the
-                // reverse of the order they are parsed from the option string.
-                // "initpos:47.1,8.5,400;" therefore passes 8.5 as the first argument.
-                _simulatedBasePosition = new Coordinates(lon, lat, h);
+                // The option gives degrees; the simulator works in radians, latitude first.
+                // "initpos:47.1,8.5,400;" therefore sets latitude 47.1 and longitude 8.5 degrees.
+                _simulatedBasePosition = new Coordinates(lat / 180 * Math.PI, lon / 180 * Math.PI, h);
                 return;
             }
 
@@ -443,6 +442,16 @@ namespace Brimeto.Ssi.Driver.MockGnss
             trackQZSS = _trackQzss;
         }
 
+        internal void SetValues(double minElevation, bool trackGPS, bool trackGlonass, bool trackGalileo, bool trackBeiDou, bool trackQZSS)
+        {
+            _minimumElevation = minElevation;
+            _trackGps = trackGPS;
+            _trackGlonass = trackGlonass;
+            _trackGalileo = trackGalileo;
+            _trackBeidou = trackBeiDou;
+            _trackQzss = trackQZSS;
+        }
+
         internal void StopSatelliteStreaming()
         {
             WaitTimeOut(200);
@@ -498,7 +507,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                 }
                 _satellites.Add(new Satellite()
                 {
-                    Elevation = Rnd.Next(0, 314) / 100d,
+                    Elevation = Rnd.Next(0, 157) / 100d,
                     Azimuth = Rnd.Next(0, 618) / 100d,
                     Number = Rnd.Next(1, 100),
                     Enabled = true,
@@ -533,7 +542,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                 }
                 _satellites.Add(new Satellite()
                 {
-                    Elevation = Rnd.Next(0, 314) / 100d,
+                    Elevation = Rnd.Next(0, 157) / 100d,
                     Azimuth = Rnd.Next(0, 618) / 100d,
                     Number = Rnd.Next(1, 100),
                     Enabled = true,
@@ -541,7 +550,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                     SatelliteTypeChar = standardLetter,
                 });
             }
-            if (lowFrequency > 0.8)
+            if (lowFrequency > 0.8 && _satellites.Count > 1)
                 _satellites.RemoveRange(1, 1);
         }
 

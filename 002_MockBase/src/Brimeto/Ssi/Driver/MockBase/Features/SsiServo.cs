@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Brimeto.Ssi.Driver.MockBase.Diagnostics;
 using Brimeto.Ssi.Driver.MockBase.Utils;
 using Brimeto.Ssi.DriverCommon.Interfaces.Servo;
 using Brimeto.Ssi.Interfaces.Sensor;

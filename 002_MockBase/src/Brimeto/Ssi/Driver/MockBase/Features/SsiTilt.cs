@@ -43,6 +43,14 @@ namespace Brimeto.Ssi.Driver.MockBase.Features
         }
 
         /// <inheritdoc />
+        public override void StartStreamingTiltValues()
+        {
+            this.sensor.ThrowSensorErrors();
+            this.isStreamingTiltValuesStarted = true;
+            StreamingState = StreamingState.Streaming;
+        }
+
+        /// <inheritdoc />
         public override void StopStreamingTiltValues()
         {
             // Throw sensor errors if any

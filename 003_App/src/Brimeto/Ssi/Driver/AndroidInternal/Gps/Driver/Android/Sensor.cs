@@ -24,6 +24,7 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
         #endregion Debug Information
 
         internal SensorImplementation Implementation { get; set; }
+        internal SensorImplementation _readDataThread => Implementation;
 
         public Sensor(Driver driver, SensorImplementation implementation)
         {
@@ -147,8 +148,6 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
 
         public override void Connect(ConnectionSettings connectionSettings)
         {
-            this.interfaces = new ISsiInterface[0];
-
             if (connectionSettings == null)
             {
                 throw new ArgumentNullException("Connection settings.");
@@ -163,8 +162,6 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
                 // call return without connecting or throwing.
                 return;
             }
-
-            this.ConnectionState = ConnectionState.Connecting;
 
             if (!connectionSettings.ConnectionParameters.Any())
             {
@@ -184,6 +181,8 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
                 throw new ArgumentException("Application context missing", nameof(connectionSettings));
             }
 
+            this.interfaces = new ISsiInterface[0];
+            this.ConnectionState = ConnectionState.Connecting;
             try
             {
                 this.Implementation.Connect(this.applicationContext);

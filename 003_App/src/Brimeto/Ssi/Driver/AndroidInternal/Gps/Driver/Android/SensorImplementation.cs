@@ -332,15 +332,15 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
         /// <inheritdoc />
         public void OnLocationChanged(Location location)
         {
-            // The argument order is longitude, then latitude, both in radians. A fix without
+            // The argument order is latitude, then longitude, both in radians. A fix without
             // altitude reports 0.0 rather than omitting the height.
-            Coordinates coordinates = new Coordinates(ToRadians(location.Longitude), ToRadians(location.Latitude),
+            Coordinates coordinates = new Coordinates(ToRadians(location.Latitude), ToRadians(location.Longitude),
                 location.HasAltitude ? location.Altitude : 0.0);
             // Location time is milliseconds since the Unix epoch in UTC. For example, 1500 gives
             // 1970-01-01 00:00:01.5 UTC.
             DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(location.Time);
             // The satellite count is 0 when the provider supplies no "satellites" extra.
-            int satelliteCount = (location.Extras.ContainsKey("satellites")
+            int satelliteCount = (location.Extras != null && location.Extras.ContainsKey("satellites")
                 ? location.Extras.GetInt("satellites")
                 : 0);
             EventHandler<PositioningObservationEventArgs> positioningHandler = newPositioningObservations;
@@ -349,18 +349,21 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
                 var observationContainer = new ObservationContainer();
                 try
                 {
-                    // A missing "diffStatus" reads as 0 and falls to Invalid. Only the values 2, 4
-                    // and 5 produce a valid solution type.
+                    // A missing "diffStatus" reads as 0 and falls to Invalid. Only the values 1, 2,
+                    // 4 and 5 produce a valid solution type.
                     switch (location.Extras.GetInt("diffStatus", 0))
                     {
+                        case 1:
+                            observationContainer.Add(new SolutionTypeObservation(SolutionType.StandAloneFix));
+                            break;
                         case 2:
                             observationContainer.Add(new SolutionTypeObservation(SolutionType.DifferentialFix));
                             break;
                         case 4:
-                            observationContainer.Add(new SolutionTypeObservation(SolutionType.Float));
+                            observationContainer.Add(new SolutionTypeObservation(SolutionType.RtkFixed));
                             break;
                         case 5:
-                            observationContainer.Add(new SolutionTypeObservation(SolutionType.StandAloneFix));
+                            observationContainer.Add(new SolutionTypeObservation(SolutionType.Float));
                             break;
                         default:
                             observationContainer.Add(new SolutionTypeObservation(SolutionType.Invalid));
