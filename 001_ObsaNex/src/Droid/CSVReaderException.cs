@@ -1,5 +1,4 @@
 using ThinkGeo.MapSuite.Layers;
-using ThinkGeo.MapSuite.DataSources;
 using ThinkGeo.MapSuite.Shapes;
 using ThinkGeo.MapSuite.Styles;
 using System;

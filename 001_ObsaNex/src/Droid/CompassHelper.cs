@@ -161,11 +161,11 @@ namespace ObsaNex.Droid
             {
                 if (fromLon > toLon)
                 {
-                    result = 0;
+                    result = 270;
                 }
                 else if (fromLon < toLon)
                 {
-                    result = 180;
+                    result = 90;
                 }
             }
 

@@ -4,7 +4,6 @@ using Android.OS;
 
 using ObsaNex.Core.Projection;
 using ObsaNex.Droid.Activities;
-using ObsaNex.Droid.Activities.PreferenceWithHeadersActivity;
 using ObsaNex.Droid.BTDevice.Detectors;
 using ObsaNex.Droid.BTDevice.Lasers;
 

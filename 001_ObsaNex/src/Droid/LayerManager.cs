@@ -222,9 +222,8 @@ namespace ObsaNex.Droid
             {
                 foreach (fdiClass currentDicoClass in ProjectControler.CurrentDico.Classes)
                 {
-                    // Presence is checked by name alone, across both overlays, while the
-                    // background check below also compares the overlay.
-                    if (!FilteredLayers.Exists(x => x.Name == currentDicoClass.Name))
+                    // Presence is checked by name and overlay, as for the background layers below.
+                    if (!FilteredLayers.Exists(x => x.Name == currentDicoClass.Name && x.LayerOverlay == MapActivity.TheMap.ProjectOverlay))
                     {
                         // A dictionary class with no layer of that name in the project overlay
                         // gets no entry.
@@ -398,10 +397,10 @@ namespace ObsaNex.Droid
                     {
                         // On applique la visibilité
                         currentFilteredLayer.LayerOverlay.Layers[currentFilteredLayer.Name].IsVisible = currentFilteredLayer.IsVisible;
-                        (currentFilteredLayer.LayerOverlay.Layers[currentFilteredLayer.Name] as FeatureLayer).FeatureIdsToExclude.Clear();
+                        (currentFilteredLayer.LayerOverlay.Layers[currentFilteredLayer.Name] as FeatureLayer)?.FeatureIdsToExclude.Clear();
                         // All columns are requested because the filters read values from
-                        // ColumnValues by attribute name.
-                        foreach (var f in (currentFilteredLayer.LayerOverlay.Layers[currentFilteredLayer.Name] as FeatureLayer).QueryTools.GetAllFeatures(ThinkGeo.MapSuite.Shapes.ReturningColumnsType.AllColumns))
+                        // ColumnValues by attribute name. A raster layer has no features.
+                        foreach (var f in (currentFilteredLayer.LayerOverlay.Layers[currentFilteredLayer.Name] as FeatureLayer)?.QueryTools.GetAllFeatures(ThinkGeo.MapSuite.Shapes.ReturningColumnsType.AllColumns) ?? new System.Collections.ObjectModel.Collection<ThinkGeo.MapSuite.Shapes.Feature>())
                         {
                             // On vérifie si le filtre est correct
                             // On sépare les fdiFilters selon leurs attibutes ciblés

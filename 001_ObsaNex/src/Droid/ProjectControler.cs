@@ -199,8 +199,8 @@ namespace ObsaNex.Droid
         }
 
         /// <summary>
-        /// Name is set first, so a dictionary attribute also called "Name" overwrites the generated
-        /// value with its default.
+        /// Name is set first; a dictionary attribute also called "Name" replaces the generated value
+        /// only with a non-empty default.
         /// </summary>
         internal static void FillInDefaultAttributes(fdiClass aClass, agiEntity entity)
         {
@@ -209,6 +209,7 @@ namespace ObsaNex.Droid
             {
                 if (item is fdiAttribute_Text)
                 {
+                    if (item.Name != "Name" || !string.IsNullOrEmpty((item as fdiAttribute_Text).DefaultValue))
                     entity.Attrib[item.Name] = (item as fdiAttribute_Text).DefaultValue ?? "";
                 }
                 else if (item is fdiAttribute_Numeric)

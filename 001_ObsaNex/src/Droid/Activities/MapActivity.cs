@@ -19,7 +19,6 @@ using ThinkGeo.MapSuite.Drawing;
 using ThinkGeo.MapSuite.Layers;
 using ThinkGeo.MapSuite.Shapes;
 using ThinkGeo.MapSuite.Styles;
-using ThinkGeo.MapSuite.Triangulation;
 using ObsaNex.Core.AltitudeGrid;
 using ObsaNex.Droid.BTDevice;
 using ObsaNex.@file.agi;
@@ -39,14 +38,13 @@ using ObsaNex.Droid.BTDevice.Lasers;
 using ObsaNex.Droid.BTDevice.Detectors;
 
 using Android.Util;
-using ObsaNex.@file.agi.point;
 using Android.Support.Design.Widget;
 using ThinkGeo.MapSuite;
 using Newtonsoft.Json;
 
 namespace ObsaNex.Droid.Activities
 {
-    [Activity(Label = "ObsaNex", ConfigurationChanges =
+    [Activity(Label = "ObsaNex", MainLauncher = true, ConfigurationChanges =
         ConfigChanges.Orientation | ConfigChanges.KeyboardHidden | ConfigChanges.ScreenSize)]
     public class MapActivity : LocatedActivity, MagnetoFragment.MagnetoInterface
     {

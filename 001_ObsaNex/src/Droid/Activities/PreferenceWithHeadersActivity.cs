@@ -19,16 +19,12 @@ using System.IO;
 using ThinkGeo.MapSuite.Shapes;
 using ThinkGeo.MapSuite.Layers;
 using System.Linq.Expressions;
-using ThinkGeo.MapSuite.Exceptions;
-using ThinkGeo.MapSuite.DataSources;
 using System.Security.Policy;
 using System.Globalization;
 using ThinkGeo.MapSuite.Android;
-using CatalystFacade.Droid.Communications;
 using CatalystFacadeDemo.Droid;
 using ObsaNex.Droid.Activities;
 using System.IO.Compression;
-using ObsaNex.Droid.Activities.Data;
 
 namespace ObsaNex.Droid.Activities
 {
@@ -279,10 +275,9 @@ namespace ObsaNex.Droid.Activities
 
                     foreach (BluetoothDevice ZeDevice in ZeList)
                     {
-                        if (!ZeDevice.Name.StartsWith("RD8K") && !ZeDevice.Name.StartsWith("RDMRX") && !ZeDevice.Name.StartsWith("RD8100") && !ZeDevice.Name.StartsWith("81MXP") && !ZeDevice.Name.StartsWith("PCMx"))
+                        if (!ZeDevice.Name.StartsWith("RD8K") && !ZeDevice.Name.StartsWith("RDMRX") && !ZeDevice.Name.StartsWith("RD8100") && !ZeDevice.Name.StartsWith("81MXP") && !ZeDevice.Name.StartsWith("PCMx") && !Global.GpsValue.Contains(ZeDevice.Name))
                         {
-                            // Paired devices are added to the shared Global lists. Each time this
-                            // fragment is created, the same names are added again.
+                            // Paired devices are added once to the shared Global lists.
                             Global.GpsName.Add(ZeDevice.Name );
                             Global.GpsValue.Add(ZeDevice.Name);
                         }
@@ -463,6 +458,47 @@ namespace ObsaNex.Droid.Activities
         {
             string[] arrayGeoidesName;
             string[] arrayGeoidesValue;
+            public override void OnCreate(Bundle savedInstanceState)
+            {
+                base.OnCreate(savedInstanceState);
+                this.AddPreferencesFromResource(Resource.Xml.prefs_affichage);
+                // Geoid names and values are parallel, as in Global.
+                arrayGeoidesName = Global.geoidesName.ToArray();
+                arrayGeoidesValue = Global.geoidesValue.ToArray();
+
+                ListPreference EtiquetteChoice = (ListPreference)FindPreference("EtiquetteChoice");
+                int etiquetteIndex = EtiquetteChoice.FindIndexOfValue(EtiquetteChoice.Value);
+                EtiquetteChoice.Summary = etiquetteIndex < 0 ? EtiquetteChoice.Value : EtiquetteChoice.GetEntries()[etiquetteIndex];
+                EtiquetteChoice.PreferenceChange += OnEtiquetteChoicePreferenceChange;
+
+                EditTextPreference SymbolSize = (EditTextPreference)FindPreference("SymbolSize");
+                SymbolSize.Summary = this.GetSymbolSizeSummary(SymbolSize.Text);
+                SymbolSize.PreferenceChange += OnSymbolSizePreferenceChange;
+
+                EditTextPreference LineSize = (EditTextPreference)FindPreference("LineSize");
+                LineSize.Summary = this.GetLineSizeSummary(LineSize.Text);
+                LineSize.PreferenceChange += OnLineSizePreferenceChange;
+
+                EditTextPreference AreaSize = (EditTextPreference)FindPreference("AreaSize");
+                AreaSize.Summary = this.GetAreaSizeSummary(AreaSize.Text);
+                AreaSize.PreferenceChange += OnAreaSizePreferenceChange;
+
+                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference("EtiquetteSize");
+                EtiquetteSize.Summary = this.GetEtiquetteSizeSummary(EtiquetteSize.Text);
+                EtiquetteSize.PreferenceChange += OnEtiquetteSizePreferenceChange;
+
+                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference("Projection");
+                Projection.Summary = Global.getSetting_Projection().ToString();
+                Projection.PreferenceChange += OnProjectionPreferenceChange;
+
+                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference("Geoide");
+                Geoide.Summary = GetGeoideSummary(Global.getSetting_Geoide());
+                Geoide.PreferenceChange += OnGeoidePreferenceChange;
+
+                ListPreference AreaUnit = (ListPreference)FindPreference("AreaUnit");
+                AreaUnit.Summary = AreaUnit.Value;
+                AreaUnit.PreferenceChange += OnAreaUnitPreferenceChange;
+            }
             private void OnEtiquetteChoicePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
                 ListPreference EtiquetteChoice = (ListPreference)FindPreference("EtiquetteChoice");

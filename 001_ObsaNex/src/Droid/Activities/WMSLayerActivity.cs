@@ -279,7 +279,7 @@ namespace ObsaNex.Droid.Activities
                     // -1 marks the next WMSAdd result as a new entry to append.
                     _iUrlToEdit = -1;
                     Intent intentAdd = new Intent(this, typeof(WMSAdd));
-                    Intent.PutExtra("WmsUrl", "");
+                    intentAdd.PutExtra("WmsUrl", "");
                     this.StartActivityForResult(intentAdd, addUrlsRequest);
                     OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
                     break;
@@ -377,7 +377,7 @@ namespace ObsaNex.Droid.Activities
                 }
 
                 // Get total height of all item dividers.
-                int totalDividersHeight = listView.DividerHeight * (numberOfItems - 1);
+                int totalDividersHeight = listView.DividerHeight * Math.Max(0, numberOfItems - 1);
 
                 // Set list height.
                 ViewGroup.LayoutParams @params = listView.LayoutParameters;
@@ -469,6 +469,7 @@ namespace ObsaNex.Droid.Activities
                 FindViewById<AttributesActivity.InstantAutoCompleteTextView>(Resource.Id.txtCaUrl).Visibility = ViewStates.Gone;
                 FindViewById<Button>(Resource.Id.loadURLBtn).Visibility = ViewStates.Gone;
                 FindViewById<LinearLayout>(Resource.Id.linearLayoutCaUrl).Visibility = ViewStates.Gone;
+                FindViewById<ListView>(Resource.Id.listView1).ChoiceMode = ChoiceMode.Multiple;
             }
             else
             {

@@ -164,13 +164,13 @@ namespace ObsaNex.Droid.Adapter
 			}
 			else
 			{
-				// The filter view is hidden only when there is no ShpLayer, and nothing here makes
-				// it visible again.
+				// The filter view is hidden when there is no ShpLayer, and shown again for a reused row.
 				if (item.ShpLayer == null)
 				{
 					TextView filter = convertView.FindViewById<TextView>(Resource.Id.filter);
 					filter.Visibility = ViewStates.Gone;
 				}
+				else convertView.FindViewById<TextView>(Resource.Id.filter).Visibility = ViewStates.Visible;
 				CheckBox checkbox = convertView.FindViewById<CheckBox>(Resource.Id.checkbox);
 				checkbox.Tag = position;
 

@@ -42,8 +42,7 @@ namespace ObsaNex.Droid.Adapter
 			Android.Views.View view = Android.Views.LayoutInflater.From(context).Inflate(Resource.Layout.wms_list_item_layout, null);
 
 			var layout1 = view.FindViewById<Android.Widget.LinearLayout>(Resource.Id.content_layout);
-			// Tag is fixed at creation; with reused rows it can differ from the bound position,
-			// since FillValues sets only the row's own Tag.
+			// Tag is set here and refreshed by FillValues, so a reused row acts on its bound position.
 			layout1.Tag = position;
 			layout1.Click += (sender, args) =>
 			{
@@ -94,6 +93,9 @@ namespace ObsaNex.Droid.Adapter
 		public override void FillValues(int position, Android.Views.View convertView)
 		{
 			convertView.Tag = position;
+			convertView.FindViewById(Resource.Id.content_layout).Tag = position;
+			convertView.FindViewById(Resource.Id.filter).Tag = position;
+			convertView.FindViewById(Resource.Id.delete).Tag = position;
 
 			WmsUrl item = _items[position];
 
@@ -125,34 +127,29 @@ namespace ObsaNex.Droid.Adapter
 			context._urls.RemoveAt(pos);
 			context.RefreshListView(true);
 			context.FeatureRemoved();
-			context.FindViewById<Android.Widget.TextView>(Resource.Id.load_text).Text = "";
-			context.FindViewById<Android.Widget.TextView>(Resource.Id.source_text).Text = "";
+			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewTitle).Text = "";
+			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewLayDesc).Text = "";
 
 			// Clears the loaded layer list and hides the validate button, so no layers remain from
 			// a server that was removed or is being edited.
-			context.FindViewById<Android.Widget.ListView>(Resource.Id.layer_list).Adapter = null;
-			context.FindViewById<Android.Widget.Button>(Resource.Id.button_valider).Visibility = Android.Views.ViewStates.Invisible;
+			context.FindViewById<Android.Widget.ListView>(Resource.Id.listView1).Adapter = null;
+			context.FindViewById<Android.Widget.Button>(Resource.Id.btnMore).Visibility = Android.Views.ViewStates.Invisible;
 		}
 
 		void UrlEdit(int pos)
 		{
 			WmsUrl item = _items[pos];
 			context.EditFeature(item, pos);
-			context.FindViewById<Android.Widget.TextView>(Resource.Id.load_text).Text = "";
-			context.FindViewById<Android.Widget.TextView>(Resource.Id.source_text).Text = "";
+			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewTitle).Text = "";
+			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewLayDesc).Text = "";
 
-			context.FindViewById<Android.Widget.ListView>(Resource.Id.layer_list).Adapter = null;
-			context.FindViewById<Android.Widget.Button>(Resource.Id.button_valider).Visibility = Android.Views.ViewStates.Invisible;
+			context.FindViewById<Android.Widget.ListView>(Resource.Id.listView1).Adapter = null;
+			context.FindViewById<Android.Widget.Button>(Resource.Id.btnMore).Visibility = Android.Views.ViewStates.Invisible;
 		}
 
 		void UrlSelect(int pos)
 		{
 			WmsUrl item = _items[pos];
-			Android.Content.Intent intent = new Android.Content.Intent();
-			// The "Select" extra tells the caller that an address was chosen; the result is set
-			// before the URL is loaded.
-			intent.PutExtra("Select", "1");
-			context.SetResult(Android.App.Result.Ok, intent);
 			context.LoadUrlAction(item);
 
 		}

@@ -233,7 +233,7 @@ namespace ObsaNex.Droid.Dialogs
                             case AttribType.Fichier:
                                 view = new CheckBox(Dialog.Context);
                                 (view as CheckBox).Checked = true;
-                                (view as CheckBox).Text = GetString(Resource.String.abc_action_bar_home_description);
+                                (view as CheckBox).Text = GetString(Resource.String.fichiertext);
                                 break;
                             case AttribType.Date:
                                 spinnerCom = new Spinner(Dialog.Context);

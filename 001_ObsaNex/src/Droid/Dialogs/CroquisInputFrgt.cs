@@ -7,6 +7,7 @@ using Android.Views;
 using Xamarin.Controls;
 using Color = Android.Graphics.Color;
 using View = Android.Views.View;
+using Path = System.IO.Path;
 
 namespace ObsaNex.Droid.Dialogs
 {

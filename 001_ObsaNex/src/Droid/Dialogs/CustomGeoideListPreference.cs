@@ -34,6 +34,41 @@ namespace ObsaNex.Droid.Dialogs
             imm.HideSoftInputFromWindow(v.ApplicationWindowToken, HideSoftInputFlags.NotAlways);
         }
 
+        protected override Android.Views.View OnCreateDialogView()
+        {
+            try
+            {
+                LayoutInflater inflater = LayoutInflater.From(Context);
+                Android.Views.View view = inflater.Inflate(Resource.Layout.customprojectionlistpreference_layout, null);
+                autocomplete = view.FindViewById<ObsaNex.Droid.Activities.AttributesActivity.InstantAutoCompleteTextView>(Resource.Id.auto);
+                // Names are shown, values are stored; both lists are parallel in Global.
+                arrayGeoidesName = Global.geoidesName.ToArray();
+                arrayGeoidesValue = Global.geoidesValue.ToArray();
+
+                ObsaNex.Droid.Activities.WMSLayerActivity.AutoAdapter adapter = new ObsaNex.Droid.Activities.WMSLayerActivity.AutoAdapter(Context, Resource.Layout.autolistitem, arrayGeoidesName);
+                adapter.SetDropDownViewResource(Resource.Layout.autolistitem);
+                autocomplete.Adapter = adapter;
+                autocomplete.Threshold = 0;
+                autocomplete.ItemClick += OnItemClick;
+                autocomplete.Dismiss += onDismiss;
+                autocomplete.Click += OnClick;
+                autocomplete.DropDownHeight = 500;
+
+                // Shows the name of the stored geoid, or the stored value when it has no name.
+                int i = arrayGeoidesValue.ToList().IndexOf(Global.getSetting_Geoide());
+                autocomplete.Text = i < 0 ? Global.getSetting_Geoide() : arrayGeoidesName[i];
+
+                LinearLayout.LayoutParams param = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.WrapContent);
+                autocomplete.LayoutParameters = param;
+                return view;
+            }
+            catch (Exception ex)
+            {
+                Toast.MakeText(this.Context, ex.Message + "\n" + ex.StackTrace, ToastLength.Long).Show();
+            }
+            return null;
+        }
+
         protected override void OnDialogClosed(bool positiveResult)
         {
             base.OnDialogClosed(positiveResult);

@@ -62,12 +62,21 @@ namespace ObsaNex.Droid.Dialogs
 
             if (Global.theLaser != null)
             {
-                // The handler is added to the shared laser on every creation and never removed in
-                // this class.
+                // The handler is added to the shared laser on every creation and removed in
+                // OnDestroyView.
                 Global.theLaser.OnChange += theLaser_OnChange;
             }
 
             return view;
+        }
+
+        public override void OnDestroyView()
+        {
+            if (Global.theLaser != null)
+            {
+                Global.theLaser.OnChange -= theLaser_OnChange;
+            }
+            base.OnDestroyView();
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)

@@ -42,6 +42,15 @@ namespace ObsaNex.Droid.Dialogs
             return view;
         }
 
+        public override void OnDestroyView()
+        {
+            if (Global.theLaser != null)
+            {
+                Global.theLaser.OnChange -= theLaser_OnChange;
+            }
+            base.OnDestroyView();
+        }
+
         public override void OnActivityCreated(Bundle savedInstanceState)
         {
             // Must come before the base call, which installs the dialog content.

@@ -38,7 +38,7 @@ namespace ObsaNex.Droid.Dialogs
             var p0 = ProjectControler.CurrentAgiEntity.objGeo.getSommetAt(0);
             var p1 = ProjectControler.CurrentAgiEntity.objGeo.getSommetAt(ProjectControler.CurrentAgiEntity.objGeo.getNbSommet()-1);
 
-            var x1 = p1.x - p0.x;
+            var x1 = (p1.x - p0.x) * Math.Cos(p0.y * Math.PI / 180);
             var y1 = p1.y - p0.y;
             // Angle in degrees from the x axis, from -180 to 180; a line from (0,0) to (1,1) gives
             // 45.

@@ -7,7 +7,6 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Views;
 using Android.Widget;
-using ObsaNex.Controller;
 using Xamarin.Controls;
 using Environment = System.Environment;
 using Path = System.IO.Path;

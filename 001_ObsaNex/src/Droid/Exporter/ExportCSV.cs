@@ -34,8 +34,7 @@ namespace ObsaNex.Droid.Exporter
         /// </summary>
         bool _atLeastOne;
         /// <summary>
-        /// Running count used to build default names; it is never reset, so numbering continues
-        /// across classes.
+        /// Running count used to build default names; it restarts for each class.
         /// </summary>
         int _countClass;
 
@@ -92,12 +91,11 @@ namespace ObsaNex.Droid.Exporter
                     }
                     write(writer, agiClass);
                 }
-
-                // _atLeastOne is never reset in this loop, so once any class has written a row the
-                // file is kept.
-                if (!_atLeastOne)
-                    File.Delete(csvFile);
             }
+
+            // Checked once all classes are written: the file is kept when any class wrote a row.
+            if (!_atLeastOne)
+                File.Delete(csvFile);
         }
 
         /// <summary>
@@ -106,6 +104,7 @@ namespace ObsaNex.Droid.Exporter
         /// </summary>
         public void write(StreamWriter writer, agiClass agiClass)
         {
+            _countClass = 0;
             foreach (var agiEntity in ProjectControler.CurrentAgi.entities)
             {
                 if (agiEntity.classe != agiClass.Name) continue;
@@ -194,9 +193,8 @@ namespace ObsaNex.Droid.Exporter
                 }
                 else
                 {
-                    // Lines and polygons give one row per vertex, and PrecisionH and PrecisionV
-                    // are not written, so these rows have fewer fields than a point row when those
-                    // columns are on.
+                    // Lines and polygons give one row per vertex, with the same columns as a point
+                    // row.
                     foreach (var pt in agiEntity.objGeo.ListeDesSommets)
                     {
                         double x, y;
@@ -236,6 +234,12 @@ namespace ObsaNex.Droid.Exporter
 
                         if (Global.getSetting_ExportCSV("ExportCSVTime"))
                             csvWrite += pt.time + ";";
+
+                        if (Global.getSetting_ExportCSV("ExportCSVPrecisionH"))
+                            csvWrite += pt.PrecisionH + ";";
+
+                        if (Global.getSetting_ExportCSV("ExportCSVPrecisionV"))
+                            csvWrite += pt.PrecisionV + ";";
 
                         if (Global.getSetting_ExportCSV("ExportCSVAttrObj"))
                             csvWrite += Attribut;

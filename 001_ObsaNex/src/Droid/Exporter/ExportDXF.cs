@@ -117,7 +117,9 @@ namespace ObsaNex.Droid.Exporter
                             foreach (var kStr in p.Attrib)
                             {
                                 // The insert's attributes are positioned relative to the point
-                                // with the same 0.2 and 0.4 steps used in the block definition.
+                                // with the same 0.2 and 0.4 steps used in the block definition. A
+                                // key the block (built from the class's first point) lacks is skipped.
+                                if (_pt2.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")) == null) continue;
                                 _pt2.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")).Value = kStr.Value;
                                 _position.Y = _position.Y + 0.2;
                                 _pt2.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")).Position = _position;

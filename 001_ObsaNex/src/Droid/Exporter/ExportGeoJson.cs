@@ -13,6 +13,7 @@ using LineString = GeoJSON.Net.Geometry.LineString;
 using Point = GeoJSON.Net.Geometry.Point;
 using Polygon = GeoJSON.Net.Geometry.Polygon;
 using Position = GeoJSON.Net.Geometry.Position;
+using Feature = GeoJSON.Net.Feature.Feature;
 using Newtonsoft.Json;
 
 namespace ObsaNex.Droid.Exporter

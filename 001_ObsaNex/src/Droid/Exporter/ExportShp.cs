@@ -25,7 +25,7 @@ namespace ObsaNex.Droid.Exporter
         /// <summary>
         /// Any file already at the target name is deleted and recreated, so a rerun replaces
         /// earlier exports. The projection file is only written when an asset named after the
-        /// current projection code exists under "prj".
+        /// export projection's code exists under "prj".
         /// </summary>
         public void Proceed(string directory, Context context)
         {
@@ -130,7 +130,7 @@ namespace ObsaNex.Droid.Exporter
 
                     foreach (var fn in assetList)
                     {
-                        if (fn.Equals(Global.getSetting_Projection().ProjCode + ".prj"))
+                        if (fn.Equals(ProjStyle.ProjCode + ".prj"))
                         {
                             // The asset is copied as ISO-8859-1 text on both sides, so its bytes
                             // pass through unchanged. This loop may also overwrite an existing
@@ -217,10 +217,9 @@ namespace ObsaNex.Droid.Exporter
                 var col = GetAgiColumn(ac, key);
                 if (col.ac == @file.fdi.AttribType.Numerique)
                 {
-                    // Numeric values are parsed with the invariant culture. Unparsable text
-                    // becomes "0", and a parsed value is written back using the current culture's
-                    // format.
-                    var preValue = double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var dval) ? dval.ToString() : "0";
+                    // Numeric values are parsed and written back with the invariant culture.
+                    // Unparsable text becomes "0".
+                    var preValue = double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var dval) ? dval.ToString(CultureInfo.InvariantCulture) : "0";
                     value = preValue;
                 }
 

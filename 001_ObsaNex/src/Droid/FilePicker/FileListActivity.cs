@@ -290,7 +290,7 @@ namespace ObsaNex.Droid.FilePicker
             // result is the directory currently being browsed.
             if (!_checkboxDirectory && !_checkboxFile)
             {
-                _curSelection.Add(_currentDirectory);
+                _curSelection.Add(_directory.FullName);
             }
 
             Intent intent = new Intent();
@@ -344,7 +344,7 @@ namespace ObsaNex.Droid.FilePicker
             {
                 // Skips row 0 when it is the ".." parent entry, so the parent directory is never
                 // bulk-selected.
-                if (!_showParent || i != 0) // Ignore the parent if our user asks us to show it... Don't want to show "all"!
+                if (!(_showParent && _directory.Parent != null) || i != 0) // Ignore the parent if our user asks us to show it... Don't want to show "all"!
                 {
                     ListView.SetItemChecked(i, true);
                 }

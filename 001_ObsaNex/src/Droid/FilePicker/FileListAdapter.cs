@@ -119,8 +119,11 @@ namespace ObsaNex.Droid.FilePicker
             int mag = 0;
             // The ++mag bound stops at "Gb", so larger sizes stay in Gb. For example, 3 GiB gives
             // 3072 Mb, then "3 Gb".
-            while (_fileSize >= 1024 && ++mag < SizeSuffixes.Length)
+            while (_fileSize >= 1024 && mag < SizeSuffixes.Length - 1)
+            {
+                mag++;
                 _fileSize /= 1024;
+            }
 
             return String.Format("{0:0.#} {1}", _fileSize, SizeSuffixes[mag]);
         }

@@ -7,6 +7,7 @@ using Android.Graphics;
 using ObsaNex.Droid.CustomLayer;
 using ObsaNex.file.agi;
 using ObsaNex.file.fdi;
+using ThinkGeo.MapSuite;
 using ThinkGeo.MapSuite.Android;
 using ThinkGeo.MapSuite.Layers;
 using ThinkGeo.MapSuite.Shapes;
@@ -41,7 +42,7 @@ namespace ObsaNex.Droid.ToShare
 
                 ThinkGeo.MapSuite.Drawing.GeoColor color;
 
-                int symbolSize = 20;
+                int symbolSize = symbolsize;
                 fdiClass fc = null;
                 // Without a dictionary, or when this class is not in it, a random colour is
                 // picked. Colours can then differ from one load to the next.
@@ -96,8 +97,8 @@ namespace ObsaNex.Droid.ToShare
                                 // symbol's font. The symbol code is parsed as an integer and
                                 // throws if it is not numeric.
                                 string font = "Fonts/"+((fdiClass_Point)fc).Symbole.Font + ".ttf";
-                                // The glyph size comes from the symbolsize parameter, whereas
-                                // default circles always use the local size of 20.
+                                // The glyph size comes from the symbolsize parameter, as for the
+                                // default circles.
                                 style = new PointStyle(new ThinkGeo.MapSuite.Drawing.GeoFont(font, symbolsize)
                                                        , Convert.ToInt32(((fdiClass_Point) fc).Symbole.Symbol)
                                                        ,
@@ -496,15 +497,15 @@ namespace ObsaNex.Droid.ToShare
                                 FillSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(color),
                                 OutlinePen = new ThinkGeo.MapSuite.Drawing.GeoPen(ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, areasize)
                             };
-                            // From this point on, color holds the alternate colour, which the
-                            // buffer fill and the label brush below pick up.
-                            color = DiccoHelper.getNullConditionColor(fc);
+                            // The alternate colour fills only the areas the null condition marks; the
+                            // buffer fill and the label brush below keep the class colour.
+                            var nullColor = DiccoHelper.getNullConditionColor(fc);
                             if (transparency)
-                                color = new ThinkGeo.MapSuite.Drawing.GeoColor(75, color);
+                                nullColor = new ThinkGeo.MapSuite.Drawing.GeoColor(75, nullColor);
 
                             var sstyle = new AreaStyle()
                             {
-                                FillSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(color),
+                                FillSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(nullColor),
                                 OutlinePen = new ThinkGeo.MapSuite.Drawing.GeoPen(ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, areasize)
                             };
 
@@ -602,7 +603,7 @@ namespace ObsaNex.Droid.ToShare
                                                 // as the distance out from the area's edge, and the
                                                 // result is taken as a multipolygon in the external
                                                 // projection of the class.
-                                                var feature = proj.ConvertToExternalProjection(polyshape.GetFeature()).Buffer(bufferWidth, 8, BufferCapType.Round, GeographyUnit.Meter, DistanceUnit.Meter);
+                                                var feature = (proj == null ? polyshape.GetFeature() : proj.ConvertToExternalProjection(polyshape.GetFeature())).Buffer(bufferWidth, 8, BufferCapType.Round, proj == null ? GeographyUnit.DecimalDegree : GeographyUnit.Meter, DistanceUnit.Meter);
                                                 var multiPolygonShape = feature.GetShape() as ThinkGeo.MapSuite.Shapes.MultipolygonShape;
                                                 // Buffer features carry the same attributes as their
                                                 // source area.

@@ -127,7 +127,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 
 				Trame = _lastFrame;
 				//marqueur RD8100
-				if (_lastFrame.Contains("MARKER") && !_lastFrame.Contains("PCMx"))
+				if (_lastFrame.Contains("MARKER") && !_lastFrame.Contains("PCMx") && Args.Length > 21)
 					Profondeur = Convert.ToInt32(Args[21].Trim());
 			}
 		}

@@ -126,9 +126,9 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 
 		private void DecodeTrameTruPulse()
 		{
-			// Fields used are 1, 2, 4, 6 and 8, yet the length check only proves index 6 exists.
+			// Fields used are 1, 2, 4, 6 and 8.
 			var Args = lastFrame.Split(',');
-			if (Args.Length > 6)
+			if (Args.Length > 8)
 			{
 				Trame = lastFrame.Trim();
 				MessageID = Args[1];

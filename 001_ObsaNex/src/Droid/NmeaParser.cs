@@ -1,0 +1,88 @@
+using System;
+using System.Globalization;
+using ObsaNex.Droid;
+
+namespace ObsaNex.tools.gnss.NMEA
+{
+    /// <summary>
+    /// Fills a GpsInfo from NMEA 0183 sentences (GGA position, RMC speed/course/date, GSA PDOP, GST accuracies).
+    /// </summary>
+    public class NmeaParser
+    {
+        private readonly GpsInfo _info;
+        private DateTime _date = DateTime.UtcNow.Date;
+
+        public NmeaParser(GpsInfo info)
+        {
+            _info = info;
+        }
+
+        /// <summary>
+        /// Reads one sentence; true when it brought a new position (a GGA with a fix).
+        /// </summary>
+        public bool Parse(string sentence)
+        {
+            sentence = sentence.Trim();
+            int star = sentence.IndexOf('*');
+            if (!sentence.StartsWith("$") || star < 0) return false;
+            string body = sentence.Substring(1, star - 1);
+            int sum = 0;
+            foreach (char c in body) sum ^= c;
+            if (!int.TryParse(sentence.Substring(star + 1), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out int check) || check != sum) return false;
+            string[] f = body.Split(',');
+            if (f[0].Length < 5) return false;
+            switch (f[0].Substring(f[0].Length - 3))
+            {
+                case "GGA":
+                    if (f.Length < 12 || Int(f[6]) == 0 || f[2] == "" || f[4] == "") return false;
+                    _info.Latitude = Angle(f[2], f[3] == "S");
+                    _info.Longitude = Angle(f[4], f[5] == "W");
+                    _info.DGps = Int(f[6]);
+                    _info.NbSatUsed = Int(f[7]);
+                    _info.AltHae = (float)(Num(f[9]) + Num(f[11]));
+                    _info.DtTime = _date + Time(f[1]);
+                    return true;
+                case "RMC":
+                    if (f.Length < 10) return false;
+                    _info.Speed = (float)(Num(f[7]) * 1852 / 3600);
+                    _info.Bearing = (float)Num(f[8]);
+                    if (f[9].Length == 6) _date = DateTime.ParseExact(f[9], "ddMMyy", CultureInfo.InvariantCulture);
+                    return false;
+                case "GSA":
+                    if (f.Length > 15) _info.PDop = Num(f[15]);
+                    return false;
+                case "GST":
+                    if (f.Length < 9) return false;
+                    _info.AccuracyH = (float)Math.Sqrt(Num(f[6]) * Num(f[6]) + Num(f[7]) * Num(f[7]));
+                    _info.AccuracyV = (float)Num(f[8]);
+                    return false;
+            }
+            return false;
+        }
+
+        private static double Num(string s)
+        {
+            return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : 0;
+        }
+
+        private static int Int(string s)
+        {
+            return int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out int i) ? i : 0;
+        }
+
+        // ddmm.mmmm or dddmm.mmmm to degrees
+        private static double Angle(string s, bool negative)
+        {
+            double v = Num(s);
+            double deg = Math.Floor(v / 100) + (v % 100) / 60;
+            return negative ? -deg : deg;
+        }
+
+        // hhmmss.ss to a time of day
+        private static TimeSpan Time(string s)
+        {
+            double v = Num(s);
+            return new TimeSpan(0, (int)(v / 10000), (int)(v / 100 % 100), 0).Add(TimeSpan.FromSeconds(v % 100));
+        }
+    }
+}

@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Android.App;
+using Android.Preferences;
+using Xunit;
+
+namespace ObsaNex.Tests.App
+{
+    /// <summary>A1 start-up and A19 GPS sources, with the app launched as examples/ObsaNex.Start launches it.</summary>
+    public class StartUpTests : IDisposable
+    {
+        private const string AppFolder = "/mnt/sdcard/ObsaNex";
+        private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-app-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string _keptAppFolder;
+        private readonly List<string> _output = new List<string>();
+
+        public StartUpTests()
+        {
+            // the app's folder is made anew by the first start; one that was there comes back afterwards
+            if (Directory.Exists(AppFolder))
+            {
+                _keptAppFolder = Path.Combine(_temp, "kept");
+                Directory.Move(AppFolder, _keptAppFolder);
+            }
+            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_temp, "data"));
+            Host.Output += _output.Add;
+        }
+
+        public void Dispose()
+        {
+            Host.Output -= _output.Add;
+            Host.Close();
+            foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE", "ANDROID_BT_DIR" }) Environment.SetEnvironmentVariable(v, null);
+            if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
+            if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
+            Directory.Delete(_temp, true);
+        }
+
+        private static void Launch() => Host.Launch(Assembly.Load("ObsaNex"));
+
+        private string Screen()
+        {
+            _output.Clear();
+            Host.Execute("screen");
+            return string.Join("\n", _output);
+        }
+
+        private static void SetSetting(string key, string value)
+        {
+            PreferenceManager.GetDefaultSharedPreferences(Application.Context).Edit().PutString(key, value).Commit();
+        }
+
+        // the GPS line of the map screen once the source has given its fixes
+        private string InfoLineAfter(Func<string, bool> done)
+        {
+            string screen = "";
+            for (int i = 0; i < 50 && !done(screen); i++)
+            {
+                Thread.Sleep(200);
+                screen = Screen();
+            }
+            // the rest of what the source had sent by then is handled too
+            Thread.Sleep(1000);
+            return Screen();
+        }
+
+        [Fact]
+        public void FirstStart_MakesTheDataFolders_CopiesTheDefaults_AndLeavesGatedItemsOff()
+        {
+            Launch();
+
+            foreach (var folder in new[] { "Projets", "Dico", "Fonts", "Export", "Geoides" })
+                Assert.True(Directory.Exists(Path.Combine(AppFolder, folder)), folder);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Assets", "Projections.txt")),
+                File.ReadAllBytes(Path.Combine(AppFolder, "Geoides", "Projections.txt")));
+            var screen = Screen();
+            Assert.Contains("title: ObsaNex", screen);
+            // without a key the licence-gated items stay disabled
+            foreach (var gated in new[] { "miUserDefinedBackGround", "miCadastreWMS", "miCadastreWebBrowser", "miExportCSVLayout", "miExportSHP" })
+                Assert.DoesNotContain("menu: " + gated + " ", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void NextStart_KeepsTheUsersProjections_AndTheBuiltInGpsFillsTheInfoLine()
+        {
+            Launch();
+            var projections = Path.Combine(AppFolder, "Geoides", "Projections.txt");
+            File.AppendAllText(projections, "UTM 31N (EPSG:32631) (+proj=utm +zone=31 +datum=WGS84 +units=m +no_defs)\n");
+            var edited = File.ReadAllText(projections);
+            SetSetting("Projection", "EPSG:4326");
+            Host.Close();
+            var fixes = Path.Combine(_temp, "fixes.txt");
+            File.WriteAllText(fixes, "45.1 5.7 250 3 satellites=9 hdop=0.9 vdop=1.2 pdop=1.5 diffStatus=2 hrms=0.8 vrms=1.1\n");
+            Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
+
+            Launch();
+
+            Assert.Equal(edited, File.ReadAllText(projections));
+            var screen = InfoLineAfter(s => s.Contains("sat."));
+            Assert.Contains("\"DGNSS 9 sat. (80 cm/1.1 m) PDOP: 1.5\"", screen);
+            Assert.Contains("\"EPSG:4326\"", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void ExternalReceiver_NmeaSentencesFillTheInfoLine_AndABadChecksumIsIgnored()
+        {
+            Launch();
+            SetSetting("GpsExterne", "GNSS-BT");
+            Host.Close();
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            File.WriteAllLines(Path.Combine(devices, "GNSS-BT.txt"), new[]
+            {
+                Nmea("GPRMC,101010.00,A,4506.0000,N,00542.0000,E,0.5,90.0,140324,,"),
+                Nmea("GPGSA,A,3,01,02,03,04,05,06,07,08,09,10,11,12,1.4,0.8,1.1"),
+                Nmea("GPGST,101010.00,1.0,0.012,0.009,45.0,0.012,0.016,0.030"),
+                Nmea("GPGGA,101010.00,4506.0000,N,00542.0000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000"),
+                "$GPGGA,101011.00,4506.0000,N,00542.0000,E,1,05,0.8,250.0,M,48.0,M,,*00",
+            });
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+
+            Launch();
+
+            var screen = InfoLineAfter(s => s.Contains("sat."));
+            Assert.Contains("\"RTK fixed 12 sat. (2 cm/3 cm) PDOP: 1.4\"", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void CatalystReceiver_TheMockGnssDriverFillsTheInfoLine()
+        {
+            Launch();
+            SetSetting("GpsExterne", "Catalyst");
+            Host.Close();
+
+            Launch();
+
+            var screen = InfoLineAfter(s => s.Contains("sat."));
+            Assert.Matches("txt1 TextView \"GPS [0-9]+ sat\\. \\(", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        private static string Nmea(string body)
+        {
+            int sum = 0;
+            foreach (char c in body) sum ^= c;
+            return "$" + body + "*" + sum.ToString("X2");
+        }
+    }
+}
