@@ -137,7 +137,10 @@ namespace ObsaNex.Droid
                 foreach (var layer in overlay.Layers.OfType<FeatureLayer>())
                 {
                     if (layer.FeatureSource.Projection is Proj4Projection p && p.InternalProjectionParametersString == Proj4Projection.GetWgs84ParametersString())
+                    {
                         layer.FeatureSource.Projection = Proj4ProjectionFromWGS84 == null ? null : new Proj4Projection(Proj4ProjectionFromWGS84.InternalProjectionParametersString, Proj4ProjectionFromWGS84.ExternalProjectionParametersString);
+                        layer.FeatureSource.Projection?.Open();
+                    }
                 }
             }
         }

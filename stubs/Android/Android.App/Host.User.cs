@@ -1,5 +1,5 @@
 // Stands in for the device's user: the commands a start or a test gives, acting on the front screen (see README):
-// menu, click, longclick, text, check, item, button, back, screen, wait.
+// menu, click, longclick, text, check, item, button, back, screen, wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -34,6 +34,9 @@ namespace Android.App
                         Idle();
                         Print(Run(Screen));
                         break;
+                    case "quit":
+                        Close();
+                        return;
                     default:
                         Run(() => Act(cmd, arg, rest));
                         break;
@@ -44,13 +47,6 @@ namespace Android.App
                 Report(e);
             }
             Idle();
-        }
-
-        public static T Run<T>(Func<T> func)
-        {
-            T result = default;
-            Run(() => { result = func(); });
-            return result;
         }
 
         static void Act(string cmd, string arg, string rest)

@@ -112,6 +112,13 @@ namespace Android.App
             if (error != null) throw new TargetInvocationException(error.Message, error);
         }
 
+        public static T Run<T>(Func<T> func)
+        {
+            T result = default;
+            Run(() => { result = func(); });
+            return result;
+        }
+
         /// <summary>Waits until the UI thread has run everything queued, also what that queued in turn.</summary>
         public static void Idle()
         {

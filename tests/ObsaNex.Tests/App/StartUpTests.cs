@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Android.App;
@@ -74,7 +75,8 @@ namespace ObsaNex.Tests.App
 
             foreach (var folder in new[] { "Projets", "Dico", "Fonts", "Export", "Geoides" })
                 Assert.True(Directory.Exists(Path.Combine(AppFolder, folder)), folder);
-            Assert.Equal(File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "Assets", "Projections.txt")),
+            var shipped = Directory.EnumerateFiles(AppContext.BaseDirectory, "Projections.txt", SearchOption.AllDirectories).First(f => f.Contains("Assets"));
+            Assert.Equal(File.ReadAllBytes(shipped),
                 File.ReadAllBytes(Path.Combine(AppFolder, "Geoides", "Projections.txt")));
             var screen = Screen();
             Assert.Contains("title: ObsaNex", screen);

@@ -994,7 +994,7 @@ namespace ObsaNex.Droid.Activities
 
                 case Resource.Id.miImportGazTracker:
                     Intent intentImportGazTracker = Helpers.OpenBrowser(this, true, "/mnt/sdcard/ObsaNex", "*.csv|",
-                        true, true, false, true, TheMap.BkgFileNames, GetString(Resource.String.menu_import_gaz));
+                        true, true, false, true, null, GetString(Resource.String.menu_import_gaz));
                     StartActivityForResult(intentImportGazTracker, ImportGazTrackerRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
                     return true;
@@ -1429,9 +1429,8 @@ namespace ObsaNex.Droid.Activities
                 {
                     if (resultCode == Result.Ok)
                     {
-                        bkgdFiles = data.GetStringArrayExtra("FileNames");
 
-                        ImportGazTracker(bkgdFiles);
+                        ImportGazTracker(data.GetStringArrayExtra("FileNames"));
                     }
                 }
                 else if (requestCode == NavigationRequest)
@@ -2590,9 +2589,9 @@ namespace ObsaNex.Droid.Activities
 
                     if (ProjectControler.CurrentDico.TrackLog > 0)
                     {
-                        // The tracklog lives beside the project as "<name>_tracklog.agi". For
+                        // The tracklog lives in the project folder as "<name>_tracklog.agi". For
                         // example "site.agi" gives "site_tracklog.agi".
-                        ProjectControler.TracklogAgi = AgiDocument.Load(fName.Replace(".agi", "_tracklog.agi"), out message);
+                        ProjectControler.TracklogAgi = AgiDocument.Load(System.IO.Path.Combine(Global.GetProjectFolder, System.IO.Path.GetFileNameWithoutExtension(fName) + "_tracklog.agi"), out message);
 
                         _mainMenu.FindItem(Resource.Id.miTraceGpsActif).SetVisible(true);
 
@@ -3083,6 +3082,7 @@ namespace ObsaNex.Droid.Activities
                 TheMap.AddGpsImpactPolyline(ProjectControler.CurrentAgiEntity.objGeo.ListeDesSommets);
                 SetActionBarCounter(ProjectControler.CurrentAgiEntity.objGeo.getNbSommet(), true);
             }
+            _modeMoyenneSommet = false;
 
             onMagnetoPauseButton();
         }
@@ -3116,6 +3116,7 @@ namespace ObsaNex.Droid.Activities
                     {
                         SaveMoyenneSommet();
                     }
+                    _modeMoyenneSommet = false;
 
                     switch (ProjectControler.CurrentAgiEntity.type)
                     {
@@ -3162,16 +3163,15 @@ namespace ObsaNex.Droid.Activities
                                         MultipointShape crossing = eli1.GetCrossing(eli2);
 
                                         // Two intersections are indexed below, so a crossing that
-                                        // returns a single point (tangent circles) throws here,
-                                        // and the catch reports it.
-                                        if (crossing.Points.Count > 0)
+                                        // returns a single point (tangent circles) counts as none.
+                                        if (crossing.Points.Count > 1)
                                         {
                                             PointShape pointRight, pointLeft;
                                             // The two circle intersections are labelled left and
                                             // right as seen going from the first station to the
                                             // second. ProjectControler.orientation then chooses
                                             // which side is kept.
-                                            if (IsLeft(eli1.Center, eli2.Center, crossing.Points[0]))
+                                            if (!IsLeft(eli1.Center, eli2.Center, crossing.Points[0]))
                                             {
                                                 pointRight = crossing.Points[0];
                                                 pointLeft = crossing.Points[1];
@@ -3647,10 +3647,10 @@ namespace ObsaNex.Droid.Activities
 
                                     MultipointShape crossing = eli1.GetCrossing(eli2);
 
-                                    if (crossing.Points.Count > 0)
+                                    if (crossing.Points.Count > 1)
                                     {
                                         PointShape pointRight, pointLeft;
-                                        if (IsLeft(eli1.Center, eli2.Center, crossing.Points[0]))
+                                        if (!IsLeft(eli1.Center, eli2.Center, crossing.Points[0]))
                                         {
                                             pointRight = crossing.Points[0];
                                             pointLeft = crossing.Points[1];
