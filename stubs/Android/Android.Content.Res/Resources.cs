@@ -371,7 +371,7 @@ namespace Android.Content.Res
 
     public partial class Configuration : Java.Lang.Object
     {
-        public Java.Util.Locale Locale { get; set; }
+        public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
         public void SetLocale(Java.Util.Locale locale) => Locale = locale;
     }
 
