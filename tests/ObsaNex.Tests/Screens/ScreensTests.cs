@@ -91,6 +91,7 @@ namespace ObsaNex.Tests.Screens
 
             var screen = Do("menu menu_about", "text editTextWmsTitle Test server", "text editTextWmsUrl http://wms.example/wms?", "click btnWmsSave", "screen");
 
+            Console.WriteLine("SCREEN>>" + screen + string.Join("\n", Host.Errors));
             Assert.Contains("activity: ObsaNex.Droid.Activities.WMSLayerActivity", screen);
             Assert.Contains("Test server", screen);
             Assert.Contains("http://wms.example/wms?", screen);
