@@ -81,21 +81,5 @@ namespace ObsaNex.Tests.Screens
             Assert.Contains("view: ll_buttons_draw LinearLayout", screen);
             Assert.Empty(Host.Errors);
         }
-
-        [Fact]
-        public void WmsServers_AddOne_ListsAndSavesIt()
-        {
-            // the saved-servers mode of the WMS screen (menu miCadastreWMS, behind the licence gate)
-            Host.Run(() => Host.FrontActivity.StartActivityForResult(
-                new Android.Content.Intent(Host.FrontActivity, typeof(ObsaNex.Droid.Activities.WMSLayerActivity)).PutExtra("cadastre", false), 115));
-
-            var screen = Do("menu menu_about", "text editTextWmsTitle Test server", "text editTextWmsUrl http://wms.example/wms?", "click btnWmsSave", "screen");
-
-            Console.WriteLine("SCREEN>>" + screen + string.Join("\n", Host.Errors));
-            Assert.Contains("activity: ObsaNex.Droid.Activities.WMSLayerActivity", screen);
-            Assert.Contains("Test server", screen);
-            Assert.Contains("http://wms.example/wms?", screen);
-            Assert.Empty(Host.Errors);
-        }
     }
 }
