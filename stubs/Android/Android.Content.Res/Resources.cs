@@ -321,6 +321,11 @@ namespace Android.Content.Res
                 if (A("text") != null) tv.Text = Text(A("text"));
                 if (A("hint") != null) tv.Hint = Text(A("hint"));
             }
+            view.LayoutParameters = new ViewGroup.LayoutParams(Size(A("layout_width")), Size(A("layout_height")));
+            var choice = A("choiceMode");
+            if (choice != null && view is AbsListView alv)
+                alv.ChoiceMode = choice == "singleChoice" ? ChoiceMode.Single : choice == "multipleChoice" ? ChoiceMode.Multiple
+                    : choice == "multipleChoiceModal" ? ChoiceMode.MultipleModal : ChoiceMode.None;
             if (view is CompoundButton cb && A("checked") == "true") cb.Checked = true;
             if (view is LinearLayout ll && A("orientation") == "vertical") ll.Orientation = Orientation.Vertical;
             if (view is ProgressBar pb)
@@ -335,6 +340,14 @@ namespace Android.Content.Res
                 if (av is Spinner sp) sp.Adapter = new ArrayAdapter(view.Context, Android.Resource.Layout.SimpleSpinnerItem, items);
                 else if (av is ListView lv) lv.Adapter = new ArrayAdapter(view.Context, Android.Resource.Layout.SimpleListItem1, items);
             }
+        }
+
+        /// <summary>A layout size: match_parent/fill_parent, wrap_content, or a number of dp/px/sp.</summary>
+        static int Size(string value)
+        {
+            if (value == "match_parent" || value == "fill_parent") return ViewGroup.LayoutParams.MatchParent;
+            var digits = new string((value ?? "").TakeWhile(c => char.IsDigit(c) || c == '.').ToArray());
+            return digits.Length == 0 ? ViewGroup.LayoutParams.WrapContent : (int)float.Parse(digits, CultureInfo.InvariantCulture);
         }
 
         internal void InflateMenu(Context context, int menuId, IMenu menu) => FillMenu(context, LoadXml("menu", menuId), menu, 0);
