@@ -80,6 +80,10 @@ namespace ObsaNex.Tests.App
                 File.ReadAllBytes(Path.Combine(AppFolder, "Geoides", "Projections.txt")));
             var screen = Screen();
             Assert.Contains("title: ObsaNex", screen);
+            Assert.Contains("menu: miCreateProject ", screen);
+            Assert.Contains("menu: miOpenProject ", screen);
+            foreach (var closed in new[] { "miCloseProject", "miExportAndShare", "miExportCSV", "miExportDXF", "miExportGeoJson" })
+                Assert.DoesNotContain("menu: " + closed + " ", screen);
             // without a key the licence-gated items stay disabled
             foreach (var gated in new[] { "miUserDefinedBackGround", "miCadastreWMS", "miCadastreWebBrowser", "miExportCSVLayout", "miExportSHP" })
                 Assert.DoesNotContain("menu: " + gated + " ", screen);
