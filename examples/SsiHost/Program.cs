@@ -75,9 +75,7 @@ namespace SsiHost
 
         static ISensor CreateSensor(Dictionary<Guid, Type> drivers, Guid id)
         {
-            var driver = (DriverBase)Activator.CreateInstance(drivers[id], BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
-                null, new object[] { new ApplicationLicense() }, null);
-            return driver.CreateSensor();
+            return DriverBase.Create(drivers[id], new ApplicationLicense()).CreateSensor();
         }
 
         static void RunSensor(string name, ISensor sensor, ConnectionSettings settings, int positions, TimeSpan timeout)

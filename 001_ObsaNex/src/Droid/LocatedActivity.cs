@@ -1,7 +1,7 @@
 using System;
-using System.Reflection;
 using System.Threading;
 using Android.App;
+using Android.Content;
 using Android.OS;
 using Android.Widget;
 using Brimeto.Ssi;
@@ -110,10 +110,7 @@ namespace ObsaNex.Droid
         {
             try
             {
-                var driver = (DriverBase)Activator.CreateInstance(driverType, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
-                    null, new object[] { new ApplicationLicense() }, null);
-                var sensor = driver.CreateSensor();
-                sensor.Connect(new ConnectionSettings(new[] { new ConnectionParameterAndroidServiceSettings { Context = ApplicationContext } }));
+                var sensor = ConnectSensor(driverType, ApplicationContext);
                 _sensor = sensor;
                 _positioning = sensor.GetInterface<SsiPositioningBase>();
                 _positioning.NewPositioningObservations += OnPositioningObservations;
@@ -124,6 +121,17 @@ namespace ObsaNex.Droid
             {
                 Debug("GPS: " + e.Message);
             }
+        }
+
+        /// <summary>
+        /// Creates the driver as the SDK does and connects its sensor; the built-in GPS driver uses the location
+        /// service of the context.
+        /// </summary>
+        internal static ISensor ConnectSensor(Type driverType, Context context)
+        {
+            var sensor = DriverBase.Create(driverType, new ApplicationLicense()).CreateSensor();
+            sensor.Connect(new ConnectionSettings(new[] { new ConnectionParameterAndroidServiceSettings { Context = context } }));
+            return sensor;
         }
 
         private void OnPositioningObservations(object sender, PositioningObservationEventArgs e)

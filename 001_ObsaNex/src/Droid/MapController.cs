@@ -138,7 +138,7 @@ namespace ObsaNex.Droid
                 {
                     if (layer.FeatureSource.Projection is Proj4Projection p && p.InternalProjectionParametersString == Proj4Projection.GetWgs84ParametersString())
                     {
-                        layer.FeatureSource.Projection = Proj4ProjectionFromWGS84 == null ? null : new Proj4Projection(Proj4ProjectionFromWGS84.InternalProjectionParametersString, Proj4ProjectionFromWGS84.ExternalProjectionParametersString);
+                        layer.FeatureSource.Projection = NewProjectionFromWgs84();
                         layer.FeatureSource.Projection?.Open();
                     }
                 }
@@ -293,9 +293,15 @@ namespace ObsaNex.Droid
         {
             var layer = new InMemoryFeatureLayer();
             foreach (var f in features) layer.InternalFeatures.Add(f);
-            if (Proj4ProjectionFromWGS84 != null)
-                layer.FeatureSource.Projection = new Proj4Projection(Proj4ProjectionFromWGS84.InternalProjectionParametersString, Proj4ProjectionFromWGS84.ExternalProjectionParametersString);
+            layer.FeatureSource.Projection = NewProjectionFromWgs84();
             return layer;
+        }
+
+        /// <summary>A layer's own copy of the WGS84-to-map projection (null when the map is in WGS84).</summary>
+        private Proj4Projection NewProjectionFromWgs84()
+        {
+            return Proj4ProjectionFromWGS84 == null ? null
+                : new Proj4Projection(Proj4ProjectionFromWGS84.InternalProjectionParametersString, Proj4ProjectionFromWGS84.ExternalProjectionParametersString);
         }
 
         /// <summary>GeoJSON (RFC 7946): a FeatureCollection, a Feature or a geometry; properties become columns.</summary>

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Brimeto.Ssi.Connection;
 
 namespace Brimeto.Ssi.DriverCommon
@@ -21,6 +22,13 @@ namespace Brimeto.Ssi.DriverCommon
         public IDriverInformation DriverInformation
         {
             get { return driverInformation ?? (driverInformation = CreateDriverInformation()); }
+        }
+
+        /// <summary>What the SDK's driver manager does: creates a driver through its private constructor with the licence.</summary>
+        public static DriverBase Create(Type driverType, IApplicationLicense license)
+        {
+            return (DriverBase)Activator.CreateInstance(driverType, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
+                null, new object[] { license }, null);
         }
 
         public ISensor CreateSensor()

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using System.Threading;
 using Brimeto.Ssi;
 using Brimeto.Ssi.Connection;
@@ -13,8 +12,7 @@ namespace ObsaNex.Tests.Drivers
     {
         public static DriverBase CreateDriver(Type driverType)
         {
-            return (DriverBase)Activator.CreateInstance(driverType, BindingFlags.Instance | BindingFlags.NonPublic, null,
-                new object[] { new ApplicationLicense() }, null);
+            return DriverBase.Create(driverType, new ApplicationLicense());
         }
 
         public static ISensor ConnectMock()

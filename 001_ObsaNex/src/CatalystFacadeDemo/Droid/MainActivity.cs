@@ -1,15 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.OS;
 using Android.Widget;
 using Brimeto.Ssi;
-using Brimeto.Ssi.Connection;
 using Brimeto.Ssi.DriverCommon;
-using Brimeto.Ssi.DriverCommon.Connection;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Positioning;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Satellites;
 using Brimeto.Ssi.Interfaces.Gnss.Positioning;
@@ -57,10 +54,7 @@ namespace CatalystFacadeDemo.Droid
             {
                 try
                 {
-                    var driver = (DriverBase)Activator.CreateInstance(typeof(Brimeto.Ssi.Driver.MockGnss.MockDriver), BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public,
-                        null, new object[] { new ApplicationLicense() }, null);
-                    var sensor = driver.CreateSensor();
-                    sensor.Connect(new ConnectionSettings(new[] { new ConnectionParameterAndroidServiceSettings { Context = ApplicationContext } }));
+                    var sensor = LocatedActivity.ConnectSensor(typeof(Brimeto.Ssi.Driver.MockGnss.MockDriver), ApplicationContext);
                     _positioning = sensor.GetInterface<SsiPositioningBase>();
                     _positioning.NewPositioningObservations += OnPositioningObservations;
                     _positioning.StartPositioning(new PositioningSettings());
