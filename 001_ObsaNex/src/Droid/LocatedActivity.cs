@@ -8,8 +8,11 @@ using Brimeto.Ssi;
 using Brimeto.Ssi.Connection;
 using Brimeto.Ssi.DriverCommon;
 using Brimeto.Ssi.DriverCommon.Connection;
+using Brimeto.Ssi.DriverCommon.Interfaces.Gnss;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Positioning;
+using Brimeto.Ssi.Interfaces.Gnss.ElectronicBubble;
 using Brimeto.Ssi.Interfaces.Gnss.Positioning;
+using ObsaNex.Droid.Activities;
 using ObsaNex.tools.gnss.NMEA;
 
 namespace ObsaNex.Droid
@@ -115,6 +118,13 @@ namespace ObsaNex.Droid
                 _positioning = sensor.GetInterface<SsiPositioningBase>();
                 _positioning.NewPositioningObservations += OnPositioningObservations;
                 _positioning.StartPositioning(new PositioningSettings());
+                if (_gpsMode == GpsMode.Catalyst)
+                {
+                    // the receiver's electronic bubble gives the level shown and checked before a fix is stored
+                    var bubble = sensor.GetInterface<SsiElectronicBubbleBetaBase>();
+                    bubble.TiltValuesChanged += (s, e) => RunOnUiThread(() => BubbleFragment.Instance?.SetNiveau(Tilt(e.TiltValues)));
+                    bubble.StartStreamingTiltValues(TiltRate.Default);
+                }
                 if (!_gpsStarted) StopGps();
             }
             catch (Exception e)
@@ -144,7 +154,8 @@ namespace ObsaNex.Droid
                 GpsCurrInfo.Longitude = coordinates.Longitude * 180 / Math.PI;
                 GpsCurrInfo.Latitude = coordinates.Latitude * 180 / Math.PI;
                 GpsCurrInfo.AltHae = (float)coordinates.Height;
-                GpsCurrInfo.DtTime = DateTime.Now;
+                if (observations.HasObservation<GpsTimeObservation>(ObservationType.GpsTime))
+                    GpsCurrInfo.DtTime = observations.GetObservation<GpsTimeObservation>(ObservationType.GpsTime).Time;
                 if (observations.HasObservation<SolutionTypeObservation>(ObservationType.SolutionType))
                     GpsCurrInfo.DGps = DGps(observations.GetObservation<SolutionTypeObservation>(ObservationType.SolutionType).SolutionType);
                 if (observations.HasObservation<SatellitesObservation>(ObservationType.Satellites))
@@ -159,6 +170,12 @@ namespace ObsaNex.Droid
                 }
                 OnGpsChanged();
             });
+        }
+
+        // the pole's tilt from the vertical (degrees) from the bubble's two axes (degrees)
+        private static float Tilt(TiltValues tilt)
+        {
+            return (float)Math.Sqrt(tilt.X * tilt.X + tilt.Y * tilt.Y);
         }
 
         // SSI solution type to the GpsInfo mode code (GpsInfo.DiffentialMode)

@@ -6,11 +6,17 @@ namespace ObsaNex.tools.gnss.NMEA
 {
     /// <summary>
     /// Fills a GpsInfo from NMEA 0183 sentences (GGA position, RMC speed/course/date, GSA PDOP, GST accuracies).
+    /// A fix carries the GSA and GST values of its own epoch (the time of the timed sentences; a GSA belongs to
+    /// the last one), or none.
     /// </summary>
     public class NmeaParser
     {
         private readonly GpsInfo _info;
         private DateTime _date = DateTime.UtcNow.Date;
+        // the epoch of the last timed sentence and of the fix in _info; the epoch's GSA/GST values
+        private TimeSpan _epoch = TimeSpan.MinValue, _fixEpoch = TimeSpan.MinValue;
+        private double _pdop;
+        private float _accuracyH, _accuracyV;
 
         public NmeaParser(GpsInfo info)
         {
@@ -41,23 +47,48 @@ namespace ObsaNex.tools.gnss.NMEA
                     _info.NbSatUsed = Int(f[7]);
                     _info.AltHae = (float)(Num(f[9]) + Num(f[11]));
                     _info.DtTime = _date + Time(f[1]);
+                    Epoch(f[1]);
+                    _fixEpoch = _epoch;
+                    Apply();
                     return true;
                 case "RMC":
                     if (f.Length < 10) return false;
+                    Epoch(f[1]);
                     _info.Speed = (float)(Num(f[7]) * 1852 / 3600);
                     _info.Bearing = (float)Num(f[8]);
                     if (f[9].Length == 6) _date = DateTime.ParseExact(f[9], "ddMMyy", CultureInfo.InvariantCulture);
                     return false;
                 case "GSA":
-                    if (f.Length > 15) _info.PDop = Num(f[15]);
+                    if (f.Length > 15) _pdop = Num(f[15]);
+                    Apply();
                     return false;
                 case "GST":
                     if (f.Length < 9) return false;
-                    _info.AccuracyH = (float)Math.Sqrt(Num(f[6]) * Num(f[6]) + Num(f[7]) * Num(f[7]));
-                    _info.AccuracyV = (float)Num(f[8]);
+                    Epoch(f[1]);
+                    _accuracyH = (float)Math.Sqrt(Num(f[6]) * Num(f[6]) + Num(f[7]) * Num(f[7]));
+                    _accuracyV = (float)Num(f[8]);
+                    Apply();
                     return false;
             }
             return false;
+        }
+
+        // a sentence with another time starts an epoch: the values kept from the previous one are dropped
+        private void Epoch(string time)
+        {
+            if (Time(time) == _epoch) return;
+            _epoch = Time(time);
+            _pdop = 0;
+            _accuracyH = _accuracyV = 0;
+        }
+
+        // the epoch's values go to the fix once it is the epoch's own
+        private void Apply()
+        {
+            if (_fixEpoch != _epoch) return;
+            _info.PDop = _pdop;
+            _info.AccuracyH = _accuracyH;
+            _info.AccuracyV = _accuracyV;
         }
 
         private static double Num(string s)

@@ -146,6 +146,9 @@ namespace Android.Locations
                 var eq = p.IndexOf('=');
                 if (eq > 0) loc.Extras.PutString(p.Substring(0, eq), p.Substring(eq + 1));
             }
+            // `time=` (ISO 8601) is the time of the fix; without it, now
+            var time = loc.Extras.GetString("time");
+            if (time != null) loc.Time = DateTimeOffset.Parse(time, CultureInfo.InvariantCulture).ToUnixTimeMilliseconds();
             return loc;
         }
 

@@ -10,8 +10,8 @@ using Xunit;
 
 namespace ObsaNex.Tests.App
 {
-    /// <summary>A1 start-up and A19 GPS sources, with the app launched as examples/ObsaNex.Start launches it.</summary>
-    public class StartUpTests : IDisposable
+    /// <summary>A1 start-up and A19 GPS sources (A5: the fixes they give a recording), with the app launched as examples/ObsaNex.Start launches it.</summary>
+    public partial class StartUpTests : IDisposable
     {
         private const string AppFolder = "/mnt/sdcard/ObsaNex";
         private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-app-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -33,6 +33,9 @@ namespace ObsaNex.Tests.App
         public void Dispose()
         {
             Host.Output -= _output.Add;
+            // the next launch starts by saving the project still open (MapActivity closes it)
+            Host.Execute("back");
+            Host.Execute("menu miCloseProject");
             Host.Close();
             foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE", "ANDROID_BT_DIR" }) Environment.SetEnvironmentVariable(v, null);
             if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);

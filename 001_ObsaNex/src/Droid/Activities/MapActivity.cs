@@ -2612,6 +2612,8 @@ namespace ObsaNex.Droid.Activities
                             ProjectControler.CurrentTracklogAgiEntity = new agiEntity(new ao_polyline()) { classe = "tracklog", type = GsiShapeType.Ligne };
                             ProjectControler.TracklogAgi.entities.Add(ProjectControler.CurrentTracklogAgiEntity);
                         }
+                        // a tracklog file without a line yet (as Create writes it) loads without its class
+                        ProjectControler.TracklogAgi.ListClass.AddIfNew(new agiClass("tracklog", ClassType.Ligne));
 
                         // Opening with zoom, or an empty tracklog, starts a new tracklog line.
                         // Otherwise recording continues the last one.
@@ -3201,7 +3203,8 @@ namespace ObsaNex.Droid.Activities
                                             p.z_hae = p.z_hae + ProjectControler.offsetV;
                                             p.offsetH = ProjectControler.offsetH;
                                             p.offsetV = ProjectControler.offsetV;
-                                            double a = Math.Atan2(point.Y - _deportDoubleA2.y, point.X - _deportDoubleA2.x);
+                                            // A degree of longitude is cos(latitude) times as long as one of latitude.
+                                            double a = Math.Atan2(point.Y - _deportDoubleA2.y, (point.X - _deportDoubleA2.x) * Math.Cos(_deportDoubleA2.y * Math.PI / 180));
                                             // Atan2 gives a mathematical angle, counter-clockwise
                                             // from east. 90 minus that angle in degrees gives a
                                             // bearing clockwise from north. For example a = 0
@@ -3670,7 +3673,7 @@ namespace ObsaNex.Droid.Activities
                                             point = pointRight;
                                         }
 
-                                        double a = Math.Atan2(point.Y - deportDoubleP2.Y, point.X - deportDoubleP2.X);
+                                        double a = Math.Atan2(point.Y - deportDoubleP2.Y, (point.X - deportDoubleP2.X) * Math.Cos(deportDoubleP2.Y * Math.PI / 180));
                                         ProjectControler.angle = (float)((90 - (a * 180 / Math.PI)) % 360);
 
                                         deportDoubleP1 = null;
