@@ -2,7 +2,8 @@
 // As the SDK's driver installer and manager would: the driver assemblies in the program folder (those built against
 // Brimeto.Ssi) are searched for IDriverInformation types and [SensorDriver] classes; a driver is created through its
 // private constructor with the host's licence object and asked for a sensor. Then the mock GNSS sensor is connected,
-// its features listed, positions and satellites streamed and printed, and it is disconnected; with ANDROID_GPS_FILE
+// its features listed, positions and satellites streamed and printed, and it is disconnected; then an RTK survey is started
+// on it and cancelled; with ANDROID_GPS_FILE
 // set, the same with the built-in GPS driver over the Android stand-in.
 using System;
 using System.Collections.Generic;
@@ -15,9 +16,11 @@ using Brimeto.Ssi;
 using Brimeto.Ssi.Connection;
 using Brimeto.Ssi.DriverCommon;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Positioning;
+using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Rtk;
 using Brimeto.Ssi.DriverCommon.Interfaces.Gnss.Satellites;
 using Brimeto.Ssi.DriverCommon.Interfaces.SensorProperties;
 using Brimeto.Ssi.Interfaces.Gnss.Positioning;
+using Brimeto.Ssi.Interfaces.Gnss.Rtk;
 using Brimeto.Ssi.Interfaces.Gnss.Satellites;
 
 namespace SsiHost
@@ -33,6 +36,7 @@ namespace SsiHost
 
             var mock = CreateSensor(drivers, new Guid(MockGnssDriver));
             RunSensor("mock GNSS", mock, new ConnectionSettings(new IConnectionParameter[0]), 4, TimeSpan.FromSeconds(6));
+            RunSurvey("mock GNSS", CreateSensor(drivers, new Guid(MockGnssDriver)));
 
             if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("ANDROID_GPS_FILE")))
             {
@@ -108,6 +112,38 @@ namespace SsiHost
             satelliteLists.Wait(timeout);
             positioning.StopPositioning();
             satellites.StopSatelliteStreaming();
+            sensor.Disconnect();
+            sensor.Dispose();
+        }
+
+        /// <summary>An RTK survey (NTRIP, mount point offered by the sensor): a reference station and a position, then the cancel and
+        /// a position after it; the station updates counted after the cancel.</summary>
+        static void RunSurvey(string name, ISensor sensor)
+        {
+            sensor.Connect(new ConnectionSettings(new IConnectionParameter[0]));
+            var rtk = sensor.GetInterface<SsiRtkBase>();
+            var positioning = sensor.GetInterface<SsiPositioningBase>();
+            int stations = 0;
+            var station = new ManualResetEventSlim();
+            var position = new AutoResetEvent(false);
+            rtk.ReferenceStationUpdate += (s, e) => { if (Interlocked.Increment(ref stations) == 1) { Console.WriteLine("{0}: reference station {1}", name, e.ReferenceStation.Name); station.Set(); } };
+            ObservationContainer last = null;
+            positioning.NewPositioningObservations += (s, e) => { last = e.GetObservations(); position.Set(); };
+            positioning.StartPositioning(new PositioningSettings());
+            var ntrip = (CorrectionDataSourceNTRIPSettings)rtk.CreateCorrectionDataSource(CorrectionDataSourceType.Ntrip);
+            rtk.StartSurvey(new SurveySettings(ntrip));
+            Console.WriteLine("{0}: survey {1}, mount point {2}", name, rtk.SurveyState, ntrip.MountPoint);
+            station.Wait(TimeSpan.FromSeconds(3));
+            position.Reset();
+            position.WaitOne(TimeSpan.FromSeconds(3));
+            Console.WriteLine("{0}: position {1}", name, Format(last));
+            try { rtk.CancelStartSurvey(); }
+            catch (Brimeto.Ssi.OperationCanceledException e) { Console.WriteLine("{0}: cancel: {1} survey {2}", name, e.Message, rtk.SurveyState); }
+            int atCancel = stations;
+            position.Reset();
+            position.WaitOne(TimeSpan.FromSeconds(3));
+            Console.WriteLine("{0}: position {1} | station updates since the cancel: {2}", name, Format(last), stations - atCancel);
+            positioning.StopPositioning();
             sensor.Disconnect();
             sensor.Dispose();
         }

@@ -315,9 +315,11 @@ namespace MockGnssAdapters
             _mockSensor.ThrowSensorErrors();
 
             // Canceling is set before the simulator finishes calibration and Stopped after it, so
-            // observers see the transition in that order.
+            // observers see the transition in that order. A reference station that already streams
+            // is stopped.
             SurveyState = SurveyState.Canceling;
             _mockSensor.Simulator.FinishCalibration();
+            _mockSensor.Simulator.StopReferenceStation();
             SurveyState = SurveyState.Stopped;
             // This always throws, even after a successful cancel; callers see the end state
             // Stopped together with OperationCanceledException.

@@ -281,6 +281,35 @@ namespace ObsaNex.Tests.Drivers
         }
 
         [Fact]
+        public void G4_ACancelOnceTheStationStreamsStopsItsUpdatesAndRtkFixes_AndALaterStartCanBeCancelled()
+        {
+            using (var sensor = ConnectMock())
+            {
+                var rtk = sensor.GetInterface<SsiRtkBase>();
+                var stations = new List<ReferenceStation>();
+                rtk.ReferenceStationUpdate += (s, e) => { lock (stations) stations.Add(e.ReferenceStation); };
+                var positioning = sensor.GetInterface<SsiPositioningBase>();
+                var observations = Record(positioning);
+                positioning.StartPositioning(new PositioningSettings());
+                rtk.StartSurvey(new SurveySettings(rtk.CreateCorrectionDataSource(CorrectionDataSourceType.Ntrip)));
+                Assert.True(WaitFor(() => Count(stations) >= 1, 3000));
+
+                Assert.Throws<Brimeto.Ssi.OperationCanceledException>(() => rtk.CancelStartSurvey());
+                Assert.Equal(SurveyState.Stopped, rtk.SurveyState);
+                int updates = Count(stations), fixes = Count(observations);
+                Assert.True(WaitFor(() => Count(observations) > fixes + 1, 3000));
+                Assert.Equal(updates, Count(stations));
+                Assert.Equal(SolutionType.Autonomous, Last(observations).GetObservation<SolutionTypeObservation>(ObservationType.SolutionType).SolutionType);
+
+                var start = Task.Run(() => rtk.StartSurvey(new SurveySettings(rtk.CreateCorrectionDataSource(CorrectionDataSourceType.RadioRover))));
+                Assert.True(WaitFor(() => rtk.SurveyState == SurveyState.Initializing, 1000));
+                Assert.Throws<Brimeto.Ssi.OperationCanceledException>(() => rtk.CancelStartSurvey());
+                var error = Assert.Throws<AggregateException>(() => start.Wait(3000));
+                Assert.IsType<Brimeto.Ssi.OperationCanceledException>(error.InnerException);
+            }
+        }
+
+        [Fact]
         public void G5_ElectronicBubbleTiltValuesAndCalibrationAge()
         {
             using (var sensor = ConnectMock())
