@@ -153,7 +153,7 @@ namespace ObsaNex.Droid
                                                     // Only strict after and before are handled. An
                                                     // unparsable date, a date equal to the filter date
                                                     // or any other Comparaison fails.
-                                                    bool parseDateOk = DateTime.TryParse(agiEntity.Attrib[fdiFilter.fdiAttribute.Name], out DateTime DateEntité);
+                                                    bool parseDateOk = TryParseDate(fdiFilter.fdiAttribute, agiEntity.Attrib[fdiFilter.fdiAttribute.Name], out DateTime DateEntité);
                                                     if (parseDateOk)
                                                     {
                                                         switch (fdiFilter.Comparaison)
@@ -361,7 +361,7 @@ namespace ObsaNex.Droid
 
                                                 break;
                                             case AttribType.Date:
-                                                bool parseDateOk = DateTime.TryParse(agiEntity.Attrib[fdiFilter.fdiAttribute.Name], out DateTime DateEntité);
+                                                bool parseDateOk = TryParseDate(fdiFilter.fdiAttribute, agiEntity.Attrib[fdiFilter.fdiAttribute.Name], out DateTime DateEntité);
                                                 if (parseDateOk)
                                                 {
                                                     switch (fdiFilter.Comparaison)
@@ -507,6 +507,21 @@ namespace ObsaNex.Droid
                 o.Refresh();
             }
         }
+        // An entity's date is read in its attribute's own format (fdiAttribute_Date.ParseDate); false when it does not match.
+        private static bool TryParseDate(fdiAttribute attribute, string value, out DateTime date)
+        {
+            try
+            {
+                date = ((fdiAttribute_Date)attribute).ParseDate(value);
+                return true;
+            }
+            catch (FormatException)
+            {
+                date = default(DateTime);
+                return false;
+            }
+        }
+
         /// <summary>
         /// Drops every entry together with its filters and visibility. Filter then has nothing to
         /// apply until PopulateFilteredLayers recreates the entries.

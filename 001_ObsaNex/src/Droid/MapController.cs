@@ -273,6 +273,7 @@ namespace ObsaNex.Droid
             var header = lines[0].Split(sep).Select(h => h.Trim()).ToArray();
             int ix = Array.FindIndex(header, h => h.Equals("X", StringComparison.OrdinalIgnoreCase));
             int iy = Array.FindIndex(header, h => h.Equals("Y", StringComparison.OrdinalIgnoreCase));
+            int iz = Array.FindIndex(header, h => h.Equals("Z", StringComparison.OrdinalIgnoreCase));
             if (ix < 0 || iy < 0) throw new ApplicationException("X;Y");
             var layer = new InMemoryFeatureLayer();
             foreach (var line in lines.Skip(1))
@@ -281,7 +282,8 @@ namespace ObsaNex.Droid
                 var columns = new Dictionary<string, string>();
                 for (int i = 0; i < header.Length; i++) columns[header[i]] = i < cells.Length ? cells[i].Trim() : "";
                 if (!columns.ContainsKey("Implantation Realisée")) columns["Implantation Realisée"] = "non";
-                BaseShape point = new PointShape(double.Parse(cells[ix], CultureInfo.InvariantCulture), double.Parse(cells[iy], CultureInfo.InvariantCulture));
+                double.TryParse(iz < 0 ? null : columns[header[iz]], NumberStyles.Float, CultureInfo.InvariantCulture, out double z);
+                BaseShape point = new PointShape(double.Parse(cells[ix], CultureInfo.InvariantCulture), double.Parse(cells[iy], CultureInfo.InvariantCulture), z);
                 if (fromUser != null) point = fromUser.ConvertToExternalProjection(point);
                 layer.InternalFeatures.Add(new Feature(point, columns));
             }

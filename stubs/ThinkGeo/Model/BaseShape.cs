@@ -64,9 +64,10 @@ namespace ThinkGeo.MapSuite.Shapes
             return result;
         }
 
-        /// <summary>The point of this shape nearest to <paramref name="targetShape"/>.</summary>
+        /// <summary>The point of this shape nearest to <paramref name="targetShape"/> (a point: itself, with its height).</summary>
         public PointShape GetClosestPointTo(BaseShape targetShape, GeographyUnit shapeUnit)
         {
+            if (this is PointShape point) return new PointShape(point.X, point.Y, point.Z);
             var nearest = DistanceOp.NearestPoints(ToGeometry(), targetShape.ToGeometry());
             return new PointShape(nearest[0].X, nearest[0].Y);
         }

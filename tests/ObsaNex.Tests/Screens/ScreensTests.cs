@@ -8,7 +8,7 @@ using Xunit;
 namespace ObsaNex.Tests.Screens
 {
     /// <summary>The screens the map opens, driven as a user drives them (examples/ObsaNex.Start commands).</summary>
-    public class ScreensTests : IDisposable
+    public partial class ScreensTests : IDisposable
     {
         private const string AppFolder = "/mnt/sdcard/ObsaNex";
         private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-screens-" + Guid.NewGuid().ToString("N"))).FullName;
@@ -30,8 +30,11 @@ namespace ObsaNex.Tests.Screens
         public void Dispose()
         {
             Host.Output -= _output.Add;
+            // the next launch starts by saving the project still open (MapActivity closes it)
+            Host.Execute("back");
+            Host.Execute("menu miCloseProject");
             Host.Close();
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", null);
+            foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE" }) Environment.SetEnvironmentVariable(v, null);
             if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
             if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
             Directory.Delete(_temp, true);
@@ -79,6 +82,7 @@ namespace ObsaNex.Tests.Screens
 
             Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
             Assert.Contains("view: ll_buttons_draw LinearLayout", screen);
+            Assert.Contains("view: btnSave Button \"Finish drawing\"", screen);
             Assert.Empty(Host.Errors);
         }
     }

@@ -944,7 +944,8 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miMeasure:
-                    TheMap.MeasureDistanceBetweenLocationMode = true;
+                    // chosen again, it ends measuring and clears the measured points
+                    TheMap.MeasureDistanceBetweenLocationMode = !TheMap.MeasureDistanceBetweenLocationMode;
                     return true;
 
                 case Resource.Id.miConfig:
@@ -1077,9 +1078,10 @@ namespace ObsaNex.Droid.Activities
                 if (Global.getSetting_ExportCSV())
                 {
                     // In the uncompressed branch CSV and GeoJSON are exported to a path built from
-                    // the project name inside the export folder. SHP and DXF are exported to the
-                    // folder itself. Everything that ends up directly in the folder is then
-                    // attached by the loop below.
+                    // the project name inside the export folder (one CSV per layer goes into that
+                    // folder). SHP and DXF are exported to the folder itself. Every file written
+                    // is then attached by the loop below.
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
                     TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
                 }
 
@@ -1088,9 +1090,8 @@ namespace ObsaNex.Droid.Activities
                     TheMap.ExportGeoJson(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
                 }
 
-                // Only top-level files are attached here. Anything an exporter writes into a
-                // sub-folder is not shared in the uncompressed branch.
-                string[] files = System.IO.Directory.GetFiles(administrationPath);
+                // The files of the sub-folders (CSV per layer, GeoJSON) are attached too.
+                string[] files = System.IO.Directory.GetFiles(administrationPath, "*", SearchOption.AllDirectories);
 
                 foreach (string file in files)
                 {
@@ -1664,6 +1665,9 @@ namespace ObsaNex.Droid.Activities
                 }
 
                 TheMap.OpenBackground(BackgroundEnumStyle.UserDefined, bkgdFiles.ToArray(), _transparency, _etiquette);
+                // the background's layers join the layer list and its filters, as the project's do
+                LayerManager.Instance.PopulateFilteredLayers();
+                LayerManager.Instance.Filter();
             }
         }
 
