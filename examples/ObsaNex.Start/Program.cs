@@ -1,5 +1,6 @@
 // The Android host's part: launches ObsaNex in the Android stand-in and plays the user's commands, one a line from
-// standard input (menu, click, longclick, text, check, item, button, back, screen, wait, quit; see the README).
+// standard input (menu, click, longclick, text, check, item, tap, press, drag, button, back, screen, wait, quit;
+// see the README).
 using System;
 using System.IO;
 using System.Linq;

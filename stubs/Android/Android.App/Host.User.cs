@@ -1,10 +1,11 @@
 // Stands in for the device's user: the commands a start or a test gives, acting on the front screen (see README):
-// menu, click, longclick, text, check, item, button, back, screen, wait, quit.
+// menu, click, longclick, text, check, item, tap, press, drag, button, back, screen, wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Android.Content;
 using Android.Preferences;
@@ -15,6 +16,13 @@ namespace Android.App
 {
     public static partial class Host
     {
+        /// <summary>A view that shows a map (the map stand-in's MapView), for `tap`, `press` and `drag`.</summary>
+        public interface IMapView
+        {
+            /// <summary>Where a WGS84 position is on the view, through the map's current projection (null when it is off the view).</summary>
+            float[] ScreenPointOf(double lon, double lat);
+        }
+
         /// <summary>Acts one command line on the front screen, then waits until the UI thread is idle.</summary>
         public static void Execute(string line)
         {
@@ -122,6 +130,11 @@ namespace Android.App
                     if (view is CompoundButton cb) { if (cb.Checked != value) cb.PerformClick(); }
                     else Print("not a checkable view: " + arg);
                     break;
+                case "tap":
+                case "press":
+                case "drag":
+                    Touch(view, cmd, rest);
+                    break;
                 default:
                     Print("unknown command: " + cmd);
                     break;
@@ -152,11 +165,56 @@ namespace Android.App
                     yield return f.View;
         }
 
-        static View FindView(string name)
+        /// <summary>A finger on a map at WGS84 positions: down and up (held a second for `press`), or down, move and up
+        /// for `drag` (lon lat lon2 lat2).</summary>
+        static void Touch(View view, string cmd, string rest)
         {
+            var c = (rest ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
+            if (!(view is IMapView map) || c.Length != (cmd == "drag" ? 4 : 2)) { Print("usage: " + cmd + " <map view> <lon> <lat>" + (cmd == "drag" ? " <lon2> <lat2>" : "")); return; }
+            var from = map.ScreenPointOf(c[0], c[1]);
+            var to = cmd == "drag" ? map.ScreenPointOf(c[2], c[3]) : from;
+            if (from == null || to == null) { Print("not on the map: " + rest); return; }
+            long t = Environment.TickCount64;
+            view.DispatchTouchEvent(MotionEvent.Obtain(t, t, MotionEventActions.Down, from[0], from[1], 0));
+            if (cmd == "drag") view.DispatchTouchEvent(MotionEvent.Obtain(t, t + 200, MotionEventActions.Move, to[0], to[1], 0));
+            view.DispatchTouchEvent(MotionEvent.Obtain(t, t + (cmd == "press" ? 1000 : 100), MotionEventActions.Up, to[0], to[1], 0));
+        }
+
+        /// <summary>A view of the front screen by name: its id, `<Type>#<n>` (the n-th view of that type, from 0, in tree
+        /// order), or `<list>[<row>]/<name>` (a view of the row the list shows at that position).</summary>
+        static View FindView(string name) => FindIn(Roots(), name);
+
+        static View FindIn(IEnumerable<View> roots, string name)
+        {
+            if (name == null) return null;
+            var row = Regex.Match(name, @"^([^/\[]+)\[(\d+)\]/(.+)$");
+            if (row.Success)
+            {
+                var pos = int.Parse(row.Groups[2].Value, CultureInfo.InvariantCulture);
+                if (!(FindIn(roots, row.Groups[1].Value) is AdapterView list) || pos >= list.Count) return null;
+                return FindIn(new[] { list.GetRowView(pos) }, row.Groups[3].Value);
+            }
+            var typed = Regex.Match(name, @"^(\w+)#(\d+)$");
+            if (typed.Success)
+                return roots.SelectMany(r => r.AllViews()).Where(v => v.GetType().Name == typed.Groups[1].Value).ElementAtOrDefault(int.Parse(typed.Groups[2].Value, CultureInfo.InvariantCulture));
             var id = IdOf(name);
             if (id == 0) return null;
-            return Roots().Select(r => r.FindViewById(id)).FirstOrDefault(v => v != null);
+            return roots.Select(r => r.FindViewById(id)).FirstOrDefault(v => v != null);
+        }
+
+        /// <summary>The `<Type>#<n>` name of every view of the roots (FindIn's numbering).</summary>
+        static Dictionary<View, string> TypeNames(IEnumerable<View> roots)
+        {
+            var names = new Dictionary<View, string>(ReferenceEqualityComparer.Instance);
+            var counts = new Dictionary<string, int>();
+            foreach (var v in roots.SelectMany(r => r.AllViews()))
+            {
+                var type = v.GetType().Name;
+                counts.TryGetValue(type, out var n);
+                names[v] = type + "#" + n;
+                counts[type] = n + 1;
+            }
+            return names;
         }
 
         static IEnumerable<PreferenceScreen> PreferenceScreens() =>
@@ -184,7 +242,8 @@ namespace Android.App
             var roots = new List<View>();
             if (a.ContentView != null) roots.Add(a.ContentView);
             roots.AddRange(a.FragmentManager.Fragments.Where(f => f.View != null && f.View.Parent == null && !(f is DialogFragment)).Select(f => f.View));
-            foreach (var r in roots) DescribeViews(r, sb, "");
+            var names = TypeNames(roots);
+            foreach (var r in roots) DescribeViews(r, sb, "", names);
             foreach (var s in a.FragmentManager.Fragments.OfType<PreferenceFragment>().Select(f => f.PreferenceScreen).Where(s => s != null))
                 foreach (var p in s.All().Where(p => !(p is PreferenceGroup)))
                 {
@@ -201,7 +260,7 @@ namespace Android.App
             if (dialog != null)
             {
                 sb.Append("dialog: ").Append(dialog.Describe()).Append('\n');
-                if (dialog.ContentView != null) DescribeViews(dialog.ContentView, sb, "  ");
+                if (dialog.ContentView != null) DescribeViews(dialog.ContentView, sb, "  ", TypeNames(new[] { dialog.ContentView }));
             }
             return sb.ToString().TrimEnd('\n');
         }
@@ -216,12 +275,14 @@ namespace Android.App
             }
         }
 
-        static void DescribeViews(View root, StringBuilder sb, string indent)
+        static void DescribeViews(View root, StringBuilder sb, string indent, Dictionary<View, string> names)
         {
             if (root.Visibility != ViewStates.Visible) return;
-            if (root.Id != View.NoId && root.Id != 0)
+            bool hasId = root.Id != View.NoId && root.Id != 0;
+            // a view without id is shown by its type and place, unless it only lays out others
+            if (hasId || !(root is ViewGroup) || root is AdapterView)
             {
-                sb.Append(indent).Append("view: ").Append(Resources.NameOf(root.Id) ?? root.Id.ToString()).Append(' ').Append(root.GetType().Name);
+                sb.Append(indent).Append("view: ").Append(hasId ? Resources.NameOf(root.Id) ?? root.Id.ToString() : names[root]).Append(' ').Append(root.GetType().Name);
                 if (root is TextView tv && tv.Text.Length > 0) sb.Append(" \"").Append(tv.Text.Replace("\n", "\\n")).Append('"');
                 if (root is CompoundButton cb) sb.Append(cb.Checked ? " [checked]" : " [unchecked]");
                 if (root is DatePicker dp) sb.Append(' ').Append(new DateTime(dp.Year, dp.Month + 1, dp.DayOfMonth).ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
@@ -240,21 +301,24 @@ namespace Android.App
                     for (int i = 0; i < list.Count; i++)
                     {
                         string row;
+                        View v = null;
                         try
                         {
-                            var v = list.GetRowView(i);
+                            v = list.GetRowView(i);
                             row = v == null ? "" : string.Join(" | ", v.AllViews().OfType<TextView>().Where(t => IsShownIn(t, v) && t.Text.Length > 0).Select(t => t.Text.Replace("\n", "\\n")));
                         }
                         catch (Exception e) { row = "(" + e.GetType().Name + ")"; }
                         var mark = list is AbsListView al && al.ChoiceMode != ChoiceMode.None && al.IsItemChecked(i) ? " [checked]"
                             : list is Spinner && list.SelectedItemPosition == i ? " [selected]" : "";
                         sb.Append(indent).Append("  item ").Append(i).Append(": ").Append(row).Append(mark).Append('\n');
+                        // the row's own views (`<list>[<row>]/<view>`), unless the row is one text
+                        if (v != null && !(v is TextView)) DescribeViews(v, sb, indent + "    ", TypeNames(new[] { v }));
                     }
                     return;
                 }
             }
             if (root is ViewGroup g)
-                for (int i = 0; i < g.ChildCount; i++) DescribeViews(g.GetChildAt(i), sb, indent);
+                for (int i = 0; i < g.ChildCount; i++) DescribeViews(g.GetChildAt(i), sb, indent, names);
         }
 
         static bool IsShownIn(View v, View root)

@@ -216,12 +216,14 @@ namespace Android.Views
     {
         readonly float _x, _y;
 
-        MotionEvent(MotionEventActions action, float x, float y) { Action = action; _x = x; _y = y; }
+        MotionEvent(long downTime, long eventTime, MotionEventActions action, float x, float y) { DownTime = downTime; EventTime = eventTime; Action = action; _x = x; _y = y; }
 
         /// <summary>A touch at (x, y), as the screen gives it (what a test or the host hands to DispatchTouchEvent).</summary>
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(downTime, eventTime, action, x, y);
 
         public MotionEventActions Action { get; }
+        public long DownTime { get; }
+        public long EventTime { get; }
         public float GetX() => _x;
         public float GetY() => _y;
     }

@@ -140,8 +140,13 @@ namespace Android.Widget
                 ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetRowView(position), position, GetItemIdAtPosition(position)));
         }
 
-        /// <summary>The row view the adapter makes for a position.</summary>
-        public View GetRowView(int position) => RawAdapter?.GetView(position, null, this);
+        /// <summary>The row view the adapter makes for a position; its parent is the list, as for a row on screen.</summary>
+        public View GetRowView(int position)
+        {
+            var row = RawAdapter?.GetView(position, null, this);
+            if (row != null && row.Parent == null) row.Parent = this;
+            return row;
+        }
 
         public virtual bool PerformItemClick(View view, int position, long id)
         {

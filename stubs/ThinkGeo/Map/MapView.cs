@@ -1,18 +1,20 @@
 // Stands in for ThinkGeo.MapSuite.Android.MapView (ThinkGeo MapSuite for Android): a view holding the overlays, the
-// current extent and the interactive (track and edit) overlays. Touches (SingleTap, LongPress, Drag, in screen pixels)
-// go to the interactive overlays in order, then to the map's own tap events; Refresh() asks every visible overlay for
-// its content of the current extent and draws nothing.
+// current extent and the interactive (track and edit) overlays. A finger's touch events become a tap, a long press or
+// a drag (SingleTap, LongPress, Drag, in screen pixels), which go to the interactive overlays in order, then to the
+// map's own tap events; Refresh() asks every visible overlay for its content of the current extent and draws nothing.
 using System;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
 using ThinkGeo.MapSuite.Layers;
 using ThinkGeo.MapSuite.Shapes;
 
 namespace ThinkGeo.MapSuite.Android
 {
-    public partial class MapView : RelativeLayout
+    public partial class MapView : RelativeLayout, global::Android.App.Host.IMapView
     {
         /// <summary>Screen size used while the view has no size of its own.</summary>
         private const int DefaultWidth = 480, DefaultHeight = 800;
@@ -20,9 +22,13 @@ namespace ThinkGeo.MapSuite.Android
         private const float TouchTolerance = 20;
         /// <summary>Scale per map unit per pixel: 96 dpi / 0.0254 m, and metres per degree at the equator.</summary>
         private const double InchesPerMeterAt96Dpi = 3779.5296, MetersPerDegree = 111319.49079327357;
+        /// <summary>A finger held this long (ms) presses long; moved this far (pixels) it drags.</summary>
+        private const long LongPressTimeout = 500;
+        private const float TouchSlop = 8;
 
         private TrackInteractiveOverlay _trackOverlay;
         private EditInteractiveOverlay _editOverlay;
+        private MotionEvent _down;
 
         public MapView(Context context) : this(context, null) { }
 
@@ -145,6 +151,48 @@ namespace ThinkGeo.MapSuite.Android
                 taker.ManipulationCompleted(end);
             }
             Refresh();
+        }
+
+        /// <summary>Down then up at the same place is a tap, or a long press when held; moved past the slop, a drag.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action == MotionEventActions.Down) { _down = e; return true; }
+            if (e.Action != MotionEventActions.Up || _down == null) return e.Action == MotionEventActions.Move;
+            var down = _down;
+            _down = null;
+            if (Math.Abs(e.GetX() - down.GetX()) > TouchSlop || Math.Abs(e.GetY() - down.GetY()) > TouchSlop) Drag(down.GetX(), down.GetY(), e.GetX(), e.GetY());
+            else if (e.EventTime - down.DownTime >= LongPressTimeout) LongPress(down.GetX(), down.GetY());
+            else SingleTap(down.GetX(), down.GetY());
+            return true;
+        }
+
+        float[] global::Android.App.Host.IMapView.ScreenPointOf(double lon, double lat)
+        {
+            if (!TryGetProjection(out var fromWgs84)) return null;
+            var world = fromWgs84 == null ? new Vertex(lon, lat) : fromWgs84.ConvertToExternalProjection(lon, lat);
+            var p = ToScreenCoordinate(new PointShape(world.X, world.Y));
+            return p.X < 0 || p.Y < 0 || p.X > ScreenWidth || p.Y > ScreenHeight ? null : new[] { p.X, p.Y };
+        }
+
+        /// <summary>
+        /// The map's projection from WGS84 (null in degrees), false when nothing tells it: Google Mercator under a tile
+        /// base map, else that of the layers drawn from WGS84.
+        /// </summary>
+        private bool TryGetProjection(out Projection fromWgs84)
+        {
+            fromWgs84 = null;
+            if (MapUnit == GeographyUnit.DecimalDegree) return true;
+            var layers = Overlays.OfType<LayerOverlay>().SelectMany(o => o.Layers).ToList();
+            if (layers.Any(l => l is OpenStreetMapLayer || l is GoogleMapsLayer))
+            {
+                fromWgs84 = new Proj4Projection(Proj4Projection.GetWgs84ParametersString(), Proj4Projection.GetGoogleMapParametersString());
+                fromWgs84.Open();
+                return true;
+            }
+            fromWgs84 = layers.OfType<FeatureLayer>().Select(l => l.FeatureSource.Projection as Proj4Projection)
+                .FirstOrDefault(p => p != null && p.InternalProjectionParametersString == Proj4Projection.GetWgs84ParametersString());
+            if (fromWgs84 != null && !fromWgs84.IsOpen) fromWgs84.Open();
+            return fromWgs84 != null;
         }
 
         private bool Dispatch(Func<InteractiveOverlay, InteractiveResult> action)
