@@ -165,14 +165,15 @@ namespace Android.App
                     yield return f.View;
         }
 
-        /// <summary>A finger on a map at WGS84 positions: down and up (held a second for `press`), or down, move and up
-        /// for `drag` (lon lat lon2 lat2).</summary>
+        /// <summary>A finger on a map at WGS84 positions, or on another view at its own x y: down and up (held a second
+        /// for `press`), or down, move and up for `drag` (lon lat lon2 lat2, or x y x2 y2).</summary>
         static void Touch(View view, string cmd, string rest)
         {
             var c = (rest ?? "").Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            if (!(view is IMapView map) || c.Length != (cmd == "drag" ? 4 : 2)) { Print("usage: " + cmd + " <map view> <lon> <lat>" + (cmd == "drag" ? " <lon2> <lat2>" : "")); return; }
-            var from = map.ScreenPointOf(c[0], c[1]);
-            var to = cmd == "drag" ? map.ScreenPointOf(c[2], c[3]) : from;
+            if (c.Length != (cmd == "drag" ? 4 : 2)) { Print("usage: " + cmd + " <view> <lon|x> <lat|y>" + (cmd == "drag" ? " <lon2|x2> <lat2|y2>" : "")); return; }
+            Func<double, double, float[]> at = view is IMapView map ? map.ScreenPointOf : (x, y) => new[] { (float)x, (float)y };
+            var from = at(c[0], c[1]);
+            var to = cmd == "drag" ? at(c[2], c[3]) : from;
             if (from == null || to == null) { Print("not on the map: " + rest); return; }
             long t = Environment.TickCount64;
             view.DispatchTouchEvent(MotionEvent.Obtain(t, t, MotionEventActions.Down, from[0], from[1], 0));
@@ -180,8 +181,8 @@ namespace Android.App
             view.DispatchTouchEvent(MotionEvent.Obtain(t, t + (cmd == "press" ? 1000 : 100), MotionEventActions.Up, to[0], to[1], 0));
         }
 
-        /// <summary>A view of the front screen by name: its id, `<Type>#<n>` (the n-th view of that type, from 0, in tree
-        /// order), or `<list>[<row>]/<name>` (a view of the row the list shows at that position).</summary>
+        /// <summary>A view of the front screen by name: its id or content description, `<Type>#<n>` (the n-th view of that
+        /// type, from 0, in tree order), or `<list>[<row>]/<name>` (a view of the row the list shows at that position).</summary>
         static View FindView(string name) => FindIn(Roots(), name);
 
         static View FindIn(IEnumerable<View> roots, string name)
@@ -198,11 +199,12 @@ namespace Android.App
             if (typed.Success)
                 return roots.SelectMany(r => r.AllViews()).Where(v => v.GetType().Name == typed.Groups[1].Value).ElementAtOrDefault(int.Parse(typed.Groups[2].Value, CultureInfo.InvariantCulture));
             var id = IdOf(name);
-            if (id == 0) return null;
-            return roots.Select(r => r.FindViewById(id)).FirstOrDefault(v => v != null);
+            // else a view the app names by its content description (a field made in code)
+            return (id == 0 ? null : roots.Select(r => r.FindViewById(id)).FirstOrDefault(v => v != null))
+                ?? roots.SelectMany(r => r.AllViews()).FirstOrDefault(v => v.ContentDescription == name);
         }
 
-        /// <summary>The `<Type>#<n>` name of every view of the roots (FindIn's numbering).</summary>
+        /// <summary>The `<Type>#<n>` name of every view of the roots (FindIn's numbering), or its content description.</summary>
         static Dictionary<View, string> TypeNames(IEnumerable<View> roots)
         {
             var names = new Dictionary<View, string>(ReferenceEqualityComparer.Instance);
@@ -211,7 +213,7 @@ namespace Android.App
             {
                 var type = v.GetType().Name;
                 counts.TryGetValue(type, out var n);
-                names[v] = type + "#" + n;
+                names[v] = v.ContentDescription ?? type + "#" + n;
                 counts[type] = n + 1;
             }
             return names;

@@ -27,6 +27,7 @@ namespace Android.Views
         public Context Context { get; }
         public virtual int Id { get; set; } = NoId;
         public Java.Lang.Object Tag { get; set; }
+        public string ContentDescription { get; set; }
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public IViewParent Parent { get; internal set; }

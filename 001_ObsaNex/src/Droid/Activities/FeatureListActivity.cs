@@ -4,14 +4,15 @@ using Android.Content;
 using Android.OS;
 using Android.Widget;
 using ObsaNex.Droid.Adapter;
+using ObsaNex.Droid.Dialogs;
 using ObsaNex.file.agi;
 
 namespace ObsaNex.Droid.Activities
 {
     /// <summary>
-    /// Swipe list of the project's features (select, edit, delete). After an edit the map is told
+    /// Swipe list of the project's features (select, edit, delete, duplicate a line). After an edit the map is told
     /// what to do next: "ReGPS"="1" to record again by GPS, "ReCarte"="1" to draw again,
-    /// "ReCarte"="2" to keep the geometry and save.
+    /// "Select"="2" to save the changed attributes.
     /// </summary>
     [Activity(Label = "@string/title_feature_list")]
     public class FeatureListActivity : BaseSubActivity
@@ -38,6 +39,16 @@ namespace ObsaNex.Droid.Activities
             StartActivityForResult(new Intent(this, typeof(AttributesActivity)), EditRequest);
         }
 
+        /// <summary>
+        /// The line becomes the current entity, which the duplicate dialog moves or copies sideways and saves.
+        /// </summary>
+        internal void DuplicateLine(agiEntity line)
+        {
+            modif = true;
+            ProjectControler.CurrentAgiEntity = line;
+            new DuplicateLineDialogFrgt().Show(FragmentManager, "duplicateLineFrg");
+        }
+
         internal void FeatureRemoved()
         {
             _adapter.CloseAllItems();
@@ -53,9 +64,14 @@ namespace ObsaNex.Droid.Activities
                 {
                     result.PutExtra("ReGPS", "1");
                 }
+                else if (data.GetBooleanExtra("Valider", false))
+                {
+                    // Only the attributes changed: the map saves the project and keeps the geometry as recorded.
+                    result.PutExtra("Select", "2");
+                }
                 else
                 {
-                    result.PutExtra("ReCarte", data.GetBooleanExtra("Valider", false) ? "2" : "1");
+                    result.PutExtra("ReCarte", "1");
                 }
                 SetResult(Result.Ok, result);
                 Finish();

@@ -61,6 +61,12 @@ namespace ObsaNex.Droid.Adapter
 				AgiDelete(p);
 			};
 
+			v.FindViewById(Resource.Id.tvRowAGIDuplicate).Click += (sender, e) =>
+			{
+				var p = (int)v.Tag;
+				context.DuplicateLine(_items[p]);
+			};
+
 			return v;
 		}
 
@@ -80,6 +86,8 @@ namespace ObsaNex.Droid.Adapter
 					convertView.FindViewById<ImageView>(Resource.Id.imageViewIconRow).SetImageResource(Resource.Drawable.ic_draw);
 					break;
 			}
+			// Only a line can be duplicated sideways.
+			convertView.FindViewById(Resource.Id.tvRowAGIDuplicate).Visibility = ae.type == GsiShapeType.ARC ? ViewStates.Visible : ViewStates.Gone;
 			String def = ProjectControler.GetFeatureDefaultVal4ListViews(ae);
 			// Feature numbers shown to the user start at 1.
 			var name = ProjectControler.GetFeatureName4ListViews(ae, position + 1);
