@@ -6,6 +6,7 @@ using Android.Preferences;
 using Android.Provider;
 using ObsaNex.Core.AltitudeGrid;
 using ObsaNex.Core.Projection;
+using ObsaNex.Droid.Activities;
 using static ObsaNex.Droid.Activities.PreferenceWithHeadersActivity.Prefs1Fragment;
 
 namespace ObsaNex.Droid
@@ -19,6 +20,7 @@ namespace ObsaNex.Droid
         internal static void Init(Activity activity)
         {
             Global.Init(PreferenceManager.GetDefaultSharedPreferences(activity), activity);
+            PreferenceWithHeadersActivity.ApplyLanguage(activity.Resources);
             // the licence check reads the id as four hexadecimal groups
             string id = Settings.Secure.GetString(activity.ContentResolver, Settings.Secure.AndroidId).PadLeft(16, '0');
             Global.DeviceId = string.Join("-", Enumerable.Range(0, 4).Select(i => id.Substring(i * 4, 4)));
@@ -44,6 +46,18 @@ namespace ObsaNex.Droid
             var none = new Antenne("-1", "", "-");
             none.Methodes.Add("0", new Methode("0", "-", "0"));
             Global.Antennas.Add("-1", none);
+            // shipped list: one line a method, "antenna id;supplier;name;method id;method name;offset (m)"
+            using (var reader = new StreamReader(activity.Assets.Open("Antennas.txt")))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    var f = line.Split(';');
+                    if (line.StartsWith("#") || f.Length < 6) continue;
+                    if (!Global.Antennas.ContainsKey(f[0])) Global.Antennas.Add(f[0], new Antenne(f[0], f[1], f[2]));
+                    Global.Antennas[f[0]].Methodes.Add(f[3], new Methode(f[3], f[4], f[5]));
+                }
+            }
 
             Fill(Global.geoidesValue, Global.geoidesName, "", "-");
             foreach (var mnt in Directory.GetFiles(Global.GetGeoidesFolder, "*.mnt"))

@@ -94,6 +94,9 @@ namespace Android.App
 
         public void SetTitle(int titleId) => Title = GetString(titleId);
 
+        /// <summary>The options menu is made anew (OnCreateOptionsMenu), later on the UI thread.</summary>
+        public void InvalidateOptionsMenu() => new Handler(Looper.MainLooper).Post(() => Host.CreateOptionsMenu(this));
+
         public void RunOnUiThread(Action action)
         {
             if (Looper.MainLooper.IsCurrentThread) action();

@@ -27,6 +27,7 @@ namespace Android.Preferences
             Summary = Host.Resources.Text(A("summary"));
             DefaultValue = Host.Resources.Text(A("defaultValue"));
             if (A("enabled") == "false") Enabled = false;
+            if (A("persistent") == "false") Persistent = false;
         }
 
         public Context Context { get; }
@@ -34,6 +35,8 @@ namespace Android.Preferences
         public string Title { get; set; }
         public virtual string Summary { get; set; }
         public bool Enabled { get; set; } = true;
+        /// <summary>False when the preference keeps its value itself (android:persistent="false"), not in the store.</summary>
+        public bool Persistent { get; set; } = true;
         internal string DefaultValue;
 
         public ISharedPreferences SharedPreferences => PreferenceManager.GetDefaultSharedPreferences(Context);
@@ -52,25 +55,27 @@ namespace Android.Preferences
             return e.Handled;
         }
 
+        protected bool ShouldPersist() => Key != null && Persistent;
+
         protected bool PersistString(string value)
         {
-            if (Key == null) return false;
+            if (!ShouldPersist()) return false;
             SharedPreferences.Edit().PutString(Key, value).Commit();
             return true;
         }
 
         protected string GetPersistedString(string defaultReturnValue) =>
-            Key != null ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
+            ShouldPersist() ? SharedPreferences.GetString(Key, defaultReturnValue) : defaultReturnValue;
 
         protected bool PersistBoolean(bool value)
         {
-            if (Key == null) return false;
+            if (!ShouldPersist()) return false;
             SharedPreferences.Edit().PutBoolean(Key, value).Commit();
             return true;
         }
 
         protected bool GetPersistedBoolean(bool defaultReturnValue) =>
-            Key != null ? SharedPreferences.GetBoolean(Key, defaultReturnValue) : defaultReturnValue;
+            ShouldPersist() ? SharedPreferences.GetBoolean(Key, defaultReturnValue) : defaultReturnValue;
 
         /// <summary>Called when the preference is shown: loads the stored value, or stores the default.</summary>
         internal virtual void OnAttached() { }
@@ -168,7 +173,7 @@ namespace Android.Preferences
 
         internal override void OnAttached()
         {
-            if (Key != null && SharedPreferences.Contains(Key)) _checked = GetPersistedBoolean(false);
+            if (ShouldPersist() && SharedPreferences.Contains(Key)) _checked = GetPersistedBoolean(false);
             else Checked = DefaultValue == "true";
         }
 
@@ -243,7 +248,7 @@ namespace Android.Preferences
 
         internal override void OnAttached()
         {
-            if (Key != null && SharedPreferences.Contains(Key)) _text = GetPersistedString(null);
+            if (ShouldPersist() && SharedPreferences.Contains(Key)) _text = GetPersistedString(null);
             else if (DefaultValue != null) Text = DefaultValue;
         }
 
@@ -296,7 +301,7 @@ namespace Android.Preferences
 
         internal override void OnAttached()
         {
-            if (Key != null && SharedPreferences.Contains(Key)) _value = GetPersistedString(null);
+            if (ShouldPersist() && SharedPreferences.Contains(Key)) _value = GetPersistedString(null);
             else if (DefaultValue != null) Value = DefaultValue;
         }
 

@@ -1250,6 +1250,9 @@ namespace ObsaNex.Droid.Activities
             {
                 if (requestCode == ConfigurationRequest)
                 {
+                    // the menu is made anew in the language of the settings
+                    PreferenceWithHeadersActivity.ApplyLanguage(Resources);
+                    InvalidateOptionsMenu();
                     ApplyConfig();
                     if (ProjectControler.CurrentAgi != null)
                     {

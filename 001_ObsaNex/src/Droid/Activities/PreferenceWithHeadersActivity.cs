@@ -46,6 +46,15 @@ namespace ObsaNex.Droid.Activities
         public override void OnConfigurationChanged(Configuration newConfig)
         {
             base.OnConfigurationChanged(newConfig);
+            ApplyLanguage(this.Resources);
+        }
+
+        /// <summary>
+        /// Sets the locale of the stored language on the resources, so the strings read after it
+        /// are in that language (at start, and on return from the settings).
+        /// </summary>
+        internal static void ApplyLanguage(Android.Content.Res.Resources resources)
+        {
             string language = Global.getSetting_Language();
             // English is set first so that a stored language matching no case below falls back to
             // English.
@@ -73,9 +82,9 @@ namespace ObsaNex.Droid.Activities
             }
             // Both the deprecated Locale field and SetLocale are set before UpdateConfiguration,
             // so the resources reload in the chosen language.
-            this.Resources.Configuration.Locale = Java.Util.Locale.Default;
-            this.Resources.Configuration.SetLocale(Java.Util.Locale.Default);
-            this.Resources.UpdateConfiguration(this.Resources.Configuration, this.Resources.DisplayMetrics);
+            resources.Configuration.Locale = Java.Util.Locale.Default;
+            resources.Configuration.SetLocale(Java.Util.Locale.Default);
+            resources.UpdateConfiguration(resources.Configuration, resources.DisplayMetrics);
         }
 
         public override void OnHeaderClick(Header header, int position)
@@ -1114,6 +1123,13 @@ namespace ObsaNex.Droid.Activities
                 // The version shown is the package VersionName read from the package manager.
                 version_infoPreference.Summary = "Version " + Android.App.Application.Context.ApplicationContext.PackageManager.GetPackageInfo(Android.App.Application.Context.ApplicationContext.PackageName, 0).VersionName;
 
+                // The licence checks read the product key with the device id.
+                FindPreference("DeviceId").Summary = Global.DeviceId;
+                EditTextPreference productKey = (EditTextPreference)FindPreference(Global.Pref_ProductKey);
+                productKey.Text = Global.getSetting_ProductKey();
+                productKey.Summary = productKey.Text;
+                productKey.PreferenceChange += OnProductKeyPreferenceChange;
+
                 //Contact The Developer via email
                 Preference MailMe = (Preference)FindPreference("MailMe");
                 MailMe.PreferenceClick += onMailMe;
@@ -1123,6 +1139,11 @@ namespace ObsaNex.Droid.Activities
                 Preference CallMe = (Preference)FindPreference("CallMe");
                 CallMe.PreferenceClick += onCallMe;
 
+            }
+            private void OnProductKeyPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
+            {
+                Global.setSetting_ProductKey(e.NewValue.ToString());
+                FindPreference(Global.Pref_ProductKey).Summary = e.NewValue.ToString();
             }
             private void onMailMe(Object sender, Preference.PreferenceClickEventArgs e)
             {

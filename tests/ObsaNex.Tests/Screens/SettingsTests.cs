@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Android.App;
+using Android.Preferences;
+using Xunit;
+
+namespace ObsaNex.Tests.Screens
+{
+    /// <summary>A18 settings and A23 licence gate: what the settings pages store is applied by the app.</summary>
+    public class SettingsTests : IDisposable
+    {
+        private const string AppFolder = "/mnt/sdcard/ObsaNex";
+        private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-settings-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string _keptAppFolder;
+        private readonly List<string> _output = new List<string>();
+
+        public SettingsTests()
+        {
+            if (Directory.Exists(AppFolder))
+            {
+                _keptAppFolder = Path.Combine(_temp, "kept");
+                Directory.Move(AppFolder, _keptAppFolder);
+            }
+            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_temp, "data"));
+            Host.Output += _output.Add;
+            Host.Launch(Assembly.Load("ObsaNex"));
+        }
+
+        public void Dispose()
+        {
+            Host.Output -= _output.Add;
+            Host.Close();
+            foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE" }) Environment.SetEnvironmentVariable(v, null);
+            if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
+            if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
+            Directory.Delete(_temp, true);
+        }
+
+        private string Do(params string[] commands)
+        {
+            _output.Clear();
+            foreach (var c in commands) Host.Execute(c);
+            return string.Join("\n", _output);
+        }
+
+        private static void Relaunch()
+        {
+            Host.Close();
+            Host.Launch(Assembly.Load("ObsaNex"));
+        }
+
+        [Fact]
+        public void AntennaAndMethod_TheMethodsOffsetIsTakenFromTheRecordedHeight()
+        {
+            // NovAtel GPS-702, base of mount to L2 phase centre: 70.9 mm
+            var screen = Do("menu miConfig", "item android:list 1", "click Antenne_GPS", "item 3", "click Methode_Antenne_GPS", "item 1", "screen");
+            Assert.Contains("preference: Methode_Antenne_GPS ListPreference \"Antenna measuring method\" = 1 (Base of mount to L2 phase centre - 0.0709)", screen);
+            Do("back", "back");
+            var fixes = Path.Combine(_temp, "fixes.txt");
+            File.WriteAllText(fixes, "45.1 5.7 250 0.5 satellites=9 pdop=1.5 diffStatus=2 hrms=0.8 vrms=1.1\n");
+            Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
+            Relaunch();
+
+            Do("menu miCreateProject", "text editTextProjectName site", "click btnCreateProject",
+                "click btnStart", "item classListView 0", "menu menugps1", "wait 3", "click btnStop");
+
+            var agi = File.ReadAllText(Path.Combine(AppFolder, "Projets", "site.agi"));
+            Assert.Contains("<Antenna Type=\"NOV702_3.00\" Method=\"1\" Height=\"0.0709\" />", agi);
+            Assert.Contains("<point x=\"5.7\" y=\"45.1\" z=\"249.929\"", agi);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void ProductKey_AWrongKeyTypedOnTheAboutPage_IsStored_AndTheGatedItemsStayDisabled()
+        {
+            var screen = Do("menu miConfig", "item android:list 8", "text ProductKey 0123-4567-89AB-CDEF", "screen");
+            Assert.Matches("preference: DeviceId Preference \"Device id\" \\(([0-9a-f]{4}-){3}[0-9a-f]{4}\\)", screen);
+            Assert.Contains("preference: ProductKey EditTextPreference \"Product key\" = 0123-4567-89AB-CDEF", screen);
+            Assert.Equal("0123-4567-89AB-CDEF", PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetString("ProductKey", null));
+
+            screen = Do("back", "item android:list 1", "screen");
+            Assert.Contains("preference: GpsExterne ListPreference \"External GNSS receiver\" = GpsInterne (GpsInterne) [disabled]", screen);
+            screen = Do("back", "back", "screen");
+            Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
+            foreach (var gated in new[] { "miUserDefinedBackGround", "miCadastreWMS", "miCadastreWebBrowser" })
+                Assert.DoesNotContain("menu: " + gated + " ", screen);
+            Assert.Empty(Host.Errors);
+        }
+    }
+}
