@@ -566,6 +566,7 @@ namespace ObsaNex.Droid
                 foreach (var a in entity.Attrib)
                     if (fc == null || fc.Attributes.Any(x => x.Name == a.Key && x.DisplayedInPopupList))
                         lines.Add(a.Key + ": " + a.Value);
+                if (entity.type == ObsaNex.Core.GsiShapeType.Area) lines.Add(AreaText(entity));
             }
             else
             {
@@ -576,6 +577,15 @@ namespace ObsaNex.Droid
             popup.AddView(new TextView(_owner) { Text = string.Join("\n", lines) });
             _popupOverlay.Popups.Add(popup);
             AndroidMap.Refresh();
+        }
+
+        /// <summary>The area of a surface entity in the unit of the settings, e.g. "Area: 1,250.0 m²" or "Area: 0.1250 ha".</summary>
+        public string AreaText(agiEntity entity)
+        {
+            var unit = Global.getSetting_AreaUnit();
+            var ring = new RingShape(entity.objGeo.ListeDesSommets.Cast<agiPoint>().Select(p => new Vertex(p.x, p.y)));
+            double area = new PolygonShape(ring).GetArea(GeographyUnit.DecimalDegree, unit);
+            return string.Format(_owner.GetString(Resource.String.msg_area), unit == AreaUnit.SquareMeters ? area.ToString("n1") + " m²" : area.ToString("n4") + " ha");
         }
 
         public void ClosePopup()

@@ -104,6 +104,13 @@ namespace ThinkGeo.MapSuite.Shapes
         {
             return Factory.CreatePolygon(Ring(OuterRing.Vertices), InnerRings.Select(r => Ring(r.Vertices)).ToArray());
         }
+
+        /// <summary>The surface in the given unit (in decimal degrees, measured on a local plane around the centre).</summary>
+        public double GetArea(ThinkGeo.MapSuite.GeographyUnit shapeUnit, AreaUnit returningUnit)
+        {
+            var squareMeters = Units.LocalPlane(this, shapeUnit).Item1(this).ToGeometry().Area;
+            return returningUnit == AreaUnit.Hectares ? squareMeters / 10000 : squareMeters;
+        }
         internal override BaseShape MapVertices(Func<Vertex, Vertex> f)
         {
             var p = new PolygonShape((RingShape)OuterRing.MapVertices(f)) { Id = Id, Tag = Tag };

@@ -88,7 +88,7 @@ namespace ObsaNex.Droid.Adapter
 			var t2 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGIcoord);
 			var t3 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGInom);
 			t1.Text = name + (!string.IsNullOrEmpty(def) ? " - " + def : "");
-			// Only points show coordinates; lines and polygons leave the coordinate text empty.
+			// Only points show coordinates; lines leave the coordinate text empty.
 			if (ae.type == GsiShapeType.POINT)
 			{
 				var prj = ProjectionManager.GetProjectionFromWGS84(MapActivity.TheMap.UserBackgroundProjection);
@@ -120,7 +120,8 @@ namespace ObsaNex.Droid.Adapter
 			}
 			else
 			{
-				t2.Text = "";
+				// A surface shows its area in the unit of the settings.
+				t2.Text = ae.type == GsiShapeType.POLYGON ? MapActivity.TheMap.AreaText(ae) : "";
 			}
 			t1.SetTextColor(color);
 			t3.Text = name;
