@@ -52,6 +52,28 @@ namespace ObsaNex.Tests.Screens
         }
 
         [Fact]
+        public void Language_PickedInTheSettings_TheMapMenuAndItsDialogsFollowIt_FromTheNextStartToo()
+        {
+            var screen = Do("menu miConfig", "item android:list 0", "back", "item 1", "back", "screen");
+            Assert.Contains("menu: miCreateProject \"Créer un projet\"", screen);
+            screen = Do("menu miGeoportail", "screen");
+            Assert.Contains("dialog: Géoportail | Saisissez la clé, l'identifiant et le mot de passe Géoportail dans les paramètres.", screen);
+
+            Do("button positive");
+            // a new start of the app on a device set to English
+            Java.Util.Locale.Default = Java.Util.Locale.English;
+            Relaunch();
+            screen = Do("screen");
+            Assert.Contains("menu: miOpenProject \"Ouvrir un projet\"", screen);
+            Assert.Contains("view: btnStart Button \"Démarrer\"", screen);
+
+            screen = Do("menu miConfig", "item android:list 0", "back", "item 0", "back", "screen");
+            Assert.Contains("menu: miCreateProject \"Create project\"", screen);
+            Assert.DoesNotContain("miGeoportail", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
         public void AntennaAndMethod_TheMethodsOffsetIsTakenFromTheRecordedHeight()
         {
             // NovAtel GPS-702, base of mount to L2 phase centre: 70.9 mm
