@@ -3,11 +3,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using Android.App;
+using Android.Preferences;
 using Xunit;
 
 namespace ObsaNex.Tests.Screens
 {
-    /// <summary>The screens the map opens, driven as a user drives them (examples/ObsaNex.Start commands).</summary>
+    /// <summary>The screens the map opens, driven as a user drives them (examples/ObsaNex.Start commands); A18 settings
+    /// and A23 licence gate: what the settings pages store is applied by the app.</summary>
     public class ScreensTests : IDisposable
     {
         private const string AppFolder = "/mnt/sdcard/ObsaNex";
@@ -31,7 +33,7 @@ namespace ObsaNex.Tests.Screens
         {
             Host.Output -= _output.Add;
             Host.Close();
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", null);
+            foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE" }) Environment.SetEnvironmentVariable(v, null);
             if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
             if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
             Directory.Delete(_temp, true);
@@ -42,6 +44,13 @@ namespace ObsaNex.Tests.Screens
             _output.Clear();
             foreach (var c in commands) Host.Execute(c);
             return string.Join("\n", _output);
+        }
+
+        // the app stopped and started again
+        private static void Relaunch()
+        {
+            Host.Close();
+            Host.Launch(Assembly.Load("ObsaNex"));
         }
 
         [Fact]
@@ -79,6 +88,66 @@ namespace ObsaNex.Tests.Screens
 
             Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
             Assert.Contains("view: ll_buttons_draw LinearLayout", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void Language_PickedInTheSettings_TheMapMenuAndItsDialogsFollowIt_FromTheNextStartToo()
+        {
+            var screen = Do("menu miConfig", "item android:list 0", "back", "item 1", "back", "screen");
+            Assert.Contains("menu: miCreateProject \"Créer un projet\"", screen);
+            screen = Do("menu miGeoportail", "screen");
+            Assert.Contains("dialog: Géoportail | Saisissez la clé, l'identifiant et le mot de passe Géoportail dans les paramètres.", screen);
+
+            Do("button positive");
+            // a new start of the app on a device set to English
+            Java.Util.Locale.Default = Java.Util.Locale.English;
+            Relaunch();
+            screen = Do("screen");
+            Assert.Contains("menu: miOpenProject \"Ouvrir un projet\"", screen);
+            Assert.Contains("view: btnStart Button \"Démarrer\"", screen);
+
+            screen = Do("menu miConfig", "item android:list 0", "back", "item 0", "back", "screen");
+            Assert.Contains("menu: miCreateProject \"Create project\"", screen);
+            Assert.DoesNotContain("miGeoportail", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void AntennaAndMethod_TheMethodsOffsetIsTakenFromTheRecordedHeight()
+        {
+            // NovAtel GPS-702, base of mount to L2 phase centre: 70.9 mm
+            var screen = Do("menu miConfig", "item android:list 1", "click Antenne_GPS", "item 3", "click Methode_Antenne_GPS", "item 1", "screen");
+            Assert.Contains("preference: Methode_Antenne_GPS ListPreference \"Antenna measuring method\" = 1 (Base of mount to L2 phase centre - 0.0709)", screen);
+            Do("back", "back");
+            var fixes = Path.Combine(_temp, "fixes.txt");
+            File.WriteAllText(fixes, "45.1 5.7 250 0.5 satellites=9 pdop=1.5 diffStatus=2 hrms=0.8 vrms=1.1\n");
+            Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
+            Relaunch();
+
+            Do("menu miCreateProject", "text editTextProjectName site", "click btnCreateProject",
+                "click btnStart", "item classListView 0", "menu menugps1", "wait 3", "click btnStop");
+
+            var agi = File.ReadAllText(Path.Combine(AppFolder, "Projets", "site.agi"));
+            Assert.Contains("<Antenna Type=\"NOV702_3.00\" Method=\"1\" Height=\"0.0709\" />", agi);
+            Assert.Contains("<point x=\"5.7\" y=\"45.1\" z=\"249.929\"", agi);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void ProductKey_AWrongKeyTypedOnTheAboutPage_IsStored_AndTheGatedItemsStayDisabled()
+        {
+            var screen = Do("menu miConfig", "item android:list 8", "text ProductKey 0123-4567-89AB-CDEF", "screen");
+            Assert.Matches("preference: DeviceId Preference \"Device id\" \\(([0-9a-f]{4}-){3}[0-9a-f]{4}\\)", screen);
+            Assert.Contains("preference: ProductKey EditTextPreference \"Product key\" = 0123-4567-89AB-CDEF", screen);
+            Assert.Equal("0123-4567-89AB-CDEF", PreferenceManager.GetDefaultSharedPreferences(Application.Context).GetString("ProductKey", null));
+
+            screen = Do("back", "item android:list 1", "screen");
+            Assert.Contains("preference: GpsExterne ListPreference \"External GNSS receiver\" = GpsInterne (GpsInterne) [disabled]", screen);
+            screen = Do("back", "back", "screen");
+            Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
+            foreach (var gated in new[] { "miUserDefinedBackGround", "miCadastreWMS", "miCadastreWebBrowser" })
+                Assert.DoesNotContain("menu: " + gated + " ", screen);
             Assert.Empty(Host.Errors);
         }
     }
