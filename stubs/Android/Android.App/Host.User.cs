@@ -16,11 +16,14 @@ namespace Android.App
 {
     public static partial class Host
     {
-        /// <summary>A view that shows a map (the map stand-in's MapView), for `tap`, `press` and `drag`.</summary>
+        /// <summary>A view that shows a map (the map stand-in's MapView), for `tap`, `press`, `drag` and `screen`.</summary>
         public interface IMapView
         {
             /// <summary>Where a WGS84 position is on the view, through the map's current projection (null when it is off the view).</summary>
             float[] ScreenPointOf(double lon, double lat);
+
+            /// <summary>What the map shows, a line each (printed under the view).</summary>
+            IEnumerable<string> Describe();
         }
 
         /// <summary>Acts one command line on the front screen, then waits until the UI thread is idle.</summary>
@@ -289,6 +292,8 @@ namespace Android.App
                 if (root is ProgressBar pb) sb.Append(" [").Append(pb.Progress).Append('/').Append(pb.Max).Append(']');
                 if (!root.Enabled) sb.Append(" [disabled]");
                 sb.Append('\n');
+                if (root is IMapView map)
+                    foreach (var line in map.Describe()) sb.Append(indent).Append("  ").Append(line).Append('\n');
                 if (root is AutoCompleteTextView ac && ac.Adapter != null)
                 {
                     // the suggestions (the first 20)

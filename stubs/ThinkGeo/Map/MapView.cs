@@ -3,6 +3,8 @@
 // a drag (SingleTap, LongPress, Drag, in screen pixels), which go to the interactive overlays in order, then to the
 // map's own tap events; Refresh() asks every visible overlay for its content of the current extent and draws nothing.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Android.Content;
 using Android.Graphics;
@@ -173,6 +175,68 @@ namespace ThinkGeo.MapSuite.Android
             var p = ToScreenCoordinate(new PointShape(world.X, world.Y));
             return p.X < 0 || p.Y < 0 || p.X > ScreenWidth || p.Y > ScreenHeight ? null : new[] { p.X, p.Y };
         }
+
+        /// <summary>
+        /// What the map shows, for the host's `screen`: each overlay's layers in drawing order (visible or not, the features
+        /// the last refresh drew, a raster's image size and extent, a WMS server and layers), the shapes being drawn or
+        /// edited, the popups, and the current extent in WGS84.
+        /// </summary>
+        IEnumerable<string> global::Android.App.Host.IMapView.Describe()
+        {
+            var overlayNames = Overlays.GetKeys();
+            for (int i = 0; i < Overlays.Count; i++)
+            {
+                if (Overlays[i] is LayerOverlay layers)
+                {
+                    var names = layers.Layers.GetKeys();
+                    for (int j = 0; j < layers.Layers.Count; j++)
+                        yield return "layer " + overlayNames[i] + "/" + names[j] + ": " + Describe(layers.Layers[j], Overlays[i].IsVisible);
+                }
+                if (Overlays[i] is PopupOverlay popups && popups.IsVisible)
+                    foreach (var popup in popups.Popups)
+                        yield return "popup: " + string.Join(" | ", popup.AllViews().OfType<TextView>().Select(t => t.Text.Replace("\n", " | ")));
+            }
+            bool known = TryGetProjection(out var fromWgs84);
+            string units = known ? " (WGS84)" : " (map units)";
+            if (TrackOverlay.TrackShapeLayer.InternalFeatures.Count > 0) yield return "drawing: " + Describe(TrackOverlay.TrackShapeLayer.InternalFeatures, fromWgs84) + units;
+            if (EditOverlay.EditShapesLayer.InternalFeatures.Count > 0) yield return "editing: " + Describe(EditOverlay.EditShapesLayer.InternalFeatures, fromWgs84) + units;
+            yield return "extent: " + Describe(fromWgs84 == null ? CurrentExtent : fromWgs84.ConvertToInternalProjection(CurrentExtent)) + units;
+        }
+
+        private static string Describe(Layer layer, bool overlayVisible)
+        {
+            var text = overlayVisible && layer.IsVisible ? "visible" : "hidden";
+            if (layer is FeatureLayer f && text == "visible") text += ", " + f.DrawnFeatures.Count + " features shown";
+            if (layer is RasterLayer r)
+            {
+                var box = r.GetBoundingBox();
+                text += ", image " + r.ImageSource.GetImageWidth() + "x" + r.ImageSource.GetImageHeight() + ", extent " + (box == null ? "none" : Describe(box));
+            }
+            if (layer is WmsRasterLayer wms) text += ", server " + wms.Uri + ", layers " + string.Join(",", wms.ActiveLayerNames);
+            return text;
+        }
+
+        /// <summary>Each shape's type and vertices, in WGS84 when the projection is given.</summary>
+        private static string Describe(IEnumerable<Feature> features, Projection fromWgs84)
+        {
+            var shapes = new List<string>();
+            foreach (var f in features)
+            {
+                var vertices = new List<string>();
+                f.GetShape().MapVertices(v =>
+                {
+                    var w = fromWgs84 == null ? v : fromWgs84.ConvertToInternalProjection(v.X, v.Y);
+                    vertices.Add(Describe(w.X) + "," + Describe(w.Y));
+                    return v;
+                });
+                shapes.Add(f.GetWellKnownType() + " " + string.Join(" ", vertices));
+            }
+            return string.Join("; ", shapes);
+        }
+
+        private static string Describe(RectangleShape r) => Describe(r.UpperLeftPoint.X) + "," + Describe(r.UpperLeftPoint.Y) + " " + Describe(r.LowerRightPoint.X) + "," + Describe(r.LowerRightPoint.Y);
+
+        private static string Describe(double v) => v.ToString("0.######", CultureInfo.InvariantCulture);
 
         /// <summary>
         /// The map's projection from WGS84 (null in degrees), false when nothing tells it: Google Mercator under a tile
