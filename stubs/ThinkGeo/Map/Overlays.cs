@@ -171,7 +171,14 @@ namespace ThinkGeo.MapSuite.Android
         public TrackMode TrackMode
         {
             get => _trackMode;
-            set { _trackMode = value; _vertices.Clear(); _trackId = null; }
+            set
+            {
+                // a new mode starts a new shape; setting the mode it has keeps the shape being drawn
+                if (_trackMode == value) return;
+                _trackMode = value;
+                _vertices.Clear();
+                _trackId = null;
+            }
         }
 
         public event EventHandler<VertexAddedTrackInteractiveOverlayEventArgs> VertexAdded;
