@@ -1,7 +1,8 @@
 // Stands in for Android.Bluetooth (Mono.Android). The bonded devices are the files of ANDROID_BT_DIR (device name =
 // file name without extension); without the variable there is no adapter (DefaultAdapter is null). A socket to a
 // device reads the device file's lines in order, one line (ended by CR LF) per read, 100 ms apart; the place is kept
-// per device across sockets; past the last line a read waits 100 ms and returns 0 bytes (nothing arrived).
+// per device across sockets; past the last line a read blocks, as a device with nothing to send does, until the socket
+// is closed (then it is the end of the stream, 0 bytes).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -122,8 +123,12 @@ namespace Android.Bluetooth
                 if (_pos >= _pending.Length)
                 {
                     Thread.Sleep(100);
-                    var line = _socket.RemoteDevice.NextLine();
-                    if (line == null) return 0;
+                    string line;
+                    while ((line = _socket.RemoteDevice.NextLine()) == null)
+                    {
+                        if (_socket.Closed) return 0;
+                        Thread.Sleep(100);
+                    }
                     _pending = Encoding.ASCII.GetBytes(line.TrimEnd('\r', '\n') + "\r\n");
                     _pos = 0;
                 }
