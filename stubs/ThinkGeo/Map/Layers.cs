@@ -1,12 +1,15 @@
 // Stands in for the ThinkGeo.MapSuite.Layers layers the map uses (ThinkGeo MapSuite): in-memory feature layers, raster
 // layers placed by a world file, and tile and WMS layers that keep their settings and fetch nothing. A layer is asked
-// for its features or image of an extent when the map refreshes; nothing is drawn.
+// for its features or image of an extent when the map refreshes; nothing is drawn on the screen.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using BitMiracle.LibTiff.Classic;
+using SkiaSharp;
 using ThinkGeo.MapSuite.Drawing;
 using ThinkGeo.MapSuite.Shapes;
 
@@ -134,27 +137,47 @@ namespace ThinkGeo.MapSuite.Layers
 
     /// <summary>
     /// A jpg/png/tif/... image placed by its world file (.jgw, .pgw, .tfw, .wld... : pixel width, two rotation terms,
-    /// pixel height, upper-left x and y). The image of an extent is a blank canvas (nothing is drawn).
+    /// pixel height, upper-left x and y). TIFF is read through LibTiff, the other formats through SkiaSharp; the image
+    /// of an extent is the part of the picture in it, on a canvas of the screen's size.
     /// </summary>
     public partial class NativeImageRasterSource : RasterSource
     {
         private int _width, _height;
         private RectangleShape _boundingBox;
+        private SKBitmap _pixels;
 
         public NativeImageRasterSource(string imagePathFilename) { PathFilename = imagePathFilename; }
 
         public string PathFilename { get; set; }
 
+        private bool IsTiff => Path.GetExtension(PathFilename).StartsWith(".tif", StringComparison.OrdinalIgnoreCase);
+
         protected override void OpenCore()
         {
-            using (var codec = SkiaSharp.SKCodec.Create(PathFilename))
+            if (IsTiff)
             {
-                if (codec != null) { _width = codec.Info.Width; _height = codec.Info.Height; }
+                using (var tiff = Tiff.Open(PathFilename, "r"))
+                {
+                    if (tiff != null) { _width = tiff.GetField(TiffTag.IMAGEWIDTH)[0].ToInt(); _height = tiff.GetField(TiffTag.IMAGELENGTH)[0].ToInt(); }
+                }
+            }
+            else
+            {
+                using (var codec = SKCodec.Create(PathFilename))
+                {
+                    if (codec != null) { _width = codec.Info.Width; _height = codec.Info.Height; }
+                }
             }
             var world = WorldFile(PathFilename);
             if (world == null) return;
             var v = File.ReadAllLines(world).Where(l => l.Trim().Length > 0).Take(6).Select(l => double.Parse(l.Trim(), CultureInfo.InvariantCulture)).ToArray();
             _boundingBox = new RectangleShape(new PointShape(v[4], v[5]), new PointShape(v[4] + _width * v[0], v[5] + _height * v[3]));
+        }
+
+        protected override void CloseCore()
+        {
+            _pixels?.Dispose();
+            _pixels = null;
         }
 
         /// <summary>The world file beside the image: extension's first and last letters + "w", or "w" added, or .wld.</summary>
@@ -168,10 +191,37 @@ namespace ThinkGeo.MapSuite.Layers
             return candidates.FirstOrDefault(File.Exists);
         }
 
+        /// <summary>The whole picture, decoded when first asked for.</summary>
+        private SKBitmap Decode()
+        {
+            if (!IsTiff) return SKBitmap.Decode(PathFilename);
+            using (var tiff = Tiff.Open(PathFilename, "r"))
+            {
+                var raster = new int[_width * _height];
+                if (tiff == null || !tiff.ReadRGBAImageOriented(_width, _height, raster, Orientation.TOPLEFT)) return null;
+                // LibTiff packs A, B, G, R from the high byte: in memory R, G, B, A, as Rgba8888 (little-endian)
+                var bmp = new SKBitmap(_width, _height, SKColorType.Rgba8888, SKAlphaType.Unpremul);
+                Marshal.Copy(raster, 0, bmp.GetPixels(), raster.Length);
+                return bmp;
+            }
+        }
+
         protected override int GetImageWidthCore() => _width;
         protected override int GetImageHeightCore() => _height;
         protected override RectangleShape GetBoundingBoxCore() => _boundingBox;
-        protected override GeoImage GetImageCore(RectangleShape worldExtent, int canvasWidth, int canvasHeight) => new GeoImage(canvasWidth, canvasHeight);
+
+        protected override GeoImage GetImageCore(RectangleShape worldExtent, int canvasWidth, int canvasHeight)
+        {
+            var canvas = new SKBitmap(Math.Max(1, canvasWidth), Math.Max(1, canvasHeight), SKColorType.Rgba8888, SKAlphaType.Premul);
+            if (_boundingBox != null && _boundingBox.Intersects(worldExtent) && (_pixels ??= Decode()) != null)
+            {
+                double sx = canvasWidth / worldExtent.Width, sy = canvasHeight / worldExtent.Height;
+                var place = new SKRect((float)((_boundingBox.UpperLeftPoint.X - worldExtent.UpperLeftPoint.X) * sx), (float)((worldExtent.UpperLeftPoint.Y - _boundingBox.UpperLeftPoint.Y) * sy),
+                    (float)((_boundingBox.LowerRightPoint.X - worldExtent.UpperLeftPoint.X) * sx), (float)((worldExtent.UpperLeftPoint.Y - _boundingBox.LowerRightPoint.Y) * sy));
+                using (var c = new SKCanvas(canvas)) c.DrawBitmap(_pixels, place);
+            }
+            return new GeoImage(canvas);
+        }
     }
 
     public abstract partial class RasterLayer : Layer
@@ -194,6 +244,7 @@ namespace ThinkGeo.MapSuite.Layers
 
         protected override void DrawCore(RectangleShape worldExtent, int canvasWidth, int canvasHeight)
         {
+            DrawnImage?.Dispose();
             DrawnImage = ImageSource.GetImage(worldExtent, canvasWidth, canvasHeight);
         }
     }
