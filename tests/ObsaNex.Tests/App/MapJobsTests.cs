@@ -1,0 +1,120 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Xml.Linq;
+using Android.App;
+using Xunit;
+
+namespace ObsaNex.Tests.App
+{
+    /// <summary>A6 drawing on the map and A20 the laser rangefinder, driven with examples/ObsaNex.Start's commands.</summary>
+    public class MapJobsTests : IDisposable
+    {
+        private const string AppFolder = "/mnt/sdcard/ObsaNex";
+        private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-map-" + Guid.NewGuid().ToString("N"))).FullName;
+        private readonly string _keptAppFolder;
+        private readonly List<string> _output = new List<string>();
+
+        public MapJobsTests()
+        {
+            if (Directory.Exists(AppFolder))
+            {
+                _keptAppFolder = Path.Combine(_temp, "kept");
+                Directory.Move(AppFolder, _keptAppFolder);
+            }
+            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_temp, "data"));
+            Host.Output += _output.Add;
+        }
+
+        public void Dispose()
+        {
+            Host.Output -= _output.Add;
+            Host.Close();
+            foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE", "ANDROID_BT_DIR" }) Environment.SetEnvironmentVariable(v, null);
+            if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
+            if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
+            Directory.Delete(_temp, true);
+        }
+
+        private string Do(params string[] commands)
+        {
+            _output.Clear();
+            foreach (var c in commands) Host.Execute(c);
+            return string.Join("\n", _output);
+        }
+
+        private string ScreenWhen(string expected)
+        {
+            var screen = Do("screen");
+            for (int i = 0; i < 50 && !screen.Contains(expected); i++)
+            {
+                Thread.Sleep(100);
+                screen = Do("screen");
+            }
+            return screen;
+        }
+
+        [Fact]
+        public void DrawLine_TapsAfterTooFewVertices_ThenAVertexDragged_SavesThosePositions()
+        {
+            // the first GPS fix centres the map on the site
+            var fixes = Path.Combine(_temp, "fixes.txt");
+            File.WriteAllText(fixes, "45.1 5.7 250 3 satellites=9 pdop=1.5 diffStatus=2\n");
+            Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
+            Host.Launch(Assembly.Load("ObsaNex"));
+            Do("menu miCreateProject", "text editTextProjectName drawn", "click btnCreateProject");
+            Assert.Contains("layer Marks/Gps: visible, 1 features shown", ScreenWhen("layer Marks/Gps: visible, 1 features shown"));
+
+            var shown = Do("click btnStart", "item classListView 1", "menu menudraw",
+                "tap mapView 5.6995 45.0995", "click btnSave", "button positive",
+                "tap mapView 5.7 45.1005", "tap mapView 5.7005 45.0995", "click btnSave",
+                "drag mapView 5.7 45.1005 5.7001 45.1008", "screen");
+            Assert.Contains("dialog: End of recording | Not enough vertices for a line.", shown);
+            Assert.Contains("editing: Line 5.6995,45.0995 5.7001,45.1008 5.7005,45.0995 (WGS84)", shown);
+            Do("click btnSave");
+
+            var points = XDocument.Load(Path.Combine(AppFolder, "Projets", "drawn.agi")).Descendants("entity").Single().Descendants("point")
+                .Select(p => new[] { double.Parse((string)p.Attribute("x"), CultureInfo.InvariantCulture), double.Parse((string)p.Attribute("y"), CultureInfo.InvariantCulture) }).ToList();
+            var expected = new[] { new[] { 5.6995, 45.0995 }, new[] { 5.7001, 45.1008 }, new[] { 5.7005, 45.0995 } };
+            Assert.Equal(expected.Length, points.Count);
+            for (int i = 0; i < expected.Length; i++)
+            {
+                Assert.Equal(expected[i][0], points[i][0], 6);
+                Assert.Equal(expected[i][1], points[i][1], 6);
+            }
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void Laser_EachShotOfTheDeviceFillsTheOffsetDialogOnce()
+        {
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            File.WriteAllLines(Path.Combine(devices, "TP360.txt"), new[]
+            {
+                "$PLTIT,HV,12.5,M,45.0,D,10.0,D,12.7,M*64",
+                "$PLTIT,HV,20.25,M,90.5,D,-5.0,D,20.33,M*6A",
+            });
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            Host.Launch(Assembly.Load("ObsaNex"));
+            Do("menu miConfig", "item android:list 5", "check Laser true", "back", "back",
+                "menu miCreateProject", "text editTextProjectName shots", "click btnCreateProject",
+                "click btnStart", "item classListView 0", "menu menudeport");
+
+            // the last shot's distance, azimuth and height (20.25 m at -5°)
+            var screen = ScreenWhen("view: editTextOffsetH EditText \"20.25\"");
+            Assert.Contains("view: editTextOffsetH EditText \"20.25\"", screen);
+            Assert.Contains("view: editTextAngle EditText \"90.5\"", screen);
+            Assert.Contains("view: editTextOffsetV EditText \"-1.772\"", screen);
+
+            // once the device has nothing more to send, what the user types stays
+            Do("text editTextOffsetH 7");
+            Thread.Sleep(1500);
+            Assert.Contains("view: editTextOffsetH EditText \"7\"", Do("screen"));
+            Assert.Empty(Host.Errors);
+        }
+    }
+}
