@@ -11,7 +11,8 @@ using Xunit;
 
 namespace ObsaNex.Tests.App
 {
-    /// <summary>A6 drawing on the map and A20 the laser rangefinder, driven with examples/ObsaNex.Start's commands.</summary>
+    /// <summary>A6 drawing on the map, A20 the laser rangefinder and A21 a cable locator, driven with
+    /// examples/ObsaNex.Start's commands.</summary>
     public class MapJobsTests : IDisposable
     {
         private const string AppFolder = "/mnt/sdcard/ObsaNex";
@@ -114,6 +115,28 @@ namespace ObsaNex.Tests.App
             Do("text editTextOffsetH 7");
             Thread.Sleep(1500);
             Assert.Contains("view: editTextOffsetH EditText \"7\"", Do("screen"));
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void CableLocator_EachFrameOfTheDeviceIsReadOnce()
+        {
+            Host.Launch(Assembly.Load("ObsaNex"));
+            Do("menu miConfig", "item android:list 4", "check RD8000 true", "back", "back");
+            Host.Close();
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            File.WriteAllLines(Path.Combine(devices, "vLoc3.txt"), new[] { "LOG, LOC, 1, 33K, 125, 40, 0, 0", "LOG, LOC, 2, 33K, 150, 42, 0, 0" });
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            Host.Launch(Assembly.Load("ObsaNex"));
+            Do("menu miDebugDetecteur");
+
+            ScreenWhen("LOG, LOC, 2,");
+            // a device with nothing more to send gives no more frames
+            Thread.Sleep(1500);
+            var screen = Do("screen");
+            Assert.Contains("view: txtDebugReading TextView \"ID: 2\\nCourant: 42", screen);
+            Assert.Single(screen.Split("LOG, LOC, 1,").Skip(1));
+            Assert.Single(screen.Split("LOG, LOC, 2,").Skip(1));
             Assert.Empty(Host.Errors);
         }
     }
