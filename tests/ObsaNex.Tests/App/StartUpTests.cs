@@ -11,7 +11,7 @@ using Xunit;
 namespace ObsaNex.Tests.App
 {
     /// <summary>A1 start-up and A19 GPS sources, with the app launched as examples/ObsaNex.Start launches it.</summary>
-    public class StartUpTests : IDisposable
+    public partial class StartUpTests : IDisposable
     {
         private const string AppFolder = "/mnt/sdcard/ObsaNex";
         private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-app-" + Guid.NewGuid().ToString("N"))).FullName;

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using Android.App;
@@ -13,34 +11,8 @@ namespace ObsaNex.Tests.App
 {
     /// <summary>A6 drawing on the map, A20 the laser rangefinder and A21 a cable locator, driven with
     /// examples/ObsaNex.Start's commands.</summary>
-    public class MapJobsTests : IDisposable
+    public partial class StartUpTests
     {
-        private const string AppFolder = "/mnt/sdcard/ObsaNex";
-        private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-map-" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly string _keptAppFolder;
-        private readonly List<string> _output = new List<string>();
-
-        public MapJobsTests()
-        {
-            if (Directory.Exists(AppFolder))
-            {
-                _keptAppFolder = Path.Combine(_temp, "kept");
-                Directory.Move(AppFolder, _keptAppFolder);
-            }
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_temp, "data"));
-            Host.Output += _output.Add;
-        }
-
-        public void Dispose()
-        {
-            Host.Output -= _output.Add;
-            Host.Close();
-            foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE", "ANDROID_BT_DIR" }) Environment.SetEnvironmentVariable(v, null);
-            if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
-            if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
-            Directory.Delete(_temp, true);
-        }
-
         private string Do(params string[] commands)
         {
             _output.Clear();
@@ -50,11 +22,11 @@ namespace ObsaNex.Tests.App
 
         private string ScreenWhen(string expected)
         {
-            var screen = Do("screen");
+            var screen = Screen();
             for (int i = 0; i < 50 && !screen.Contains(expected); i++)
             {
                 Thread.Sleep(100);
-                screen = Do("screen");
+                screen = Screen();
             }
             return screen;
         }
@@ -66,7 +38,7 @@ namespace ObsaNex.Tests.App
             var fixes = Path.Combine(_temp, "fixes.txt");
             File.WriteAllText(fixes, "45.1 5.7 250 3 satellites=9 pdop=1.5 diffStatus=2\n");
             Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
-            Host.Launch(Assembly.Load("ObsaNex"));
+            Launch();
             Do("menu miCreateProject", "text editTextProjectName drawn", "click btnCreateProject");
             Assert.Contains("layer Marks/Gps: visible, 1 features shown", ScreenWhen("layer Marks/Gps: visible, 1 features shown"));
 
@@ -100,7 +72,7 @@ namespace ObsaNex.Tests.App
                 "$PLTIT,HV,20.25,M,90.5,D,-5.0,D,20.33,M*6A",
             });
             Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
-            Host.Launch(Assembly.Load("ObsaNex"));
+            Launch();
             Do("menu miConfig", "item android:list 5", "check Laser true", "back", "back",
                 "menu miCreateProject", "text editTextProjectName shots", "click btnCreateProject",
                 "click btnStart", "item classListView 0", "menu menudeport");
@@ -114,26 +86,26 @@ namespace ObsaNex.Tests.App
             // once the device has nothing more to send, what the user types stays
             Do("text editTextOffsetH 7");
             Thread.Sleep(1500);
-            Assert.Contains("view: editTextOffsetH EditText \"7\"", Do("screen"));
+            Assert.Contains("view: editTextOffsetH EditText \"7\"", Screen());
             Assert.Empty(Host.Errors);
         }
 
         [Fact]
         public void CableLocator_EachFrameOfTheDeviceIsReadOnce()
         {
-            Host.Launch(Assembly.Load("ObsaNex"));
+            Launch();
             Do("menu miConfig", "item android:list 4", "check RD8000 true", "back", "back");
             Host.Close();
             var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
             File.WriteAllLines(Path.Combine(devices, "vLoc3.txt"), new[] { "LOG, LOC, 1, 33K, 125, 40, 0, 0", "LOG, LOC, 2, 33K, 150, 42, 0, 0" });
             Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
-            Host.Launch(Assembly.Load("ObsaNex"));
+            Launch();
             Do("menu miDebugDetecteur");
 
             ScreenWhen("LOG, LOC, 2,");
             // a device with nothing more to send gives no more frames
             Thread.Sleep(1500);
-            var screen = Do("screen");
+            var screen = Screen();
             Assert.Contains("view: txtDebugReading TextView \"ID: 2\\nCourant: 42", screen);
             Assert.Single(screen.Split("LOG, LOC, 1,").Skip(1));
             Assert.Single(screen.Split("LOG, LOC, 2,").Skip(1));
