@@ -1,0 +1,115 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Xml.Linq;
+using Android.App;
+using Xunit;
+
+namespace ObsaNex.Tests.App
+{
+    /// <summary>A6 drawing on the map, A20 the laser rangefinder and A21 a cable locator, driven with
+    /// examples/ObsaNex.Start's commands.</summary>
+    public partial class StartUpTests
+    {
+        private string Do(params string[] commands)
+        {
+            _output.Clear();
+            foreach (var c in commands) Host.Execute(c);
+            return string.Join("\n", _output);
+        }
+
+        private string ScreenWhen(string expected)
+        {
+            var screen = Screen();
+            for (int i = 0; i < 50 && !screen.Contains(expected); i++)
+            {
+                Thread.Sleep(100);
+                screen = Screen();
+            }
+            return screen;
+        }
+
+        [Fact]
+        public void DrawLine_TapsAfterTooFewVertices_ThenAVertexDragged_SavesThosePositions()
+        {
+            // the first GPS fix centres the map on the site
+            var fixes = Path.Combine(_temp, "fixes.txt");
+            File.WriteAllText(fixes, "45.1 5.7 250 3 satellites=9 pdop=1.5 diffStatus=2\n");
+            Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
+            Launch();
+            Do("menu miCreateProject", "text editTextProjectName drawn", "click btnCreateProject");
+            Assert.Contains("layer Marks/Gps: visible, 1 features shown", ScreenWhen("layer Marks/Gps: visible, 1 features shown"));
+
+            var shown = Do("click btnStart", "item classListView 1", "menu menudraw",
+                "tap mapView 5.6995 45.0995", "click btnSave", "button positive",
+                "tap mapView 5.7 45.1005", "tap mapView 5.7005 45.0995", "click btnSave",
+                "drag mapView 5.7 45.1005 5.7001 45.1008", "screen");
+            Assert.Contains("dialog: End of recording | Not enough vertices for a line.", shown);
+            Assert.Contains("editing: Line 5.6995,45.0995 5.7001,45.1008 5.7005,45.0995 (WGS84)", shown);
+            Do("click btnSave");
+
+            var points = XDocument.Load(Path.Combine(AppFolder, "Projets", "drawn.agi")).Descendants("entity").Single().Descendants("point")
+                .Select(p => new[] { double.Parse((string)p.Attribute("x"), CultureInfo.InvariantCulture), double.Parse((string)p.Attribute("y"), CultureInfo.InvariantCulture) }).ToList();
+            var expected = new[] { new[] { 5.6995, 45.0995 }, new[] { 5.7001, 45.1008 }, new[] { 5.7005, 45.0995 } };
+            Assert.Equal(expected.Length, points.Count);
+            for (int i = 0; i < expected.Length; i++)
+            {
+                Assert.Equal(expected[i][0], points[i][0], 6);
+                Assert.Equal(expected[i][1], points[i][1], 6);
+            }
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void Laser_EachShotOfTheDeviceFillsTheOffsetDialogOnce()
+        {
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            File.WriteAllLines(Path.Combine(devices, "TP360.txt"), new[]
+            {
+                "$PLTIT,HV,12.5,M,45.0,D,10.0,D,12.7,M*64",
+                "$PLTIT,HV,20.25,M,90.5,D,-5.0,D,20.33,M*6A",
+            });
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            Launch();
+            Do("menu miConfig", "item android:list 5", "check Laser true", "back", "back",
+                "menu miCreateProject", "text editTextProjectName shots", "click btnCreateProject",
+                "click btnStart", "item classListView 0", "menu menudeport");
+
+            // the last shot's distance, azimuth and height (20.25 m at -5°)
+            var screen = ScreenWhen("view: editTextOffsetH EditText \"20.25\"");
+            Assert.Contains("view: editTextOffsetH EditText \"20.25\"", screen);
+            Assert.Contains("view: editTextAngle EditText \"90.5\"", screen);
+            Assert.Contains("view: editTextOffsetV EditText \"-1.772\"", screen);
+
+            // once the device has nothing more to send, what the user types stays
+            Do("text editTextOffsetH 7");
+            Thread.Sleep(1500);
+            Assert.Contains("view: editTextOffsetH EditText \"7\"", Screen());
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void CableLocator_EachFrameOfTheDeviceIsReadOnce()
+        {
+            Launch();
+            Do("menu miConfig", "item android:list 4", "check RD8000 true", "back", "back");
+            Host.Close();
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            File.WriteAllLines(Path.Combine(devices, "vLoc3.txt"), new[] { "LOG, LOC, 1, 33K, 125, 40, 0, 0", "LOG, LOC, 2, 33K, 150, 42, 0, 0" });
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            Launch();
+            Do("menu miDebugDetecteur");
+
+            ScreenWhen("LOG, LOC, 2,");
+            // a device with nothing more to send gives no more frames
+            Thread.Sleep(1500);
+            var screen = Screen();
+            Assert.Contains("view: txtDebugReading TextView \"ID: 2\\nCourant: 42", screen);
+            Assert.Single(screen.Split("LOG, LOC, 1,").Skip(1));
+            Assert.Single(screen.Split("LOG, LOC, 2,").Skip(1));
+            Assert.Empty(Host.Errors);
+        }
+    }
+}
