@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Android.App;
 using Android.Preferences;
 using Xunit;
@@ -52,6 +54,9 @@ namespace ObsaNex.Tests.Screens
             Host.Close();
             Host.Launch(Assembly.Load("ObsaNex"));
         }
+
+        // the decimal separator of the device's culture
+        private static readonly string Sep = Regex.Escape(CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator);
 
         [Fact]
         public void CreateProject_WritesTheProjectFile_AndTheMapShowsItsName()
@@ -131,6 +136,26 @@ namespace ObsaNex.Tests.Screens
             var agi = File.ReadAllText(Path.Combine(AppFolder, "Projets", "site.agi"));
             Assert.Contains("<Antenna Type=\"NOV702_3.00\" Method=\"1\" Height=\"0.0709\" />", agi);
             Assert.Contains("<point x=\"5.7\" y=\"45.1\" z=\"249.929\"", agi);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void AreaUnit_ThePopupAndTheListRowOfASurfaceShowItsAreaInTheUnitOfTheSettings()
+        {
+            // about 78.5 m by 111.2 m
+            File.WriteAllText(Path.Combine(AppFolder, "Projets", "field.agi"), "<document name=\"field\"><dictionary fileName=\"\" />"
+                + "<entity type=\"area\" class=\"Surface\"><polygon><point x=\"5.7\" y=\"45.1\" /><point x=\"5.701\" y=\"45.1\" />"
+                + "<point x=\"5.701\" y=\"45.101\" /><point x=\"5.7\" y=\"45.101\" /><point x=\"5.7\" y=\"45.1\" /></polygon>"
+                + "<attrib name=\"Name\" value=\"Field 1\" type=\"text\" /></entity></document>");
+
+            var screen = Do("menu miOpenProject", "item android:list 0", "tap mapView 5.7005 45.1005", "screen");
+            Assert.Matches("popup: Surface .*\\| Area: 0" + Sep + "8728 ha", screen);
+
+            Do("menu miConfig", "item android:list 3", "click AreaUnit", "item 0", "back", "back");
+            screen = Do("tap mapView 5.7005 45.1005", "screen");
+            Assert.Matches("popup: Surface .*\\| Area: 8.?727" + Sep + "6 m²", screen);
+            screen = Do("click btnAgiList", "screen");
+            Assert.Matches("item 0: .*Field 1 \\| Area: 8.?727" + Sep + "6 m²", screen);
             Assert.Empty(Host.Errors);
         }
 
