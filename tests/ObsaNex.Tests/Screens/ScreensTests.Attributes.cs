@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
@@ -14,9 +12,8 @@ namespace ObsaNex.Tests.Screens
 {
     /// <summary>A10 attribute entry by type, A7's attribute edit from the feature list and A9's line duplicate, on a
     /// project whose dictionary holds one attribute of each type, objects recorded by the built-in GPS.</summary>
-    public class AttributesTests : IDisposable
+    public partial class ScreensTests
     {
-        private const string AppFolder = "/mnt/sdcard/ObsaNex";
         // one attribute of each type (Nom required), and a line class
         private static readonly string Dictionary = "<afs name=\"All\" description=\"\" TrackLog=\"0\"><layers>"
             + "<layer name=\"Borne\" type=\"point\" description=\"\"><color>255;0;0</color><autosave>3</autosave><attributes>"
@@ -32,52 +29,23 @@ namespace ObsaNex.Tests.Screens
         private static string Attribute(string name, string type, string more = "", string mandatory = "normal", string values = "") =>
             $"<attribute name=\"{name}\" description=\"\" UseColorIfNull=\"False\" ColorIfNull=\"0;0;0\" mandatory=\"{mandatory}\" visible=\"normal\" textcolor=\"0;0;0\" type=\"{type}\" {more}>{values}</attribute>";
 
-        private readonly string _temp = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "obsanex-attributes-" + Guid.NewGuid().ToString("N"))).FullName;
-        private readonly string _keptAppFolder;
-        private readonly List<string> _output = new List<string>();
         // the app's static state keeps the last project, which its next start saves: each test has its own
         private static int _projects;
-        private readonly string _project = "site" + Interlocked.Increment(ref _projects);
+        private readonly string _project = "attributes" + Interlocked.Increment(ref _projects);
 
-        public AttributesTests()
+        // the app started again with that dictionary, a photo and three GPS fixes a few metres apart, on a new project
+        private void StartOnTheDictionary()
         {
-            if (Directory.Exists(AppFolder))
-            {
-                _keptAppFolder = Path.Combine(_temp, "kept");
-                Directory.Move(AppFolder, _keptAppFolder);
-            }
-            Directory.CreateDirectory(Path.Combine(AppFolder, "Dico"));
             File.WriteAllText(Path.Combine(AppFolder, "Dico", "all.afs"), Dictionary);
             File.WriteAllText(Path.Combine(AppFolder, "photo.jpg"), "a photo");
-            // three fixes a few metres apart, one a second
             var fixes = Path.Combine(_temp, "fixes.txt");
             File.WriteAllText(fixes, "48.85660 2.35220 35 0.5 satellites=12 diffStatus=4\n48.85665 2.35230 35 0.5 satellites=12 diffStatus=4\n48.85670 2.35240 35 0.5 satellites=12 diffStatus=4\n");
             Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", fixes);
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", Path.Combine(_temp, "data"));
-            Host.Output += _output.Add;
-            Host.Launch(Assembly.Load("ObsaNex"));
+            Relaunch();
             Do("menu miCreateProject", "text editTextProjectName " + _project, "item spinnerDico 1", "click btnCreateProject");
         }
 
-        public void Dispose()
-        {
-            Host.Output -= _output.Add;
-            Host.Close();
-            Environment.SetEnvironmentVariable("ANDROID_DATA_DIR", null);
-            Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", null);
-            if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
-            if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);
-            Directory.Delete(_temp, true);
-        }
-
         private string Project => Path.Combine(AppFolder, "Projets", _project + ".agi");
-
-        private string Do(params string[] commands)
-        {
-            _output.Clear();
-            foreach (var c in commands) Host.Execute(c);
-            return string.Join("\n", _output);
-        }
 
         // the screen once it shows the text (a drawing is written as JPEG in the background)
         private string ScreenWhen(string text)
@@ -96,7 +64,7 @@ namespace ObsaNex.Tests.Screens
             for (int i = 0; i < 100; i++)
             {
                 try { return XDocument.Load(Project).Descendants("entity").ToList(); }
-                catch (IOException) { Thread.Sleep(100); }
+                catch (Exception e) when (e is IOException || e is System.Xml.XmlException) { Thread.Sleep(100); }
             }
             return XDocument.Load(Project).Descendants("entity").ToList();
         }
@@ -117,6 +85,7 @@ namespace ObsaNex.Tests.Screens
         [Fact]
         public void EachAttributeIsEnteredThroughItsInput_AndTheRecordedPointHoldsTheValues_AndTheDrawingsAreJpegsInTheProjectFolder()
         {
+            StartOnTheDictionary();
             var form = Do("click btnStart", "item classListView 0",
                 "click Nom", "text InputFrgtInputValue B12", "click DialogShowBtnOk",
                 "text Hauteur 3.46",
@@ -154,6 +123,7 @@ namespace ObsaNex.Tests.Screens
         [Fact]
         public void AValueTheDictionaryDoesNotAllow_IsRefusedWithAMessage_AndTheFormStays()
         {
+            StartOnTheDictionary();
             Do("click btnStart", "item classListView 0");
 
             Assert.Contains("toast: Nom: a value is required.", Do("menu menugps1"));
@@ -172,6 +142,7 @@ namespace ObsaNex.Tests.Screens
         [Fact]
         public void EditFromTheFeatureList_SavesTheNewValue_AndKeepsTheRecordedPosition()
         {
+            StartOnTheDictionary();
             Do("click btnStart", "item classListView 0", "click Nom", "text InputFrgtInputValue B12", "click DialogShowBtnOk", "menu menugps1");
             var recorded = EntitiesWhen(1).Single().Descendants("point").ToList();
 
@@ -186,6 +157,7 @@ namespace ObsaNex.Tests.Screens
         [Fact]
         public void DuplicateALineTwice2mAside_SavesTwoCopies2And4mFromIt()
         {
+            StartOnTheDictionary();
             Do("click btnStart", "item classListView 1", "menu menugps1");
             // the line ends once it has two fixes (Continue pauses the recording)
             for (int i = 0; i < 10 && Do("wait 2", "click btnStop").Contains("Not enough vertices"); i++) Do("button positive", "click btnResume");
