@@ -27,6 +27,7 @@ namespace Android.Views
         public Context Context { get; }
         public virtual int Id { get; set; } = NoId;
         public Java.Lang.Object Tag { get; set; }
+        public string ContentDescription { get; set; }
         public virtual ViewStates Visibility { get; set; }
         public virtual bool Enabled { get; set; } = true;
         public IViewParent Parent { get; internal set; }
@@ -216,12 +217,14 @@ namespace Android.Views
     {
         readonly float _x, _y;
 
-        MotionEvent(MotionEventActions action, float x, float y) { Action = action; _x = x; _y = y; }
+        MotionEvent(long downTime, long eventTime, MotionEventActions action, float x, float y) { DownTime = downTime; EventTime = eventTime; Action = action; _x = x; _y = y; }
 
         /// <summary>A touch at (x, y), as the screen gives it (what a test or the host hands to DispatchTouchEvent).</summary>
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
+        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(downTime, eventTime, action, x, y);
 
         public MotionEventActions Action { get; }
+        public long DownTime { get; }
+        public long EventTime { get; }
         public float GetX() => _x;
         public float GetY() => _y;
     }

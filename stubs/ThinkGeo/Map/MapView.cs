@@ -1,18 +1,22 @@
 // Stands in for ThinkGeo.MapSuite.Android.MapView (ThinkGeo MapSuite for Android): a view holding the overlays, the
-// current extent and the interactive (track and edit) overlays. Touches (SingleTap, LongPress, Drag, in screen pixels)
-// go to the interactive overlays in order, then to the map's own tap events; Refresh() asks every visible overlay for
-// its content of the current extent and draws nothing.
+// current extent and the interactive (track and edit) overlays. A finger's touch events become a tap, a long press or
+// a drag (SingleTap, LongPress, Drag, in screen pixels), which go to the interactive overlays in order, then to the
+// map's own tap events; Refresh() asks every visible overlay for its content of the current extent and draws nothing.
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using Android.Content;
 using Android.Graphics;
 using Android.Util;
+using Android.Views;
 using Android.Widget;
 using ThinkGeo.MapSuite.Layers;
 using ThinkGeo.MapSuite.Shapes;
 
 namespace ThinkGeo.MapSuite.Android
 {
-    public partial class MapView : RelativeLayout
+    public partial class MapView : RelativeLayout, global::Android.App.Host.IMapView
     {
         /// <summary>Screen size used while the view has no size of its own.</summary>
         private const int DefaultWidth = 480, DefaultHeight = 800;
@@ -20,9 +24,13 @@ namespace ThinkGeo.MapSuite.Android
         private const float TouchTolerance = 20;
         /// <summary>Scale per map unit per pixel: 96 dpi / 0.0254 m, and metres per degree at the equator.</summary>
         private const double InchesPerMeterAt96Dpi = 3779.5296, MetersPerDegree = 111319.49079327357;
+        /// <summary>A finger held this long (ms) presses long; moved this far (pixels) it drags.</summary>
+        private const long LongPressTimeout = 500;
+        private const float TouchSlop = 8;
 
         private TrackInteractiveOverlay _trackOverlay;
         private EditInteractiveOverlay _editOverlay;
+        private MotionEvent _down;
 
         public MapView(Context context) : this(context, null) { }
 
@@ -145,6 +153,110 @@ namespace ThinkGeo.MapSuite.Android
                 taker.ManipulationCompleted(end);
             }
             Refresh();
+        }
+
+        /// <summary>Down then up at the same place is a tap, or a long press when held; moved past the slop, a drag.</summary>
+        public override bool OnTouchEvent(MotionEvent e)
+        {
+            if (e.Action == MotionEventActions.Down) { _down = e; return true; }
+            if (e.Action != MotionEventActions.Up || _down == null) return e.Action == MotionEventActions.Move;
+            var down = _down;
+            _down = null;
+            if (Math.Abs(e.GetX() - down.GetX()) > TouchSlop || Math.Abs(e.GetY() - down.GetY()) > TouchSlop) Drag(down.GetX(), down.GetY(), e.GetX(), e.GetY());
+            else if (e.EventTime - down.DownTime >= LongPressTimeout) LongPress(down.GetX(), down.GetY());
+            else SingleTap(down.GetX(), down.GetY());
+            return true;
+        }
+
+        float[] global::Android.App.Host.IMapView.ScreenPointOf(double lon, double lat)
+        {
+            if (!TryGetProjection(out var fromWgs84)) return null;
+            var world = fromWgs84 == null ? new Vertex(lon, lat) : fromWgs84.ConvertToExternalProjection(lon, lat);
+            var p = ToScreenCoordinate(new PointShape(world.X, world.Y));
+            return p.X < 0 || p.Y < 0 || p.X > ScreenWidth || p.Y > ScreenHeight ? null : new[] { p.X, p.Y };
+        }
+
+        /// <summary>
+        /// What the map shows, for the host's `screen`: each overlay's layers in drawing order (visible or not, the features
+        /// the last refresh drew, a raster's image size and extent, a WMS server and layers), the shapes being drawn or
+        /// edited, the popups, and the current extent in WGS84.
+        /// </summary>
+        IEnumerable<string> global::Android.App.Host.IMapView.Describe()
+        {
+            var overlayNames = Overlays.GetKeys();
+            for (int i = 0; i < Overlays.Count; i++)
+            {
+                if (Overlays[i] is LayerOverlay layers)
+                {
+                    var names = layers.Layers.GetKeys();
+                    for (int j = 0; j < layers.Layers.Count; j++)
+                        yield return "layer " + overlayNames[i] + "/" + names[j] + ": " + Describe(layers.Layers[j], Overlays[i].IsVisible);
+                }
+                if (Overlays[i] is PopupOverlay popups && popups.IsVisible)
+                    foreach (var popup in popups.Popups)
+                        yield return "popup: " + string.Join(" | ", popup.AllViews().OfType<TextView>().Select(t => t.Text.Replace("\n", " | ")));
+            }
+            bool known = TryGetProjection(out var fromWgs84);
+            string units = known ? " (WGS84)" : " (map units)";
+            if (TrackOverlay.TrackShapeLayer.InternalFeatures.Count > 0) yield return "drawing: " + Describe(TrackOverlay.TrackShapeLayer.InternalFeatures, fromWgs84) + units;
+            if (EditOverlay.EditShapesLayer.InternalFeatures.Count > 0) yield return "editing: " + Describe(EditOverlay.EditShapesLayer.InternalFeatures, fromWgs84) + units;
+            yield return "extent: " + Describe(fromWgs84 == null ? CurrentExtent : fromWgs84.ConvertToInternalProjection(CurrentExtent)) + units;
+        }
+
+        private static string Describe(Layer layer, bool overlayVisible)
+        {
+            var text = overlayVisible && layer.IsVisible ? "visible" : "hidden";
+            if (layer is FeatureLayer f && text == "visible") text += ", " + f.DrawnFeatures.Count + " features shown";
+            if (layer is RasterLayer r)
+            {
+                var box = r.GetBoundingBox();
+                text += ", image " + r.ImageSource.GetImageWidth() + "x" + r.ImageSource.GetImageHeight() + ", extent " + (box == null ? "none" : Describe(box));
+            }
+            if (layer is WmsRasterLayer wms) text += ", server " + wms.Uri + ", layers " + string.Join(",", wms.ActiveLayerNames);
+            return text;
+        }
+
+        /// <summary>Each shape's type and vertices, in WGS84 when the projection is given.</summary>
+        private static string Describe(IEnumerable<Feature> features, Projection fromWgs84)
+        {
+            var shapes = new List<string>();
+            foreach (var f in features)
+            {
+                var vertices = new List<string>();
+                f.GetShape().MapVertices(v =>
+                {
+                    var w = fromWgs84 == null ? v : fromWgs84.ConvertToInternalProjection(v.X, v.Y);
+                    vertices.Add(Describe(w.X) + "," + Describe(w.Y));
+                    return v;
+                });
+                shapes.Add(f.GetWellKnownType() + " " + string.Join(" ", vertices));
+            }
+            return string.Join("; ", shapes);
+        }
+
+        private static string Describe(RectangleShape r) => Describe(r.UpperLeftPoint.X) + "," + Describe(r.UpperLeftPoint.Y) + " " + Describe(r.LowerRightPoint.X) + "," + Describe(r.LowerRightPoint.Y);
+
+        private static string Describe(double v) => v.ToString("0.######", CultureInfo.InvariantCulture);
+
+        /// <summary>
+        /// The map's projection from WGS84 (null in degrees), false when nothing tells it: Google Mercator under a tile
+        /// base map, else that of the layers drawn from WGS84.
+        /// </summary>
+        private bool TryGetProjection(out Projection fromWgs84)
+        {
+            fromWgs84 = null;
+            if (MapUnit == GeographyUnit.DecimalDegree) return true;
+            var layers = Overlays.OfType<LayerOverlay>().SelectMany(o => o.Layers).ToList();
+            if (layers.Any(l => l is OpenStreetMapLayer || l is GoogleMapsLayer))
+            {
+                fromWgs84 = new Proj4Projection(Proj4Projection.GetWgs84ParametersString(), Proj4Projection.GetGoogleMapParametersString());
+                fromWgs84.Open();
+                return true;
+            }
+            fromWgs84 = layers.OfType<FeatureLayer>().Select(l => l.FeatureSource.Projection as Proj4Projection)
+                .FirstOrDefault(p => p != null && p.InternalProjectionParametersString == Proj4Projection.GetWgs84ParametersString());
+            if (fromWgs84 != null && !fromWgs84.IsOpen) fromWgs84.Open();
+            return fromWgs84 != null;
         }
 
         private bool Dispatch(Func<InteractiveOverlay, InteractiveResult> action)

@@ -10,13 +10,6 @@ namespace ObsaNex.Tests.App
     /// <summary>A5 recording by GPS: what the fixes of each source bring to the project and its tracklog.</summary>
     public partial class StartUpTests
     {
-        private string Do(params string[] commands)
-        {
-            _output.Clear();
-            foreach (var c in commands) Host.Execute(c);
-            return string.Join("\n", _output);
-        }
-
         private static bool WaitFor(Func<bool> done)
         {
             for (int i = 0; i < 50 && !done(); i++) Thread.Sleep(200);
@@ -97,10 +90,10 @@ namespace ObsaNex.Tests.App
 
             // 10 m from each station: the point kept is 8.66 m east of their middle, at a bearing of 120° from station 2
             Do(RecordPoint.Take(5).Concat(new[] { "menu menudeportdouble", "text editTextOffsetH 10", "text editTextOffsetV 0", "click boutonSaveDeport" }).ToArray());
-            Assert.True(WaitFor(() => Screen().Contains("(50 cm/60 cm)")));
+            Assert.Contains("(50 cm/60 cm)", ScreenWhen("(50 cm/60 cm)"));
             Thread.Sleep(1500);
             Do("click btnStop", "text editTextOffsetH 10", "click boutonSaveDeport");
-            Assert.True(WaitFor(() => Screen().Contains("(40 cm/60 cm)")));
+            Assert.Contains("(40 cm/60 cm)", ScreenWhen("(40 cm/60 cm)"));
             Thread.Sleep(1500);
             Do("click btnStop");
 

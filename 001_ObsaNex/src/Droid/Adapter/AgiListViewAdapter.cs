@@ -61,6 +61,12 @@ namespace ObsaNex.Droid.Adapter
 				AgiDelete(p);
 			};
 
+			v.FindViewById(Resource.Id.tvRowAGIDuplicate).Click += (sender, e) =>
+			{
+				var p = (int)v.Tag;
+				context.DuplicateLine(_items[p]);
+			};
+
 			return v;
 		}
 
@@ -80,6 +86,8 @@ namespace ObsaNex.Droid.Adapter
 					convertView.FindViewById<ImageView>(Resource.Id.imageViewIconRow).SetImageResource(Resource.Drawable.ic_draw);
 					break;
 			}
+			// Only a line can be duplicated sideways.
+			convertView.FindViewById(Resource.Id.tvRowAGIDuplicate).Visibility = ae.type == GsiShapeType.ARC ? ViewStates.Visible : ViewStates.Gone;
 			String def = ProjectControler.GetFeatureDefaultVal4ListViews(ae);
 			// Feature numbers shown to the user start at 1.
 			var name = ProjectControler.GetFeatureName4ListViews(ae, position + 1);
@@ -88,7 +96,7 @@ namespace ObsaNex.Droid.Adapter
 			var t2 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGIcoord);
 			var t3 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGInom);
 			t1.Text = name + (!string.IsNullOrEmpty(def) ? " - " + def : "");
-			// Only points show coordinates; lines and polygons leave the coordinate text empty.
+			// Only points show coordinates; lines leave the coordinate text empty.
 			if (ae.type == GsiShapeType.POINT)
 			{
 				var prj = ProjectionManager.GetProjectionFromWGS84(MapActivity.TheMap.UserBackgroundProjection);
@@ -120,7 +128,8 @@ namespace ObsaNex.Droid.Adapter
 			}
 			else
 			{
-				t2.Text = "";
+				// A surface shows its area in the unit of the settings.
+				t2.Text = ae.type == GsiShapeType.POLYGON ? MapActivity.TheMap.AreaText(ae) : "";
 			}
 			t1.SetTextColor(color);
 			t3.Text = name;
