@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -21,6 +22,19 @@ namespace ObsaNex.Tests.App
             var file = Path.Combine(_temp, "fixes.txt");
             File.WriteAllLines(file, lines);
             return file;
+        }
+
+        // the app started again on an external receiver that sends these lines (after the settings given as key, value)
+        private void LaunchOnReceiver(IEnumerable<string> lines, params string[] settings)
+        {
+            Launch();
+            SetSetting("GpsExterne", "GNSS-BT");
+            for (int i = 0; i < settings.Length; i += 2) SetSetting(settings[i], settings[i + 1]);
+            Host.Close();
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            File.WriteAllLines(Path.Combine(devices, "GNSS-BT.txt"), lines);
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            Launch();
         }
 
         private static readonly string[] RecordPoint = { "menu miCreateProject", "text editTextProjectName site1", "click btnCreateProject",
@@ -48,11 +62,6 @@ namespace ObsaNex.Tests.App
         [Fact]
         public void ExternalReceiver_AFixKeepsThePrecisionOfItsOwnEpoch_SoThePrecisionLimitRefusesIt()
         {
-            Launch();
-            SetSetting("GpsExterne", "GNSS-BT");
-            SetSetting("Precision_GPS", "1");
-            Host.Close();
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
             // (while recording starts) three times: a 2.5 m fix, then the start of the next epoch, 30 cm, whose GGA does not come
             var lines = Enumerable.Repeat("", 40).ToList();
             for (int t = 10; t < 16; t += 2)
@@ -62,9 +71,7 @@ namespace ObsaNex.Tests.App
                     Nmea("GPGGA,1010" + t + ".00,4506.0000,N,00542.0000,E,1,05,1.2,250.0,M,48.0,M,,"),
                     Nmea("GPGST,1010" + (t + 1) + ".00,0.2,0.18,0.24,45.0,0.18,0.24,0.4"),
                 }.Concat(Enumerable.Repeat("", 10)));
-            File.WriteAllLines(Path.Combine(devices, "GNSS-BT.txt"), lines);
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
-            Launch();
+            LaunchOnReceiver(lines, "Precision_GPS", "1");
 
             var screen = Do(RecordPoint.Concat(new[] { "wait 10", "button neutral", "click btnStop" }).ToArray());
 
@@ -76,17 +83,11 @@ namespace ObsaNex.Tests.App
         [Fact]
         public void DoubleOffset_TheStoredAngleIsTheBearingFromTheSecondStation()
         {
-            Launch();
-            SetSetting("GpsExterne", "GNSS-BT");
-            Host.Close();
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
             // station 1 at 45°N 5°E, then station 2 10 m north of it (told apart by their precision)
-            File.WriteAllLines(Path.Combine(devices, "GNSS-BT.txt"), Enumerable.Repeat("", 40)
+            LaunchOnReceiver(Enumerable.Repeat("", 40)
                 .Concat(new[] { Nmea("GPGST,101010.00,0.5,0.3,0.4,45.0,0.3,0.4,0.6"), Nmea("GPGGA,101010.00,4500.00000,N,00500.00000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000") })
                 .Concat(Enumerable.Repeat("", 50))
                 .Concat(new[] { Nmea("GPGST,101020.00,0.5,0.24,0.32,45.0,0.24,0.32,0.6"), Nmea("GPGGA,101020.00,4500.00540,N,00500.00000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000") }));
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
-            Launch();
 
             // 10 m from each station: the point kept is 8.66 m east of their middle, at a bearing of 120° from station 2
             Do(RecordPoint.Take(5).Concat(new[] { "menu menudeportdouble", "text editTextOffsetH 10", "text editTextOffsetV 0", "click boutonSaveDeport" }).ToArray());
@@ -119,7 +120,7 @@ namespace ObsaNex.Tests.App
         }
 
         [Fact]
-        public void CatalystReceiver_TheBubbleShowsTheReceiversTilt()
+        public void CatalystReceiver_TheBubbleLevelIsTheReceiversTilt()
         {
             Launch();
             SetSetting("GpsExterne", "Catalyst");
@@ -130,7 +131,8 @@ namespace ObsaNex.Tests.App
             var map = Host.FrontActivity;
             Host.Run(() => map.GetType().GetMethod("SetBubbleFragment", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(map, null));
 
-            Assert.True(WaitFor(() => Screen().Contains("txtBubbleLevel TextView \"") && !Screen().Contains("txtBubbleLevel TextView \"0.0°\"")));
+            // the level it shows and the slope check before a fix is stored reads (the timer hides the panel again: gate shut)
+            Assert.True(WaitFor(() => ObsaNex.Droid.Activities.BubbleFragment.Instance.CurrentNiveau > 0));
             Assert.Empty(Host.Errors);
         }
     }

@@ -11,7 +11,7 @@ using Xunit;
 
 namespace ObsaNex.Tests.Screens
 {
-    /// <summary>A11 export and share, A15 layers, A16 stake-out: from the map's menu items and buttons.</summary>
+    /// <summary>A6 drawing, A11 export and share, A15 layers and filters, A16 stake-out, A17 measuring: from the map's menu items and buttons.</summary>
     public partial class ScreensTests
     {
         // the handler a licence-gated menu item or button calls (the gate stays closed: no key)
@@ -46,6 +46,61 @@ namespace ObsaNex.Tests.Screens
             var list = Do("screen");
             var row = list.Split('\n').Where(l => l.StartsWith("  item ")).ToList().FindIndex(l => l.Contains(Path.GetFileName(file) + " |"));
             return Do("item android:list " + row, "menu action_ok");
+        }
+
+        // a project whose dictionary has a day-first date attribute; tree A (with a photo) seen 20 July, B 10 June
+        private string OpenTrees()
+        {
+            const string attr = "UseColorIfNull=\"False\" ColorIfNull=\"0;0;0\" mandatory=\"normal\" visible=\"normal\" textcolor=\"0;0;0\"";
+            File.WriteAllText(Path.Combine(AppFolder, "Dico", "obs.afs"), "<afs name=\"Obs\" description=\"\" TrackLog=\"0\"><layers>" +
+                "<layer name=\"Arbre\" type=\"point\" description=\"\"><color>0;128;0</color><autosave>0</autosave><attributes>" +
+                "<attribute name=\"Name\" description=\"\" " + attr + " type=\"text\" maxlenght=\"20\" default=\"\" />" +
+                "<attribute name=\"Vu\" description=\"\" " + attr + " type=\"date\" auto=\"False\" format=\"dmy\" />" +
+                "<attribute name=\"Photo\" description=\"\" " + attr + " type=\"filename\" /></attributes></layer></layers></afs>");
+            string Tree(string name, string x, string y, string seen, string photo) => "<entity type=\"point\" class=\"Arbre\"><data><point x=\"" + x + "\" y=\"" + y
+                + "\" z=\"100\" /></data><attrib name=\"Name\" value=\"" + name + "\" type=\"text\" /><attrib name=\"Vu\" value=\"" + seen
+                + "\" type=\"date\" /><attrib name=\"Photo\" value=\"" + photo + "\" type=\"file\" /></entity>";
+            File.WriteAllText(Path.Combine(AppFolder, "Projets", "obs.agi"), "<document name=\"obs\"><dictionary fileName=\"obs.afs\" />"
+                + Tree("A", "3.0", "46.5", "20/07/2024", "a.jpg") + Tree("B", "3.001", "46.501", "10/06/2024", "") + "</document>");
+            return Do("menu miOpenProject", "item android:list 0");
+        }
+
+        [Fact]
+        public void LayerFilters_ADateFilterReadsTheAttributesFormat_AndTheFileBoxSaysWhatItKeeps()
+        {
+            OpenTrees();
+            Gated("fabManageLayers");
+
+            var dialog = Do("click layerListView[0]/filter", "click btnAddFilter", "item spinnerAttrib 2", "screen");
+            Assert.Contains("CheckBox \"No file\" [checked]", dialog);
+            var screen = Do("item spinnerAttrib 1", "item Spinner#1 0", "text DatePicker#0 2024-06-01", "click btnAddAttriFiltrDial", "back", "screen");
+
+            // seen after 1 June: both trees (10/06 is 10 June)
+            Assert.Contains("2 of 2 objects", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void MeasureDistance_ChosenAgainEndsMeasuring_AndTapsShowPopupsAgain()
+        {
+            OpenTrees();
+
+            var screen = Do("menu miMeasure", "tap mapView 3.0 46.5", "tap mapView 3.001 46.501", "menu miMeasure", "tap mapView 3.0 46.5", "screen");
+
+            Assert.Contains("toast: 134.99 m", screen);
+            Assert.Contains("layer Marks/Measure: visible, 0 features shown", screen);
+            Assert.Contains("popup: Arbre | Name: A", screen);
+            Assert.Empty(Host.Errors);
+        }
+
+        [Fact]
+        public void DrawSurface_SavedWithTwoVertices_TheDialogAsksToContinue()
+        {
+            var screen = Do("menu miCreateProject", "text editTextProjectName site4", "click btnCreateProject", "click btnStart", "item classListView 2",
+                "menu menudraw", "tap mapView 3.0 46.5", "tap mapView 3.001 46.501", "click btnSave");
+
+            Assert.Contains("dialog: End of surface | Not enough vertices for a surface. | positive=Continue, neutral=Quit", screen);
+            Assert.Empty(Host.Errors);
         }
 
         [Fact]
