@@ -45,7 +45,21 @@ namespace ThinkGeo.MapSuite.Android
         public static Bitmap.Config BitmapConfig { get; set; } = Bitmap.Config.Argb8888;
 
         public GeographyUnit MapUnit { get; set; } = GeographyUnit.DecimalDegree;
-        public RectangleShape CurrentExtent { get; set; } = new RectangleShape(-180, 90, 180, -90);
+        private RectangleShape _currentExtent = new RectangleShape(-180, 90, 180, -90);
+
+        /// <summary>The extent set, widened about its centre to the screen's shape as the map draws it (one scale across and down).</summary>
+        public RectangleShape CurrentExtent
+        {
+            get
+            {
+                var e = _currentExtent;
+                if (e == null) return null;
+                double ratio = ScreenWidth / ScreenHeight, w = Math.Max(e.Width, e.Height * ratio), h = w / ratio;
+                var c = e.GetCenterPoint();
+                return new RectangleShape(c.X - w / 2, c.Y + h / 2, c.X + w / 2, c.Y - h / 2);
+            }
+            set => _currentExtent = value;
+        }
         public ZoomLevelSet ZoomLevelSet { get; set; } = new ZoomLevelSet();
         public GeoCollection<Overlay> Overlays { get; } = new GeoCollection<Overlay>();
         public GeoCollection<InteractiveOverlay> InteractiveOverlays { get; } = new GeoCollection<InteractiveOverlay>();
