@@ -112,7 +112,10 @@ namespace ObsaNex.Tests.App
             Launch();
             InfoLineAfter(s => s.Contains("sat."));
 
-            var screen = Do(RecordPoint.Concat(new[] { "wait 2", "click btnStop" }).ToArray());
+            Do(RecordPoint);
+            // a fix has been taken (its impact is on the map) before recording stops
+            ScreenWhen("Impacts: visible, 1 features shown");
+            var screen = Do("click btnStop");
 
             Assert.Contains("toast: Recording saved.", screen);
             Assert.Matches("date=\"2024-07-20\" time=\"10:10:1[01]\"", File.ReadAllText(Path.Combine(AppFolder, "Projets", "site1.agi")));
