@@ -76,8 +76,9 @@ namespace ObsaNex.tools.gnss.NMEA
         // a sentence with another time starts an epoch: the values kept from the previous one are dropped
         private void Epoch(string time)
         {
-            if (Time(time) == _epoch) return;
-            _epoch = Time(time);
+            var epoch = Time(time);
+            if (epoch == _epoch) return;
+            _epoch = epoch;
             _pdop = 0;
             _accuracyH = _accuracyV = 0;
         }

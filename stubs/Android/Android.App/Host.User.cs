@@ -184,7 +184,7 @@ namespace Android.App
             view.DispatchTouchEvent(MotionEvent.Obtain(t, t + (cmd == "press" ? 1000 : 100), MotionEventActions.Up, to[0], to[1], 0));
         }
 
-        /// <summary>A view of the front screen by name: its id or content description, `<Type>#<n>` (the n-th view of that
+        /// <summary>A view of the front screen by name: its id, content description or `<Type>#<n>` (the n-th view of that
         /// type, from 0, in tree order), or `<list>[<row>]/<name>` (a view of the row the list shows at that position).</summary>
         static View FindView(string name) => FindIn(Roots(), name);
 
@@ -198,16 +198,13 @@ namespace Android.App
                 if (!(FindIn(roots, row.Groups[1].Value) is AdapterView list) || pos >= list.Count) return null;
                 return FindIn(new[] { list.GetRowView(pos) }, row.Groups[3].Value);
             }
-            var typed = Regex.Match(name, @"^(\w+)#(\d+)$");
-            if (typed.Success)
-                return roots.SelectMany(r => r.AllViews()).Where(v => v.GetType().Name == typed.Groups[1].Value).ElementAtOrDefault(int.Parse(typed.Groups[2].Value, CultureInfo.InvariantCulture));
             var id = IdOf(name);
-            // else a view the app names by its content description (a field made in code)
+            // else a view by the name `screen` gives it: its content description (a field made in code) or `<Type>#<n>`
             return (id == 0 ? null : roots.Select(r => r.FindViewById(id)).FirstOrDefault(v => v != null))
-                ?? roots.SelectMany(r => r.AllViews()).FirstOrDefault(v => v.ContentDescription == name);
+                ?? TypeNames(roots).FirstOrDefault(n => n.Value == name).Key;
         }
 
-        /// <summary>The `<Type>#<n>` name of every view of the roots (FindIn's numbering), or its content description.</summary>
+        /// <summary>The name of every view of the roots: its content description, else `<Type>#<n>`.</summary>
         static Dictionary<View, string> TypeNames(IEnumerable<View> roots)
         {
             var names = new Dictionary<View, string>(ReferenceEqualityComparer.Instance);

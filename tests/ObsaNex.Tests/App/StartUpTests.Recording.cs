@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Android.App;
+using ObsaNex.Tests.Drivers;
 using Xunit;
 
 namespace ObsaNex.Tests.App
@@ -11,12 +12,6 @@ namespace ObsaNex.Tests.App
     /// <summary>A5 recording by GPS: what the fixes of each source bring to the project and its tracklog.</summary>
     public partial class StartUpTests
     {
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 50 && !done(); i++) Thread.Sleep(200);
-            return done();
-        }
-
         private string Fixes(params string[] lines)
         {
             var file = Path.Combine(_temp, "fixes.txt");
@@ -135,7 +130,7 @@ namespace ObsaNex.Tests.App
             Host.Run(() => map.GetType().GetMethod("SetBubbleFragment", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(map, null));
 
             // the level it shows and the slope check before a fix is stored reads (the timer hides the panel again: gate shut)
-            Assert.True(WaitFor(() => ObsaNex.Droid.Activities.BubbleFragment.Instance.CurrentNiveau > 0));
+            Assert.True(SsiHostHelper.WaitFor(() => ObsaNex.Droid.Activities.BubbleFragment.Instance.CurrentNiveau > 0, 10000));
             Assert.Empty(Host.Errors);
         }
     }
