@@ -140,8 +140,9 @@ namespace ObsaNex.Droid
             double result = 0;
 
             // The differences run from the target back to the start, so an atan result is offset
-            // by 180 when the start lies north of the target.
-            double x = fromLon - toLon;
+            // by 180 when the start lies north of the target. A degree of longitude is cos(latitude)
+            // times as long as one of latitude.
+            double x = (fromLon - toLon) * System.Math.Cos(fromLat * System.Math.PI / 180);
             double y = fromLat - toLat;
 
             // When the latitudes match, y is zero and the slope is infinite or NaN, so that case

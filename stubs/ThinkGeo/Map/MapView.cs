@@ -227,6 +227,7 @@ namespace ThinkGeo.MapSuite.Android
                 text += ", image " + r.ImageSource.GetImageWidth() + "x" + r.ImageSource.GetImageHeight() + ", extent " + (box == null ? "none" : Describe(box));
             }
             if (layer is WmsRasterLayer wms) text += ", server " + wms.Uri + ", layers " + string.Join(",", wms.ActiveLayerNames);
+            if (layer is GoogleMapsLayer google) text += ", map type " + google.MapType;
             return text;
         }
 

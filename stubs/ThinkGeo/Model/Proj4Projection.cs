@@ -12,8 +12,8 @@ namespace ThinkGeo.MapSuite.Shapes
 {
     public partial class Proj4Projection : Projection
     {
-        private MathTransform _toExternal;
-        private MathTransform _toInternal;
+        private MathTransform[] _toExternal;
+        private MathTransform[] _toInternal;
 
         public Proj4Projection() { }
 
@@ -30,24 +30,37 @@ namespace ThinkGeo.MapSuite.Shapes
         {
             var inner = Proj4Parser.ToCoordinateSystem(InternalProjectionParametersString);
             var outer = Proj4Parser.ToCoordinateSystem(ExternalProjectionParametersString);
+            _toExternal = Steps(inner, outer);
+            _toInternal = Steps(outer, inner);
+        }
+
+        // As proj4, two datums with the same shift to WGS84 and ellipsoids alike within its tolerance (GRS80 and
+        // WGS84) are one datum: no geocentric step, which ProjNET does with millimetres of error each way.
+        private static MathTransform[] Steps(CoordinateSystem from, CoordinateSystem to)
+        {
             var factory = new CoordinateTransformationFactory();
-            _toExternal = factory.CreateFromCoordinateSystems(inner, outer).MathTransform;
-            _toInternal = factory.CreateFromCoordinateSystems(outer, inner).MathTransform;
+            GeographicCoordinateSystem g1 = Geographic(from), g2 = Geographic(to);
+            if (!Proj4Parser.SameDatum(g1.HorizontalDatum, g2.HorizontalDatum))
+                return new[] { factory.CreateFromCoordinateSystems(from, to).MathTransform };
+            var between = new CoordinateSystemFactory().CreateGeographicCoordinateSystem("geog", g2.AngularUnit, g1.HorizontalDatum, g2.PrimeMeridian, g2.GetAxis(0), g2.GetAxis(1));
+            return new[] { factory.CreateFromCoordinateSystems(from, between).MathTransform, factory.CreateFromCoordinateSystems(g2, to).MathTransform };
         }
 
-        protected override Vertex ToExternal(double x, double y)
+        private static GeographicCoordinateSystem Geographic(CoordinateSystem cs)
         {
-            if (_toExternal == null) throw new InvalidOperationException("The projection is not open.");
-            var r = _toExternal.Transform(x, y);
-            return new Vertex(r.x, r.y);
+            return cs as GeographicCoordinateSystem ?? ((ProjectedCoordinateSystem)cs).GeographicCoordinateSystem;
         }
 
-        protected override Vertex ToInternal(double x, double y)
+        private static Vertex Transform(MathTransform[] steps, double x, double y)
         {
-            if (_toInternal == null) throw new InvalidOperationException("The projection is not open.");
-            var r = _toInternal.Transform(x, y);
-            return new Vertex(r.x, r.y);
+            if (steps == null) throw new InvalidOperationException("The projection is not open.");
+            foreach (var step in steps) (x, y) = step.Transform(x, y);
+            return new Vertex(x, y);
         }
+
+        protected override Vertex ToExternal(double x, double y) { return Transform(_toExternal, x, y); }
+
+        protected override Vertex ToInternal(double x, double y) { return Transform(_toInternal, x, y); }
 
         public static string GetWgs84ParametersString() { return "+proj=longlat +ellps=WGS84 +datum=WGS84 +no_defs"; }
 
@@ -113,6 +126,15 @@ namespace ThinkGeo.MapSuite.Shapes
         }
 
         private static string N(double v) { return v.ToString("R", Inv); }
+
+        // proj4's datum comparison: same semi-major axis, eccentricities squared within 5e-11, same shift to WGS84
+        internal static bool SameDatum(HorizontalDatum d1, HorizontalDatum d2)
+        {
+            Func<Ellipsoid, double> es = e => { var f = 1 / e.InverseFlattening; return 2 * f - f * f; };
+            Func<HorizontalDatum, Wgs84ConversionInfo> shift = d => d.Wgs84Parameters ?? new Wgs84ConversionInfo();
+            return d1.Ellipsoid.SemiMajorAxis == d2.Ellipsoid.SemiMajorAxis && Math.Abs(es(d1.Ellipsoid) - es(d2.Ellipsoid)) < 5e-11
+                   && shift(d1).Equals(shift(d2));
+        }
 
         internal static CoordinateSystem ToCoordinateSystem(string proj4)
         {

@@ -32,7 +32,7 @@ namespace ObsaNex.Tests.App
         }
 
         [Fact]
-        public void DrawLine_TapsAfterTooFewVertices_ThenAVertexDragged_SavesThosePositions()
+        public void DrawLine_TapsAfterTooFewVertices_ThenAVertexDragged_AndOneOfTheSavedLineDraggedOnReEdit_SavesThosePositions()
         {
             // the first GPS fix centres the map on the site
             var fixes = Path.Combine(_temp, "fixes.txt");
@@ -50,16 +50,22 @@ namespace ObsaNex.Tests.App
             Assert.Contains("editing: Line 5.6995,45.0995 5.7001,45.1008 5.7005,45.0995 (WGS84)", shown);
             Do("click btnSave");
 
-            var points = XDocument.Load(Path.Combine(AppFolder, "Projets", "drawn.agi")).Descendants("entity").Single().Descendants("point")
-                .Select(p => new[] { double.Parse((string)p.Attribute("x"), CultureInfo.InvariantCulture), double.Parse((string)p.Attribute("y"), CultureInfo.InvariantCulture) }).ToList();
-            var expected = new[] { new[] { 5.6995, 45.0995 }, new[] { 5.7001, 45.1008 }, new[] { 5.7005, 45.0995 } };
-            Assert.Equal(expected.Length, points.Count);
-            for (int i = 0; i < expected.Length; i++)
-            {
-                Assert.Equal(expected[i][0], points[i][0], 6);
-                Assert.Equal(expected[i][1], points[i][1], 6);
-            }
+            double[][] Points() => XDocument.Load(Path.Combine(AppFolder, "Projets", "drawn.agi")).Descendants("entity").Single().Descendants("point")
+                .Select(p => new[] { double.Parse((string)p.Attribute("x"), CultureInfo.InvariantCulture), double.Parse((string)p.Attribute("y"), CultureInfo.InvariantCulture) }).ToArray();
+            Assert.Equal(new[] { new[] { 5.6995, 45.0995 }, new[] { 5.7001, 45.1008 }, new[] { 5.7005, 45.0995 } }, Points(), new PositionComparer());
+
+            // edited again from the feature list: the vertex moved is saved in its own place
+            Do("click btnAgiList", "click featureListView[0]/tvRowAGIEdit", "menu menudraw", "click btnSave",
+                "drag mapView 5.7001 45.1008 5.7002 45.1009", "click btnSave");
+            Assert.Equal(new[] { new[] { 5.6995, 45.0995 }, new[] { 5.7002, 45.1009 }, new[] { 5.7005, 45.0995 } }, Points(), new PositionComparer());
             Assert.Empty(Host.Errors);
+        }
+
+        // WGS84 positions equal within 1e-8°
+        private class PositionComparer : System.Collections.Generic.IEqualityComparer<double[]>
+        {
+            public bool Equals(double[] a, double[] b) => Math.Abs(a[0] - b[0]) < 1e-8 && Math.Abs(a[1] - b[1]) < 1e-8;
+            public int GetHashCode(double[] p) => 0;
         }
 
         [Fact]

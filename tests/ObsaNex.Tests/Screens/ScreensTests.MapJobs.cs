@@ -139,18 +139,20 @@ namespace ObsaNex.Tests.Screens
         }
 
         [Fact]
-        public void StakeOut_NextPoint_TheCompassGivesTheHeightToTheCsvsZ()
+        public void StakeOut_NextPoint_TheCompassGivesTheBearingAndTheHeightToTheCsvsZ()
         {
             Host.Close();
             File.WriteAllText(Path.Combine(_temp, "fix.txt"), "46.5 3.0 250 0.5 satellites=9 diffStatus=2\n");
             Environment.SetEnvironmentVariable("ANDROID_GPS_FILE", Path.Combine(_temp, "fix.txt"));
             Host.Launch(Assembly.Load("ObsaNex"));
             var csv = Path.Combine(AppFolder, "implantation.csv");
-            File.WriteAllText(csv, "Nom;X;Y;Z\nP1;700000;6600000;262.5\n");
+            // 100 m east and 100 m north of the fix (Lambert 93 grid north is true north on its central meridian)
+            File.WriteAllText(csv, "Nom;X;Y;Z\nP1;700100;6600100;262.5\n");
 
             OpenBackground(csv);
             var screen = Do("click fabMain", "click fabNavnextpoint", "wait 2", "screen");
 
+            Assert.Contains("txtCompassDirection TextView \"NE 45°\"", screen);
             Assert.Contains("txtCompassHeight TextView \"dZ 12.50 m\"", screen);
             Assert.Empty(Host.Errors);
         }

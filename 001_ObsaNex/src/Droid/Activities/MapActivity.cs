@@ -1797,10 +1797,10 @@ namespace ObsaNex.Droid.Activities
             {
                 PointShape currentPoint = new PointShape(SommetsToUpdate[i].x, SommetsToUpdate[i].y);
                 double distance = targetPointShape.GetDistanceTo(currentPoint, GeographyUnit.DecimalDegree, DistanceUnit.Meter);
-                // The tolerance amounts to an exact match in metres between the edited vertex and
-                // a stored vertex. The loop does not break, so when several vertices coincide the
+                // The tolerance is 1 mm between the edited vertex and a stored vertex (kept to 8
+                // decimals of a degree). The loop does not break, so when several vertices coincide the
                 // last one wins. The result is -1 when none match.
-                if (Math.Abs(distance) < 0.00000001)
+                if (Math.Abs(distance) < 0.001)
                 {
                     id = i;
                 }
