@@ -116,26 +116,24 @@ namespace ObsaNex.Tests.App
         }
 
         [Fact]
-        public void ExternalReceiver_NmeaSentencesFillTheInfoLine_AndABadChecksumIsIgnored()
+        public void ExternalReceiver_EachFixCarriesItsEpochsPrecisionAndPdop_ToTheInfoLineAndTheRecordedVertices_AndABadChecksumIsIgnored()
         {
-            Launch();
-            SetSetting("GpsExterne", "GNSS-BT");
-            Host.Close();
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
-            File.WriteAllLines(Path.Combine(devices, "GNSS-BT.txt"), new[]
+            // each second in the usual order, GGA first, with a GGA of a bad checksum after it
+            LaunchOnReceiver(Enumerable.Range(0, 30).SelectMany(s => new[]
             {
-                Nmea("GPRMC,101010.00,A,4506.0000,N,00542.0000,E,0.5,90.0,140324,,"),
-                Nmea("GPGSA,A,3,01,02,03,04,05,06,07,08,09,10,11,12,1.4,0.8,1.1"),
-                Nmea("GPGST,101010.00,1.0,0.012,0.009,45.0,0.012,0.016,0.030"),
-                Nmea("GPGGA,101010.00,4506.0000,N,00542.0000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000"),
-                "$GPGGA,101011.00,4506.0000,N,00542.0000,E,1,05,0.8,250.0,M,48.0,M,,*00",
-            });
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+                Nmea("GPGGA,1010" + s.ToString("00") + ".00,4506.0000,N,00542.0000,E,2,10,0.9,250.0,M,48.0,M,,"),
+                "$GPGGA,1010" + s.ToString("00") + ".00,4506.0000,N,00542.0000,E,4,05,0.8,250.0,M,48.0,M,,*00",
+                Nmea("GPGSA,A,3,01,02,03,04,05,06,07,08,09,10,,,1.7,0.9,1.4"),
+                Nmea("GPGST,1010" + s.ToString("00") + ".00,1.0,0.5,0.4,45.0,0.30,0.40,0.80"),
+                Nmea("GPRMC,1010" + s.ToString("00") + ".00,A,4506.0000,N,00542.0000,E,0.5,90.0,140324,,"),
+            }));
 
-            Launch();
-
-            var screen = InfoLineAfter(s => s.Contains("sat."));
-            Assert.Contains("\"RTK fixed 12 sat. (2 cm/3 cm) PDOP: 1.4\"", screen);
+            Assert.Contains("\"DGNSS 10 sat. (50 cm/80 cm) PDOP: 1.7\"", InfoLineAfter(s => s.Contains("PDOP")));
+            Do("menu miCreateProject", "text editTextProjectName site1", "click btnCreateProject", "click btnStart", "item classListView 1",
+                "menu menugps1", "wait 3", "click btnStop");
+            var vertices = File.ReadAllLines(Path.Combine(AppFolder, "Projets", "site1.agi")).Where(l => l.Contains("<point")).ToList();
+            Assert.NotEmpty(vertices);
+            Assert.All(vertices, v => Assert.Matches("pdop=\"1.7\" dgps=\"2\" sat=\"10\" .*p=\"0.5\" pv=\"0.8\"", v));
             Assert.Empty(Host.Errors);
         }
 
