@@ -75,14 +75,16 @@ namespace ObsaNex.Tests.App
             Assert.Empty(Host.Errors);
         }
 
+        private static readonly string Gsa = Nmea("GPGSA,A,3,01,02,03,04,05,06,07,08,09,10,11,12,1.4,0.8,1.1");
+
         [Fact]
         public void DoubleOffset_TheStoredAngleIsTheBearingFromTheSecondStation()
         {
             // station 1 at 45°N 5°E, then station 2 10 m north of it (told apart by their precision)
             LaunchOnReceiver(Enumerable.Repeat("", 40)
-                .Concat(new[] { Nmea("GPGST,101010.00,0.5,0.3,0.4,45.0,0.3,0.4,0.6"), Nmea("GPGGA,101010.00,4500.00000,N,00500.00000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000") })
+                .Concat(new[] { Nmea("GPGST,101010.00,0.5,0.3,0.4,45.0,0.3,0.4,0.6"), Gsa, Nmea("GPGGA,101010.00,4500.00000,N,00500.00000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000") })
                 .Concat(Enumerable.Repeat("", 50))
-                .Concat(new[] { Nmea("GPGST,101020.00,0.5,0.24,0.32,45.0,0.24,0.32,0.6"), Nmea("GPGGA,101020.00,4500.00540,N,00500.00000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000") }));
+                .Concat(new[] { Nmea("GPGST,101020.00,0.5,0.24,0.32,45.0,0.24,0.32,0.6"), Gsa, Nmea("GPGGA,101020.00,4500.00540,N,00500.00000,E,4,12,0.8,250.0,M,48.0,M,1.0,0000") }));
 
             // 10 m from each station: the point kept is 8.66 m east of their middle, at a bearing of 120° from station 2
             Do(RecordPoint.Take(5).Concat(new[] { "menu menudeportdouble", "text editTextOffsetH 10", "text editTextOffsetV 0", "click boutonSaveDeport" }).ToArray());
