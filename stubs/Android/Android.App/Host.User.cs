@@ -282,7 +282,7 @@ namespace Android.App
             if (root.Visibility != ViewStates.Visible) return;
             bool hasId = root.Id != View.NoId && root.Id != 0;
             // a view without id is shown by its type and place, unless it only lays out others
-            if (hasId || !(root is ViewGroup) || root is AdapterView)
+            if (hasId || !(root is ViewGroup) || root is AdapterView || root is DatePicker)
             {
                 sb.Append(indent).Append("view: ").Append(hasId ? Resources.NameOf(root.Id) ?? root.Id.ToString() : names[root]).Append(' ').Append(root.GetType().Name);
                 if (root is TextView tv && tv.Text.Length > 0) sb.Append(" \"").Append(tv.Text.Replace("\n", "\\n")).Append('"');

@@ -1,8 +1,9 @@
 // Stands in for Android.Bluetooth (Mono.Android). The bonded devices are the files of ANDROID_BT_DIR (device name =
 // file name without extension); without the variable there is no adapter (DefaultAdapter is null). A socket to a
-// device reads the device file's lines in order, one line (ended by CR LF) per read, 100 ms apart; the place is kept
-// per device across sockets; past the last line a read blocks, as a device with nothing to send does, until the socket
-// is closed (then it is the end of the stream, 0 bytes).
+// device reads the device file's lines in order, one line (ended by CR LF) per read, 100 ms apart; a file that is not
+// text (a byte outside printable ASCII and line ends) is read as its bytes, unchanged, at most the bytes asked per read;
+// the place is kept per device across sockets; past the end a read blocks, as a device with nothing to send does, until
+// the socket is closed (then it is the end of the stream, 0 bytes).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -61,6 +62,7 @@ namespace Android.Bluetooth
     {
         readonly string _file;
         string[] _lines;
+        byte[] _bytes;
         internal int Next;
 
         internal BluetoothDevice(string file)
@@ -73,7 +75,23 @@ namespace Android.Bluetooth
 
         internal string[] Lines => _lines ??= File.ReadAllLines(_file);
 
-        internal bool HasMore { get { lock (this) return Next < Lines.Length; } }
+        byte[] Bytes => _bytes ??= File.ReadAllBytes(_file);
+
+        internal bool Binary => Bytes.Any(b => (b < 0x20 || b > 0x7E) && b != '\r' && b != '\n');
+
+        internal bool HasMore { get { lock (this) return Next < (Binary ? Bytes.Length : Lines.Length); } }
+
+        /// <summary>Copies at most count bytes of a binary device file from the place reached; 0 at its end.</summary>
+        internal int NextBytes(byte[] buffer, int offset, int count)
+        {
+            lock (this)
+            {
+                var n = Math.Min(count, Bytes.Length - Next);
+                Array.Copy(Bytes, Next, buffer, offset, n);
+                Next += n;
+                return n;
+            }
+        }
 
         internal string NextLine()
         {
@@ -120,6 +138,17 @@ namespace Android.Bluetooth
             public override int Read(byte[] buffer, int offset, int count)
             {
                 if (!_socket.IsConnected) throw new Java.IO.IOException("socket not connected");
+                if (_socket.RemoteDevice.Binary)
+                {
+                    int read;
+                    Thread.Sleep(100);
+                    while ((read = _socket.RemoteDevice.NextBytes(buffer, offset, count)) == 0)
+                    {
+                        if (_socket.Closed) return 0;
+                        Thread.Sleep(100);
+                    }
+                    return read;
+                }
                 if (_pos >= _pending.Length)
                 {
                     Thread.Sleep(100);

@@ -28,7 +28,7 @@ namespace ThinkGeo.MapSuite.Layers
     public partial class DbfColumn : FeatureSourceColumn
     {
         public DbfColumn(string columnName, DbfColumnType columnType, int length, int decimalLength)
-            : base(columnName, columnType.ToString(), length)
+            : base(columnName, columnType == DbfColumnType.String ? "Character" : columnType.ToString(), length)
         {
             ColumnType = columnType;
             Length = length;

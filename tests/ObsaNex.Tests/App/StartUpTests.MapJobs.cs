@@ -111,5 +111,27 @@ namespace ObsaNex.Tests.App
             Assert.Single(screen.Split("LOG, LOC, 2,").Skip(1));
             Assert.Empty(Host.Errors);
         }
+
+        [Fact]
+        public void CableLocator_AnMrt700FrameIsDecoded()
+        {
+            // the locator is the bonded device whose name starts MRT700
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            // two 19-byte frames: 5C 80, then frequency, depth and current (little-endian) at bytes 10, 12 and 14
+            byte[] Frame(short hz, short depth, short current) => new byte[] { 0x5C, 0x80, 0, 0, 0, 0, 0, 0, 0, 0 }
+                .Concat(BitConverter.GetBytes(hz)).Concat(BitConverter.GetBytes(depth)).Concat(BitConverter.GetBytes(current)).Concat(new byte[3]).ToArray();
+            File.WriteAllBytes(Path.Combine(devices, "MRT700.bin"), Frame(8192, 150, 42).Concat(Frame(512, 175, 40)).ToArray());
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            Launch();
+            Do("menu miDebugDetecteur");
+
+            ScreenWhen("Frequence: 512 Hz");
+            Thread.Sleep(1500);
+            var screen = Screen();
+            Assert.Contains("Courant: 40\\nGradient: 0\\nProfondeur: 175\\nFrequence: 512 Hz", screen);
+            Assert.Single(screen.Split("5C-80-00-00-00-00-00-00-00-00-00-20-96-00-2A-00").Skip(1));
+            Assert.Equal(2, screen.Split("5C-80").Length - 1);
+            Assert.Empty(Host.Errors);
+        }
     }
 }

@@ -37,6 +37,8 @@ namespace ObsaNex.Tests.App
             Host.Execute("back");
             Host.Execute("menu miCloseProject");
             Host.Close();
+            // the app's process ends: the next start finds its cable locator anew
+            typeof(ObsaNex.Droid.BTDevice.Detectors.BTDetectorFactory).GetField("theDetector", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
             foreach (var v in new[] { "ANDROID_DATA_DIR", "ANDROID_GPS_FILE", "ANDROID_BT_DIR" }) Environment.SetEnvironmentVariable(v, null);
             if (Directory.Exists(AppFolder)) Directory.Delete(AppFolder, true);
             if (_keptAppFolder != null) Directory.Move(_keptAppFolder, AppFolder);

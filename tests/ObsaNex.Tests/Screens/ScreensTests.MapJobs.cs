@@ -73,7 +73,8 @@ namespace ObsaNex.Tests.Screens
 
             var dialog = Do("click layerListView[0]/filter", "click btnAddFilter", "item spinnerAttrib 2", "screen");
             Assert.Contains("CheckBox \"No file\" [checked]", dialog);
-            var screen = Do("item spinnerAttrib 1", "item Spinner#1 0", "text DatePicker#0 2024-06-01", "click btnAddAttriFiltrDial", "back", "screen");
+            var screen = Do("item spinnerAttrib 1", "item Spinner#1 0", "text DatePicker#0 2024-06-01", "screen", "click btnAddAttriFiltrDial", "back", "screen");
+            Assert.Contains("view: DatePicker#0 DatePicker 2024-06-01", screen);
 
             // seen after 1 June: both trees (10/06 is 10 June)
             Assert.Contains("2 of 2 objects", screen);
@@ -120,7 +121,7 @@ namespace ObsaNex.Tests.Screens
         }
 
         [Fact]
-        public void UserBackground_AShapefileIsInTheLayerList()
+        public void UserBackground_AShapefileIsInTheLayerList_AndATextColumnFilterHidesTheOthers()
         {
             var shp = Path.Combine(AppFolder, "bornes.shp");
             ShapeFileFeatureLayer.CreateShapeFile(ShapeFileType.Point, shp, new[] { new DbfColumn("Nom", DbfColumnType.String, 10, 0) });
@@ -128,13 +129,18 @@ namespace ObsaNex.Tests.Screens
             layer.Open();
             layer.EditTools.BeginTransaction();
             layer.EditTools.Add(new PointShape(700000, 6600000), new Dictionary<string, string> { ["Nom"] = "B1" });
+            layer.EditTools.Add(new PointShape(700100, 6600100), new Dictionary<string, string> { ["Nom"] = "B2" });
             layer.EditTools.CommitTransaction();
             layer.Close();
 
             OpenBackground(shp);
             Gated("fabManageLayers");
-
             Assert.Contains("item 0: Filter | bornes.shp | No filter", Do("screen"));
+
+            // Nom equal to B1
+            var screen = Do("click layerListView[0]/filter", "click btnAddFilter", "item spinnerAttrib 0", "item Spinner#1 0", "text EditText#0 B1",
+                "click btnAddAttriFiltrDial", "back", "back", "screen");
+            Assert.Contains("bornes.shp: visible, 1 features shown", screen);
             Assert.Empty(Host.Errors);
         }
 
