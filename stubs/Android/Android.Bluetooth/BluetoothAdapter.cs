@@ -77,25 +77,24 @@ namespace Android.Bluetooth
 
         byte[] Bytes => _bytes ??= File.ReadAllBytes(_file);
 
-        internal bool Binary => Bytes.Any(b => (b < 0x20 || b > 0x7E) && b != '\r' && b != '\n');
+        bool? _binary;
+
+        internal bool Binary => _binary ??= Bytes.Any(b => (b < 0x20 || b > 0x7E) && b != '\r' && b != '\n');
 
         internal bool HasMore { get { lock (this) return Next < (Binary ? Bytes.Length : Lines.Length); } }
 
-        /// <summary>Copies at most count bytes of a binary device file from the place reached; 0 at its end.</summary>
-        internal int NextBytes(byte[] buffer, int offset, int count)
+        /// <summary>What the device sends next from the place reached: at most count bytes of a binary device file, else its
+        /// next line ended by CR LF; null at the end.</summary>
+        internal byte[] NextPiece(int count)
         {
             lock (this)
             {
-                var n = Math.Min(count, Bytes.Length - Next);
-                Array.Copy(Bytes, Next, buffer, offset, n);
-                Next += n;
-                return n;
+                if (!Binary) return Next < Lines.Length ? Encoding.ASCII.GetBytes(Lines[Next++].TrimEnd('\r', '\n') + "\r\n") : null;
+                if (Next >= Bytes.Length) return null;
+                var piece = Bytes.Skip(Next).Take(count).ToArray();
+                Next += piece.Length;
+                return piece;
             }
-        }
-
-        internal string NextLine()
-        {
-            lock (this) return Next < Lines.Length ? Lines[Next++] : null;
         }
 
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
@@ -138,27 +137,16 @@ namespace Android.Bluetooth
             public override int Read(byte[] buffer, int offset, int count)
             {
                 if (!_socket.IsConnected) throw new Java.IO.IOException("socket not connected");
-                if (_socket.RemoteDevice.Binary)
-                {
-                    int read;
-                    Thread.Sleep(100);
-                    while ((read = _socket.RemoteDevice.NextBytes(buffer, offset, count)) == 0)
-                    {
-                        if (_socket.Closed) return 0;
-                        Thread.Sleep(100);
-                    }
-                    return read;
-                }
                 if (_pos >= _pending.Length)
                 {
                     Thread.Sleep(100);
-                    string line;
-                    while ((line = _socket.RemoteDevice.NextLine()) == null)
+                    byte[] piece;
+                    while ((piece = _socket.RemoteDevice.NextPiece(count)) == null)
                     {
                         if (_socket.Closed) return 0;
                         Thread.Sleep(100);
                     }
-                    _pending = Encoding.ASCII.GetBytes(line.TrimEnd('\r', '\n') + "\r\n");
+                    _pending = piece;
                     _pos = 0;
                 }
                 var n = Math.Min(count, _pending.Length - _pos);
