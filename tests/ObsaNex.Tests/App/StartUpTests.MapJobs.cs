@@ -71,13 +71,12 @@ namespace ObsaNex.Tests.App
         [Fact]
         public void Laser_EachShotOfTheDeviceFillsTheOffsetDialogOnce()
         {
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            var devices = BluetoothDevices();
             File.WriteAllLines(Path.Combine(devices, "TP360.txt"), new[]
             {
                 "$PLTIT,HV,12.5,M,45.0,D,10.0,D,12.7,M*64",
                 "$PLTIT,HV,20.25,M,90.5,D,-5.0,D,20.33,M*6A",
             });
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
             Launch();
             Do("menu miConfig", "item android:list 5", "check Laser true", "back", "back",
                 "menu miCreateProject", "text editTextProjectName shots", "click btnCreateProject",
@@ -102,9 +101,8 @@ namespace ObsaNex.Tests.App
             Launch();
             Do("menu miConfig", "item android:list 4", "check RD8000 true", "back", "back");
             Host.Close();
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            var devices = BluetoothDevices();
             File.WriteAllLines(Path.Combine(devices, "vLoc3.txt"), new[] { "LOG, LOC, 1, 33K, 125, 40, 0, 0", "LOG, LOC, 2, 33K, 150, 42, 0, 0" });
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
             Launch();
             Do("menu miDebugDetecteur");
 
@@ -122,12 +120,11 @@ namespace ObsaNex.Tests.App
         public void CableLocator_AnMrt700FrameIsDecoded()
         {
             // the locator is the bonded device whose name starts MRT700
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            var devices = BluetoothDevices();
             // two 19-byte frames: 5C 80, then frequency, depth and current (little-endian) at bytes 10, 12 and 14
             byte[] Frame(short hz, short depth, short current) => new byte[] { 0x5C, 0x80, 0, 0, 0, 0, 0, 0, 0, 0 }
                 .Concat(BitConverter.GetBytes(hz)).Concat(BitConverter.GetBytes(depth)).Concat(BitConverter.GetBytes(current)).Concat(new byte[3]).ToArray();
             File.WriteAllBytes(Path.Combine(devices, "MRT700.bin"), Frame(8192, 150, 42).Concat(Frame(512, 175, 40)).ToArray());
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
             Launch();
             Do("menu miDebugDetecteur");
 

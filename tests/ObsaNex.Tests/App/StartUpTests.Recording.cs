@@ -19,6 +19,14 @@ namespace ObsaNex.Tests.App
             return file;
         }
 
+        // the folder of the Bluetooth devices the next start finds bonded (a file each)
+        private string BluetoothDevices()
+        {
+            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
+            return devices;
+        }
+
         // the app started again on an external receiver that sends these lines (after the settings given as key, value)
         private void LaunchOnReceiver(IEnumerable<string> lines, params string[] settings)
         {
@@ -26,9 +34,8 @@ namespace ObsaNex.Tests.App
             SetSetting("GpsExterne", "GNSS-BT");
             for (int i = 0; i < settings.Length; i += 2) SetSetting(settings[i], settings[i + 1]);
             Host.Close();
-            var devices = Directory.CreateDirectory(Path.Combine(_temp, "bt")).FullName;
+            var devices = BluetoothDevices();
             File.WriteAllLines(Path.Combine(devices, "GNSS-BT.txt"), lines);
-            Environment.SetEnvironmentVariable("ANDROID_BT_DIR", devices);
             Launch();
         }
 
