@@ -270,9 +270,10 @@ namespace Brimeto.Ssi.Driver.MockGnss
 
         internal void RunTiltCalibration(int hoursLimit)
         {
+            // Clearing the flag first means a cancel from an earlier run does not abort this one;
+            // a CancelCalibration during the wait below does.
+            _calibrationCanceled = false;
             WaitTimeOut(200);
-            // After CancelCalibration, every later calibration run throws, because nothing in this
-            // class resets the flag.
             if (_calibrationCanceled)
             {
                 throw new OperationCanceledException("Tilt calibration has been canceled.");
