@@ -80,7 +80,14 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
                 RunOnMainThread(delegate
                 {
                     locationManager = (LocationManager)context.GetSystemService(Context.LocationService);
-                    readyEvent.Set();
+                    try
+                    {
+                        readyEvent.Set();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // The wait below has already timed out and disposed the event.
+                    }
                 });
                 
                 // The lookup runs on the main looper, and this thread blocks for up to 5 seconds.
