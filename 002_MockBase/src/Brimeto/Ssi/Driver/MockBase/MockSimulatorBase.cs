@@ -8,7 +8,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 {
     public abstract partial class MockSimulatorBase : IDisposable
     {
-        private readonly Random random = new Random();
+        private readonly Random random = Random.Shared;
 
         private readonly ManualResetEvent isBusyHappened = new ManualResetEvent(false);
         private readonly double targetDistance;
@@ -88,9 +88,11 @@ namespace Brimeto.Ssi.Driver.MockBase
             set
             {
                 // Signals every waiter in WaitOnNoLongerBusy and Dispose, even when the instrument
-                // was not busy before.
+                // was not busy before; becoming busy clears the signal of an earlier busy period.
                 if (value == false)
                     isBusyHappened.Set();
+                else
+                    isBusyHappened.Reset();
                 isBusy = value;
             }
         }
@@ -111,9 +113,8 @@ namespace Brimeto.Ssi.Driver.MockBase
             if (!IsBusy)
                 return;
 
-            // The event is reset before waiting, so only an IsBusy = false set after this point
-            // releases the wait; the timeout is 20 s.
-            isBusyHappened.Reset();
+            // The event was reset when IsBusy became true, so only an IsBusy = false set since
+            // then releases the wait; the timeout is 20 s.
             if (!isBusyHappened.WaitOne(20000))
                 throw new InvalidOperationException("Mock simulator base is still blocked waiting to be released.");
         }
@@ -147,8 +148,8 @@ namespace Brimeto.Ssi.Driver.MockBase
                     turningSpeedVertical = 0;
                 /* getting MockSimulatorBase a little bit more randomized */
                 var angleAdjustment = GetRandomizedIdleAngles();
-                // The vertical difference is recomputed after the horizontal step, so each axis is
-                // moved from the freshly adjusted angles.
+                // The vertical difference is recomputed after the horizontal step, and the vertical
+                // step starts from the angles that step left.
                 var hdiff = mainAngles.HorizontalAngle - targetedAngles.HorizontalAngle;
                 if (Math.Abs(hdiff) > 0.1)
                     mainAngles = SphericalAngles.Add(angleAdjustment, -turningSpeedHorizontal * Math.Sign(hdiff), 0);
