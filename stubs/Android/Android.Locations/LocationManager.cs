@@ -1,8 +1,8 @@
 // Stands in for Android.Locations.LocationManager (Mono.Android). The "gps" provider plays back ANDROID_GPS_FILE:
 // one fix per second from lines `lat lon alt accuracy [key=value ...]` (key=value as location extras, a list comma
-// separated; blank and # lines skipped), in a loop, delivered on the UI thread; without the variable (or file) the
-// provider is disabled. The satellites of the GPS status are those of the last fix's satellitesId/Elv/Azm/Snr/Use
-// extras.
+// separated; a line without any gives a fix whose Extras is null, as a device does; blank and # lines skipped), in a
+// loop, delivered on the UI thread; without the variable (or file) the provider is disabled. The satellites of the
+// GPS status are those of the last fix's satellitesId/Elv/Azm/Snr/Use extras.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -149,13 +149,14 @@ namespace Android.Locations
             // `time=` (ISO 8601) is the time of the fix; without it, now
             var time = loc.Extras.GetString("time");
             if (time != null) loc.Time = DateTimeOffset.Parse(time, CultureInfo.InvariantCulture).ToUnixTimeMilliseconds();
+            if (loc.Extras.IsEmpty) loc.Extras = null;
             return loc;
         }
 
         void UpdateSatellites(Bundle extras)
         {
             _status.SatelliteList.Clear();
-            var ids = extras.GetIntArray("satellitesId");
+            var ids = extras?.GetIntArray("satellitesId");
             if (ids == null) return;
             var elv = extras.GetIntArray("satellitesElv");
             var azm = extras.GetIntArray("satellitesAzm");

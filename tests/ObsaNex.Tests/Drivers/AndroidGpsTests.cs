@@ -22,7 +22,8 @@ namespace ObsaNex.Tests.Drivers
             "47.3769 8.5417 408.2 3.5 satellites=7 diffStatus=1 hdop=0.9 vdop=1.3 pdop=1.6 hrms=1.8 vrms=2.9 satellitesView=3 satellitesId=5,70,201 satellitesElv=45,60,20 satellitesAzm=120,30,300 satellitesSnr=40,38,30 satellitesUse=true,false,true\n" +
             "47.3770 8.5419 408.6 1.0 satellites=9 diffStatus=2 diffAge=2.5 hrms=0.6 vrms=0.9\n" +
             "47.3771 8.5421 408.9 0.02 satellites=11 diffStatus=4\n" +
-            "47.3772 8.5423 409.0 0.05 satellites=11 diffStatus=5\n";
+            "47.3772 8.5423 409.0 0.05 satellites=11 diffStatus=5\n" +
+            "47.3773 8.5425 409.1 5.0\n";
 
         readonly string fixFile = Path.Combine(Path.GetTempPath(), "drivers-fixes-" + Guid.NewGuid().ToString("N") + ".txt");
         readonly string previous = Environment.GetEnvironmentVariable("ANDROID_GPS_FILE");
@@ -56,7 +57,7 @@ namespace ObsaNex.Tests.Drivers
                 satellites.SatellitesUpdate += (s, e) => { lock (lists) lists.Add(e.SatelliteContainer.Satellites.ToArray()); };
                 positioning.StartPositioning(new PositioningSettings());
                 satellites.StartSatelliteStreaming();
-                Assert.True(WaitFor(() => Count(observations) >= 4, 6000));
+                Assert.True(WaitFor(() => Count(observations) >= 5, 7000));
                 sensor.Disconnect();
 
                 var first = observations[0];
@@ -69,8 +70,9 @@ namespace ObsaNex.Tests.Drivers
                 Assert.Equal(1.8, first.GetObservation<PrecisionObservation>(ObservationType.Precision).Horizontal, 5);
                 Assert.Equal(TimeSpan.FromSeconds(2.5), observations[1].GetObservation<CorrectionAgeObservation>(ObservationType.CorrectionAge).Age);
                 Assert.False(observations[2].HasObservation<DilutionOfPrecisionObservation>(ObservationType.DilutionOfPrecision));
-                Assert.Equal(new[] { SolutionType.StandAloneFix, SolutionType.DifferentialFix, SolutionType.RtkFixed, SolutionType.Float },
-                    observations.Take(4).Select(o => o.GetObservation<SolutionTypeObservation>(ObservationType.SolutionType).SolutionType));
+                Assert.Equal(0, observations[4].GetObservation<SatellitesObservation>(ObservationType.Satellites).NumberOfSatellites);
+                Assert.Equal(new[] { SolutionType.StandAloneFix, SolutionType.DifferentialFix, SolutionType.RtkFixed, SolutionType.Float, SolutionType.Invalid },
+                    observations.Take(5).Select(o => o.GetObservation<SolutionTypeObservation>(ObservationType.SolutionType).SolutionType));
 
                 var list = lists.First();
                 Assert.Equal(new[] { "G5", "R6", "B1" }, list.Select(s => s.SatelliteTypeChar + "" + s.Number));
