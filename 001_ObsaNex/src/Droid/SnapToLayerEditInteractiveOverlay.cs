@@ -115,7 +115,7 @@ namespace ObsaNex.Droid
             var platformGeoCanvas = new PlatformGeoCanvas();
             // Redraws control points onto the current interactive bitmap, creating one of screen
             // size when the view has none yet.
-            Android.Graphics.Bitmap mMapImage = ((BitmapDrawable)((ImageView)InteractiveView).Drawable).Bitmap ?? Android.Graphics.Bitmap.CreateBitmap((int)mapArguments.ScreenWidth, (int)mapArguments.ScreenHeight, MapView.BitmapConfig);
+            Android.Graphics.Bitmap mMapImage = ((BitmapDrawable)((ImageView)InteractiveView).Drawable)?.Bitmap ?? Android.Graphics.Bitmap.CreateBitmap((int)mapArguments.ScreenWidth, (int)mapArguments.ScreenHeight, MapView.BitmapConfig);
 
             platformGeoCanvas.BeginDrawing(mMapImage, mapArguments.CurrentExtent, mapArguments.MapUnit);
 
