@@ -19,8 +19,9 @@ namespace Android.Graphics
         public static Bitmap CreateBitmap(int width, int height, Config config) =>
             new Bitmap(new SKBitmap(width, height, SKColorType.Rgba8888, SKAlphaType.Premul));
 
+        /// <summary>As on Android, a decoded (immutable) bitmap asked for at its own size is handed back itself.</summary>
         public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter) =>
-            new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight, src.Sk.ColorType, src.Sk.AlphaType),
+            src.Width == dstWidth && src.Height == dstHeight ? src : new Bitmap(src.Sk.Resize(new SKImageInfo(dstWidth, dstHeight, src.Sk.ColorType, src.Sk.AlphaType),
                 filter ? new SKSamplingOptions(SKFilterMode.Linear) : new SKSamplingOptions(SKFilterMode.Nearest)));
 
         public override void Dispose() { Sk?.Dispose(); Sk = null; }

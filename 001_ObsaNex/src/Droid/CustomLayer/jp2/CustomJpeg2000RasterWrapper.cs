@@ -312,18 +312,20 @@ namespace ObsaNex.Droid.CustomLayer.jp2
                     imageData.Save(stream, J2kOutputFormat.Png);
                     stream.Seek(0, SeekOrigin.Begin);
 
-                    using (var bitmap = BitmapFactory.DecodeStream(stream))
-                    {
-                        // A clipped window gets only its share of the canvas; half the view width
-                        // maps to half the canvas width, rounded up.
-                        int scaledwidth = (int)Math.Ceiling(canvasWidth * width / (worldExtent.Width * originalWidth / originalExtent.Width));
-                        int scaledheight = (int)Math.Ceiling(canvasHeight * height / (worldExtent.Height * originalHeight / originalExtent.Height));
+                    var bitmap = BitmapFactory.DecodeStream(stream);
 
-                        // filter false scales by nearest neighbour.
-                        var scaledImage = Bitmap.CreateScaledBitmap(bitmap, scaledwidth, scaledheight, false);
+                    // A clipped window gets only its share of the canvas; half the view width
+                    // maps to half the canvas width, rounded up.
+                    int scaledwidth = (int)Math.Ceiling(canvasWidth * width / (worldExtent.Width * originalWidth / originalExtent.Width));
+                    int scaledheight = (int)Math.Ceiling(canvasHeight * height / (worldExtent.Height * originalHeight / originalExtent.Height));
 
-                        return scaledImage;
-                    }
+                    // filter false scales by nearest neighbour. At the same size the decoded
+                    // bitmap itself comes back, and it is then kept.
+                    var scaledImage = Bitmap.CreateScaledBitmap(bitmap, scaledwidth, scaledheight, false);
+                    if (scaledImage != bitmap)
+                        bitmap.Dispose();
+
+                    return scaledImage;
                 }
             }
         }
