@@ -202,7 +202,8 @@ namespace ObsaNex.Droid.Activities
                     View.FindViewById<LinearLayout>(Resource.Id.ll_buttons_nothing).Visibility = ViewStates.Visible;
                     // Disabled and Start share ll_buttons_nothing and differ only in enabled state
                     // and icons. The "off" drawables show that Start and AgiList cannot be used
-                    // here.
+                    // here. Compass hides btnStart, so Disabled shows it again as Start does.
+                    btnStart.Visibility = ViewStates.Visible;
                     btnStart.Enabled = false;
                     btnAgiList.Enabled = false;
                     break;
