@@ -126,9 +126,9 @@ namespace ObsaNex.Droid.Dialogs
             // 1 keeps the pad's own size.
             using (var bitmap = await view.FindViewById<SignaturePadView>(Resource.Id.padView).GetImageStreamAsync(SignatureImageFormat.Jpeg, color, Color.White, 1f, true, true))
             {
-                // OpenWrite does not truncate, so writing a shorter image over an existing file
-                // would leave trailing bytes of the old one.
-                using (FileStream dest = System.IO.File.OpenWrite(filepath))
+                // Create truncates, so a shorter image written over an existing file leaves no
+                // trailing bytes of the old one.
+                using (FileStream dest = System.IO.File.Create(filepath))
                 {
                     await bitmap.CopyToAsync(dest);
                 }

@@ -68,7 +68,7 @@ namespace ObsaNex.Droid.Dialogs
             // been copied.
             using (var bitmap = await view.FindViewById<SignaturePadView>(Resource.Id.signaturePad).GetImageStreamAsync(SignatureImageFormat.Jpeg, Color.Black, Color.White, 1f, true, true))
             {
-                using (var dest = File.OpenWrite(filepath))
+                using (var dest = File.Create(filepath))
                 {
                     await bitmap.CopyToAsync(dest);
                 }
