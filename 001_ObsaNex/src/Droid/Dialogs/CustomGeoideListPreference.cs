@@ -108,8 +108,9 @@ namespace ObsaNex.Droid.Dialogs
         }
 
         /// <summary>
-        /// The drop-down closes both after a pick and on other dismissals; the flag toggles so that
-        /// only a dismissal not caused by a pick reopens the list and hides the keyboard.
+        /// The drop-down closes both after a pick and on other dismissals; a pick clears the flag
+        /// and each dismissal sets it again, so that only a dismissal not caused by a pick reopens
+        /// the list and hides the keyboard.
         /// </summary>
         void onDismiss(object sender, EventArgs e)
         {
@@ -119,7 +120,7 @@ namespace ObsaNex.Droid.Dialogs
                 hideSoftKeyboard(autocomplete);
             }
 
-            dismiss = !dismiss;
+            dismiss = true;
         }
 
         void OnClick(object sender, EventArgs e)

@@ -113,7 +113,7 @@ namespace ObsaNex.Droid.Dialogs
         }
 
         /// <summary>
-        /// Pick-triggered dismissals set the flag to false first; the toggle then restores it, so
+        /// Pick-triggered dismissals set the flag to false first; it is then set back to true, so
         /// only other dismissals reopen the list.
         /// </summary>
         void onDismiss(object sender, EventArgs e)
@@ -124,7 +124,7 @@ namespace ObsaNex.Droid.Dialogs
                 hideSoftKeyboard(autocomplete);
             }
 
-            dismiss = !dismiss;
+            dismiss = true;
         }
 
         void OnClick(object sender, EventArgs e)
