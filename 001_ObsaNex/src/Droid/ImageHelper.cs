@@ -23,12 +23,19 @@ namespace ObsaNex.Droid
             // colon is used as the media _id. A value with no colon makes Split(':')[1] throw.
             var c = activity.ContentResolver.Query(contentURI, null, null, null, null);
 
-            c.MoveToFirst();
-            // document_id is computed but never read.
-            int document_id = c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data);
-            string tmp = c.GetString(0);
-            tmp = tmp.Split(':')[1];
-            c.Close();
+            string tmp;
+            try
+            {
+                c.MoveToFirst();
+                // document_id is computed but never read.
+                int document_id = c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data);
+                tmp = c.GetString(0);
+                tmp = tmp.Split(':')[1];
+            }
+            finally
+            {
+                c.Close();
+            }
             using (c = activity.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new[] { tmp }, null))
             {
                 c.MoveToFirst();
