@@ -50,12 +50,11 @@ namespace ObsaNex.Droid.Dialogs
             {
                 // The altitude goes through the shared vertical offset rather than as a
                 // coordinate; an empty altitude throws and the dialog stays open with nothing
-                // recorded.
+                // recorded. The position is read first, so a wrong one leaves the offset as it was.
+                double lat = double.Parse(latitude.Text, CultureInfo.InvariantCulture);
+                double lon = double.Parse(longitude.Text, CultureInfo.InvariantCulture);
                 ProjectControler.offsetV = float.Parse(altitude.Text, CultureInfo.InvariantCulture);
-                (Activity as AttributesActivity).acquisitionGPS(
-                    double.Parse(latitude.Text, CultureInfo.InvariantCulture),
-                    double.Parse(longitude.Text, CultureInfo.InvariantCulture)
-                    );
+                (Activity as AttributesActivity).acquisitionGPS(lat, lon);
                 Dismiss();
             }
             catch(Exception ex)
