@@ -79,6 +79,13 @@ namespace ObsaNex.Tests.Model
             CheckDemo(again);
             Assert.Equal(2.5f, ((fdiClass_Line)again.Classes[1]).Buffer);
 
+            // A file attribute's description with a quote and a comma still reads back from the .fdi, colour included.
+            var photo = afs.GetAttributeByNames("Arbre", "Photo");
+            (photo.Description, photo.DefaultTextColor) = ("Vue \"avant, après\"", System.Drawing.Color.Red);
+            afs.Save(true);
+            var photoBack = fdiDicco.Load(Path.ChangeExtension(afs.FilePath, ".fdi")).GetAttributeByNames("Arbre", "Photo");
+            Assert.Equal(("Vue avant  après", 255), (photoBack.Description, (int)photoBack.DefaultTextColor.R));
+
             var fdi = fdiDicco.Load(Write("demo.fdi",
                 "\"Demo\", Dictionary, \"Demo dictionary\", tracelog=0\n" +
                 "\"Arbre\", point, \"Arbres isolés\", color: 0;128;0, autosave: 5\n" +
@@ -190,6 +197,15 @@ namespace ObsaNex.Tests.Model
             back.entities[1].objGeo.FeatureId = 7;
             back.RemovePointByFeatureIdOrder("Haie", 7, 1);
             Assert.Equal(2.3535, back.entities[1].objGeo.getSommetAt(0).x);
+            // A vertex is removed by the 0-based position it is read by.
+            var ring = back.entities[2].objGeo;
+            var second = ring.getSommetAt(1);
+            ring.removeSommetAt(0);
+            Assert.Same(second, ring.getSommetAt(0));
+
+            // A vertex's UTC time seen in another time zone.
+            var utcPlus3 = TimeZoneInfo.CreateCustomTimeZone("UTC+3", TimeSpan.FromHours(3), "UTC+3", "UTC+3");
+            Assert.Equal(new DateTime(2024, 5, 1, 13, 15, 0), p.objGeo.getSommetAt(0).getLocalDateTime(utcPlus3));
 
             Assert.Null(AgiDocument.Load(Write("bad.agi", "<?xml version=\"1.0\"?><other/>"), out err));
             Assert.Equal("fichier agi illisible", err);

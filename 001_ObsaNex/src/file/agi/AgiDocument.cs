@@ -306,7 +306,7 @@ namespace ObsaNex.file.agi
                 {
                     // Order is 1-based, so Order 1 removes the first vertex. Only the first
                     // matching entity is changed.
-                    entity.objGeo.removeSommetAt(Order);
+                    entity.objGeo.removeSommetAt(Order - 1);
                     return;
                 }
             }
@@ -778,8 +778,8 @@ namespace ObsaNex.file.agi
                 // The stored date and time are read as UTC through the "+00:00" suffix; an empty
                 // or unparsable value gives DateTime.MinValue.
                 DateTime dt = DateTime.Parse(date + " " + time + "+00:00");
-                // Converts from tz to the device's local zone.
-                DateTime dateTime = TimeZoneInfo.ConvertTime(dt, tz, TimeZoneInfo.Local);
+                // Converts that time into the zone tz.
+                DateTime dateTime = TimeZoneInfo.ConvertTime(dt, tz);
                 return dateTime;
             }
             catch

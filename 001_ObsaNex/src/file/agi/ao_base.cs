@@ -113,9 +113,9 @@ namespace ObsaNex.file.agi
         /// <param name="position"></param>
         public void removeSommetAt(int position)
         {
-            // Takes a 1-based position: removeSommetAt(1) removes the first vertex. getSommetAt,
-            // by contrast, is 0-based.
-            ListeDesSommets.RemoveAt(position - 1);
+            // Takes a 0-based position, as getSommetAt does: removeSommetAt(0) removes the first
+            // vertex.
+            ListeDesSommets.RemoveAt(position);
         }
         /// <summary>
         /// Ajouter un sommet au fin de la liste

@@ -55,7 +55,7 @@ namespace ObsaNex.file.fdi
         {
             // Writes the fields in the order Load reads them: name, "filename", mandatory option,
             // visibility, description, colour.
-            w.WriteLine("   \"{0}\", {1}, {2}, {3}, \"{4}\", color: {5};{6};{7}", fdiUtil.NormaliseEntry(Name), "filename", getmandatoryString(Option), Visible ? "normal" : "invisible", Description, this.DefaultTextColor.R, this.DefaultTextColor.G, this.DefaultTextColor.B);
+            w.WriteLine("   \"{0}\", {1}, {2}, {3}, \"{4}\", color: {5};{6};{7}", fdiUtil.NormaliseEntry(Name), "filename", getmandatoryString(Option), Visible ? "normal" : "invisible", fdiUtil.NormaliseEntry(Description), this.DefaultTextColor.R, this.DefaultTextColor.G, this.DefaultTextColor.B);
         }
 
         public override void SaveAFS(XmlTextWriter w)

@@ -79,6 +79,7 @@ namespace ObsaNex.file.fdi
             set
             {
                 m_defaut = value;
+                sTmpDefault = null;
             }
         }
 

@@ -69,7 +69,7 @@ namespace ObsaNex.file.fdi
         }
         public override void Save(StreamWriter w)
         {
-            w.WriteLine("   \"{0}\", {1}, {2}, {3}, \"{4}\", {5}, \"{6}\", {7}, color: {8};{9};{10}", fdiUtil.NormaliseEntry(Name), "text", MaxLenght, getmandatoryString(Option), fdiUtil.NormaliseEntry(Description), Visible ? "normal" : "invisible", DefaultValue, "", DefaultTextColor.R, DefaultTextColor.G, DefaultTextColor.B);
+            w.WriteLine("   \"{0}\", {1}, {2}, {3}, \"{4}\", {5}, \"{6}\", {7}, color: {8};{9};{10}", fdiUtil.NormaliseEntry(Name), "text", MaxLenght, getmandatoryString(Option), fdiUtil.NormaliseEntry(Description), Visible ? "normal" : "invisible", fdiUtil.NormaliseEntry(DefaultValue ?? ""), "", DefaultTextColor.R, DefaultTextColor.G, DefaultTextColor.B);
         }
 
         public override void SaveAFS(XmlTextWriter w)
