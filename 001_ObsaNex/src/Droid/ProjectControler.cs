@@ -57,9 +57,9 @@ namespace ObsaNex.Droid
                 i++; // beginning number
                 foreach(agiEntity item in CurrentAgi.getEntitiesByClassName(className))
                 {
-                    // Throws if an entity of the class has no "Name" key, because the indexer is
-                    // used rather than a lookup.
-                    if(item.Attrib["Name"] == (className + " " + i.ToString()))
+                    // An entity of the class without a "Name" key (e.g. read from a file) holds no
+                    // name to compare.
+                    if(item.Attrib.ContainsKey("Name") && item.Attrib["Name"] == (className + " " + i.ToString()))
                     {
                         exist = true;
                     }

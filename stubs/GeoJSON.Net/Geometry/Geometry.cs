@@ -96,6 +96,8 @@ namespace GeoJSON.Net.Geometry
         public LineString(IEnumerable<IPosition> coordinates)
         {
             Coordinates = new ReadOnlyCollection<IPosition>(coordinates.ToList());
+            // as the library: a LineString has two positions or more
+            if (Coordinates.Count < 2) throw new ArgumentOutOfRangeException(nameof(coordinates));
         }
     }
 
@@ -110,6 +112,10 @@ namespace GeoJSON.Net.Geometry
         public Polygon(IEnumerable<LineString> coordinates)
         {
             Coordinates = new ReadOnlyCollection<LineString>(coordinates.ToList());
+            // as the library: each ring is closed, with four positions or more
+            if (Coordinates.Any(r => r.Coordinates.Count < 4 || r.Coordinates[0].Latitude != r.Coordinates[r.Coordinates.Count - 1].Latitude
+                || r.Coordinates[0].Longitude != r.Coordinates[r.Coordinates.Count - 1].Longitude))
+                throw new ArgumentException("All elements must be closed LineStrings with 4 or more positions", nameof(coordinates));
         }
     }
 }

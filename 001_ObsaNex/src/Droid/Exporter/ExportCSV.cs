@@ -111,9 +111,9 @@ namespace ObsaNex.Droid.Exporter
 
                 _atLeastOne = true;
                 _countClass += 1;
-                // An empty Name is replaced by class name and counter, for example "Tree 3" for
-                // the third entity written.
-                var Name = agiEntity.Attrib["Name"];
+                // An empty or missing Name is replaced by class name and counter, for example
+                // "Tree 3" for the third entity written.
+                agiEntity.Attrib.TryGetValue("Name", out var Name);
                 if (string.IsNullOrEmpty(Name))
                 {
                     Name = agiClass.Name + " " + _countClass;

@@ -63,6 +63,9 @@ namespace ObsaNex.Droid.Exporter
                             break;
 
                         case ObsaNex.Core.GsiShapeType.PolyLine3D:
+                            // A line needs two or more vertices and a polygon three or more;
+                            // entities below that are skipped, as in the shapefile export.
+                            if (p.objGeo.getNbSommet() <= 1) continue;
 
                             var _lineString = new System.Collections.Generic.List<IPosition>();
                             foreach (agiPoint p1 in p.objGeo.ListeDesSommets)
@@ -82,6 +85,7 @@ namespace ObsaNex.Droid.Exporter
                             break;
 
                         case ObsaNex.Core.GsiShapeType.Polygone3D:
+                            if (p.objGeo.getNbSommet() <= 2) continue;
                             var _ring = new System.Collections.Generic.List<IPosition>();
                             PolygonShape _polygone = new PolygonShape();
                             foreach (agiPoint p1 in p.objGeo.ListeDesSommets)

@@ -212,9 +212,10 @@ namespace ObsaNex.Droid.Exporter
                 var key = ShapeHelper.FormatColumnName(kvp.Key);
                 var value = Convert.ToString(kvp.Value);
 
-                // A key with no matching column yields null here, and reading col.ac on it then
-                // throws.
+                // A key with no matching column yields null here; its value has no field to go
+                // to and is left out.
                 var col = GetAgiColumn(ac, key);
+                if (col == null) continue;
                 if (col.ac == @file.fdi.AttribType.Numerique)
                 {
                     // Numeric values are parsed and written back with the invariant culture.
