@@ -60,8 +60,8 @@ namespace ObsaNex.Droid.ToShare
                         color = ThinkGeo.MapSuite.Drawing.GeoColor.GetRandomGeoColor(ThinkGeo.MapSuite.Drawing.RandomColorType.All);
 
                 }
-                // Classes with any other shape type are skipped, and only their projection is
-                // opened.
+                // Classes with any other shape type are skipped, and their projection is closed
+                // again.
                 switch (agiC.ShapeType)
                 {
                     case Core.GsiShapeType.glpShape_point:
@@ -207,10 +207,9 @@ namespace ObsaNex.Droid.ToShare
                                             // label.
                                             if (etiquette == 1)
                                             {
-                                                // The Name lookup uses the indexer, so an entity
-                                                // without a "Name" attribute throws here when labels
-                                                // are set to mode 1.
-                                                var name = entity.Attrib["Name"];
+                                                // An entity without a "Name" attribute gets no name
+                                                // in its label.
+                                                entity.Attrib.TryGetValue("Name", out var name);
                                                 var defaultValue  = ProjectControler.GetFeatureDefaultVal4ListViews(entity);
                                                 att["Etiquette"] = name + (!string.IsNullOrEmpty(defaultValue)
                                                     ? " - " + defaultValue
@@ -241,7 +240,7 @@ namespace ObsaNex.Droid.ToShare
                                             }
                                             if (etiquette == 1)
                                             {
-                                                var name = entity.Attrib["Name"];
+                                                entity.Attrib.TryGetValue("Name", out var name);
                                                 var defaultValue  = ProjectControler.GetFeatureDefaultVal4ListViews(entity);
                                                 att["Etiquette"] = name + (!string.IsNullOrEmpty(defaultValue  )
                                                     ? " - " + defaultValue
@@ -375,7 +374,7 @@ namespace ObsaNex.Droid.ToShare
                                         }
                                         if (etiquette == 1)
                                         {
-                                            var name = entity.Attrib["Name"];
+                                            entity.Attrib.TryGetValue("Name", out var name);
                                             var defaultValue = ProjectControler.GetFeatureDefaultVal4ListViews(entity);
                                             att["Etiquette"] = name + (!string.IsNullOrEmpty(defaultValue)
                                              ? " - " + defaultValue
@@ -429,6 +428,7 @@ namespace ObsaNex.Droid.ToShare
 
                                                 //Once the polygon is calculated we need to convert it back to in the projection of the line shapefile
                                                 var conv = utmProjection.ConvertToInternalProjection(utmshape);
+                                                utmProjection.Close();
 
 
                                                 layerbuffer.EditTools.Add(conv);
@@ -569,7 +569,7 @@ namespace ObsaNex.Droid.ToShare
                                         }
                                         if (etiquette == 1)
                                         {
-                                            var name = entity.Attrib["Name"];
+                                            entity.Attrib.TryGetValue("Name", out var name);
                                             var defaultValue  = ProjectControler.GetFeatureDefaultVal4ListViews(entity);
 
                                             att["Etiquette"] = name
@@ -627,6 +627,9 @@ namespace ObsaNex.Droid.ToShare
 
                         polygon_buffer.EditTools.CommitTransaction();
                         polygon_buffer.Close();
+                        break;
+                    default:
+                        proj?.Close();
                         break;
                 }
             }
