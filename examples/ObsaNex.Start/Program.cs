@@ -1,5 +1,5 @@
 // The Android host's part: launches ObsaNex in the Android stand-in and plays the user's commands, one a line from
-// standard input (menu, click, longclick, text, check, item, tap, press, drag, button, back, screen, wait, quit;
+// standard input (menu, up, click, longclick, text, check, item, tap, press, drag, button, back, screen, wait, quit;
 // see the README).
 using System;
 using System.IO;

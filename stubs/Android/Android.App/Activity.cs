@@ -120,7 +120,9 @@ namespace Android.App
 
     public partial class ActionBar : Java.Lang.Object
     {
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
+        /// <summary>Whether the bar shows the up arrow (the `up` command presses it).</summary>
+        public bool HomeAsUp { get; private set; }
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { HomeAsUp = showHomeAsUp; }
     }
 
     public partial class ListActivity : Activity

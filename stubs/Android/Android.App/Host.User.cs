@@ -1,5 +1,5 @@
 // Stands in for the device's user: the commands a start or a test gives, acting on the front screen (see README):
-// menu, click, longclick, text, check, item, tap, press, drag, button, back, screen, wait, quit.
+// menu, up, click, longclick, text, check, item, tap, press, drag, button, back, screen, wait, quit.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -81,6 +81,11 @@ namespace Android.App
                     if (!ad.PressButton(which)) Print("no button: " + arg);
                     return;
                 }
+                case "up":
+                    // the action bar's up arrow, a menu item of its own (android.R.id.home), when the screen shows it
+                    if (activity == null || dialog != null || !activity.ActionBar.HomeAsUp) return;
+                    activity.OnMenuItemSelected(0, new MenuItem(0, Android.Resource.Id.Home, "Up"));
+                    return;
                 case "back":
                     if (dialog != null) { if (dialog.Cancelable) dialog.Cancel(); return; }
                     activity?.OnBackPressed();
