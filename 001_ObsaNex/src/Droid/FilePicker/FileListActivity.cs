@@ -255,11 +255,10 @@ namespace ObsaNex.Droid.FilePicker
                     if (System.IO.File.Exists(t))
                     {
                         // Deleting an ".agi" file also removes the directory of the same name
-                        // without the extension. Replace removes every ".agi" in the path, not
-                        // only the suffix.
-                        if (t.EndsWith(".agi") && System.IO.Directory.Exists(t.Replace(".agi", "")))
+                        // without the extension, next to it.
+                        if (t.EndsWith(".agi") && System.IO.Directory.Exists(System.IO.Path.ChangeExtension(t, null)))
                         {
-                            System.IO.Directory.Delete(t.Replace(".agi", ""), true);
+                            System.IO.Directory.Delete(System.IO.Path.ChangeExtension(t, null), true);
                         }
                         System.IO.File.Delete(t);
                     }
@@ -268,9 +267,9 @@ namespace ObsaNex.Droid.FilePicker
                         System.IO.Directory.Delete(t, true);
                     }
                 }
-                // Refreshes the directory that is currently listed. The deleted paths stay in
-                // _curSelection until AdjustSelection or RefreshFilesList rebuilds the check
-                // states.
+                // Every selected path is gone, so the selection is emptied before the directory
+                // that is currently listed is refreshed.
+                _curSelection.Clear();
                 RefreshFilesList(_directory.FullName);
                 Toast.MakeText(this, GetString(Resource.String.deleted), ToastLength.Short).Show();
             });

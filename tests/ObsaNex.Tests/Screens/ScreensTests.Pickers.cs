@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Android.App;
+using ThinkGeo.MapSuite.Layers;
+using ThinkGeo.MapSuite.Shapes;
+using Xunit;
+
+namespace ObsaNex.Tests.Screens
+{
+    /// <summary>A3 open project and A24 file browser (FileListActivity), A14 WMS and cadastre screen, A15 add-filter dialog.</summary>
+    public partial class ScreensTests
+    {
+        // the position of a file or folder in the file browser's list
+        private int Row(string name) => Do("screen").Split('\n').Where(l => l.StartsWith("  item ")).ToList().FindIndex(l => l.Contains(": " + name + " |"));
+
+        [Fact]
+        public void FileBrowser_DeletingAProjectInAFolderNamedLikeAProject_TakesItsOwnMediaFolderOnly_AndOkReturnsNoDeletedFile()
+        {
+            var projets = Path.Combine(AppFolder, "Projets");
+            Directory.CreateDirectory(Path.Combine(projets, "old.agi", "p"));
+            File.WriteAllText(Path.Combine(projets, "old.agi", "p.agi"), "<document name=\"p\"><dictionary fileName=\"\" /></document>");
+            Directory.CreateDirectory(Path.Combine(projets, "old", "p"));
+
+            Do("menu miExploration");
+            Do("item android:list " + Row("Projets"));
+            Do("item android:list " + Row("old.agi"));
+            var screen = Do("click android:list[" + Row("p.agi") + "]/checkboxfile", "menu action_delete", "button positive", "menu action_ok", "screen");
+
+            Assert.False(Directory.Exists(Path.Combine(projets, "old.agi", "p")));
+            Assert.True(Directory.Exists(Path.Combine(projets, "old", "p")));
+            Assert.DoesNotContain("Opened: p.agi", screen);
+            Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
+            Assert.Empty(Host.Errors);
+        }
+    }
+}
