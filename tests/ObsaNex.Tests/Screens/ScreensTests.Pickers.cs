@@ -33,5 +33,21 @@ namespace ObsaNex.Tests.Screens
             Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
             Assert.Empty(Host.Errors);
         }
+
+        [Fact]
+        public void OpenProject_AProjectInASubfolderIsReached_AndUpFromAFolderThatCannotBeListedClosesThePicker()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(AppFolder, "Projets", "2024")).FullName;
+            File.WriteAllText(Path.Combine(folder, "a.agi"), "<document name=\"a\"><dictionary fileName=\"\" /></document>");
+
+            var screen = Do("menu miOpenProject", "item android:list 0", "item android:list 0", "screen");
+            Assert.Contains("title: a", screen);
+
+            Do("menu miCloseProject");
+            Directory.Delete(Path.Combine(AppFolder, "Projets"), true);
+            screen = Do("menu miOpenProject", "up", "screen");
+            Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
+            Assert.Empty(Host.Errors);
+        }
     }
 }

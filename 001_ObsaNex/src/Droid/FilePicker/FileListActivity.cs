@@ -134,7 +134,9 @@ namespace ObsaNex.Droid.FilePicker
             ListAdapter = _adapter;
 
             // The list itself is filled in OnResume, which always restarts at the initial folder.
+            // _directory starts there too, so a folder that cannot be listed still has one.
             _currentDirectory = _initialDirectory;
+            _directory = new DirectoryInfo(_initialDirectory);
         }
 
         protected override void OnListItemClick(Android.Widget.ListView l, View v, int position, long id)
@@ -420,9 +422,9 @@ namespace ObsaNex.Droid.FilePicker
                 }
                 else
                 {
-                    // Here the pattern also filters directories, so subfolders not matching it,
-                    // for example with "*.txt", are not listed.
-                    foreach (var item in dir.GetFileSystemInfos(_searchPattern).Where(item => item.IsVisible()))
+                    // Here the pattern filters files only, so subfolders are listed whatever it is,
+                    // for example with "*.txt".
+                    foreach (var item in dir.GetDirectories().Concat<FileSystemInfo>(dir.GetFiles(_searchPattern)).Where(item => item.IsVisible()))
                     {
                         if (item.IsDirectory())
                         {
@@ -455,6 +457,7 @@ namespace ObsaNex.Droid.FilePicker
             }
 
             _directory = dir;
+            _currentDirectory = dir.FullName;
 
             _adapter.AddDirectoryContents(dirContents, _showParent && (dir.Parent != null), _checkboxFile, _checkboxDirectory);
             // Check states are index-based and survive the adapter reset, so they must be cleared
