@@ -49,5 +49,25 @@ namespace ObsaNex.Tests.Screens
             Assert.Contains("activity: ObsaNex.Droid.Activities.MapActivity", screen);
             Assert.Empty(Host.Errors);
         }
+
+        [Fact]
+        public void LayerFilters_AShapefileColumnWithoutEditorChosenAfterATextColumn_AddsNoFilter()
+        {
+            var shp = Path.Combine(AppFolder, "bornes.shp");
+            ShapeFileFeatureLayer.CreateShapeFile(ShapeFileType.Point, shp, new[] { new DbfColumn("Nom", DbfColumnType.String, 10, 0), new DbfColumn("Pose", DbfColumnType.Logical, 1, 0) });
+            var layer = new ShapeFileFeatureLayer(shp, GeoFileReadWriteMode.ReadWrite);
+            layer.Open();
+            layer.EditTools.BeginTransaction();
+            layer.EditTools.Add(new PointShape(700000, 6600000), new Dictionary<string, string> { ["Nom"] = "B1", ["Pose"] = "T" });
+            layer.EditTools.CommitTransaction();
+            layer.Close();
+            OpenBackground(shp);
+            Gated("fabManageLayers");
+
+            var screen = Do("click layerListView[0]/filter", "click btnAddFilter", "item spinnerAttrib 0", "item spinnerAttrib 1", "click btnAddAttriFiltrDial", "back", "screen");
+
+            Assert.Contains("item 0: Filter | bornes.shp | No filter", screen);
+            Assert.Empty(Host.Errors);
+        }
     }
 }

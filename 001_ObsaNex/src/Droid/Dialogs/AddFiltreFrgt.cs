@@ -266,7 +266,8 @@ namespace ObsaNex.Droid.Dialogs
                     {
                         View spinnerCom = null, view = null, view2 = null;
                         // Shapefile columns are mapped by DBF type name onto the editors used for
-                        // project attributes. Other types leave fdiAttribute unchanged.
+                        // project attributes. Other types get no editor and no fdiAttribute, so Add
+                        // adds no filter.
                         switch (column.TypeName)
                         {
                             case "Character":
@@ -303,6 +304,9 @@ namespace ObsaNex.Droid.Dialogs
                                 adapterDate.SetDropDownViewResource(global::Android.Resource.Layout.SimpleSpinnerDropDownItem);
                                 (spinnerCom as Spinner).Adapter = adapterDate;
                                 view = new DatePicker(Dialog.Context);
+                                break;
+                            default:
+                                fdiAttribute = null;
                                 break;
                         }
                         if (_currentView != null) _layout.RemoveAllViewsInLayout();
