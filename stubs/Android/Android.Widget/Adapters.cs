@@ -1,5 +1,6 @@
 // Stands in for Android.Widget adapters and adapter views (Mono.Android): ListView, Spinner, BaseAdapter,
-// ArrayAdapter and Filter. Rows are made by the adapter's GetView when asked (the start's `screen` and `item`).
+// ArrayAdapter and Filter. Rows are made by the adapter's GetView when asked (the start's `screen` and `item`); a
+// filter works on a worker thread.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -39,8 +40,9 @@ namespace Android.Widget
         public abstract long GetItemId(int position);
         public abstract View GetView(int position, View convertView, ViewGroup parent);
 
-        // rows are made when asked, so there is nothing to refresh
-        public virtual void NotifyDataSetChanged() { }
+        // rows are made when asked, so there is nothing to refresh; a list that holds a count is told (DataSetChanged)
+        internal event Action DataSetChanged;
+        public virtual void NotifyDataSetChanged() => DataSetChanged?.Invoke();
         public virtual void NotifyDataSetInvalidated() { }
     }
 
@@ -98,7 +100,23 @@ namespace Android.Widget
         protected abstract FilterResults PerformFiltering(Java.Lang.ICharSequence constraint);
         protected abstract void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results);
 
-        internal void Run(Java.Lang.ICharSequence constraint) => PublishResults(constraint, PerformFiltering(constraint));
+        /// <summary>As on a device: PerformFiltering on a worker thread, then PublishResults on the UI thread, after the
+        /// frames drawn meanwhile (`frame`).</summary>
+        internal void Run(Java.Lang.ICharSequence constraint, Action frame = null)
+        {
+            FilterResults results = null;
+            System.Runtime.ExceptionServices.ExceptionDispatchInfo error = null;
+            var worker = new System.Threading.Thread(() =>
+            {
+                try { results = PerformFiltering(constraint); }
+                catch (Exception e) { error = System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(e); }
+            });
+            worker.Start();
+            worker.Join();
+            error?.Throw();
+            frame?.Invoke();
+            PublishResults(constraint, results);
+        }
 
         public partial class FilterResults : Java.Lang.Object
         {

@@ -67,7 +67,21 @@ namespace Android.Widget
         public AutoCompleteTextView(Context context) : base(context) { }
         public AutoCompleteTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public IListAdapter Adapter { get; set; }
+        IListAdapter _adapter;
+        // the count the shown drop-down's list was last told of (-1: not shown)
+        int _dropDownCount = -1;
+
+        public IListAdapter Adapter
+        {
+            get => _adapter;
+            set
+            {
+                if (_adapter is BaseAdapter old) old.DataSetChanged -= OnDataSetChanged;
+                _adapter = value;
+                if (value is BaseAdapter a) a.DataSetChanged += OnDataSetChanged;
+                if (_dropDownCount >= 0) _dropDownCount = value?.Count ?? -1;
+            }
+        }
         public int Threshold { get; set; }
         public int DropDownHeight { get; set; }
 
@@ -75,7 +89,18 @@ namespace Android.Widget
         public event EventHandler Dismiss;
 
         public virtual bool EnoughToFilter() => Text.Length >= Threshold;
-        public void ShowDropDown() { }
+        public void ShowDropDown() => _dropDownCount = Adapter?.Count ?? -1;
+
+        void OnDataSetChanged() { if (_dropDownCount >= 0) _dropDownCount = Adapter.Count; }
+
+        // a frame of the shown drop-down: as ListView's layout does, its list checks the adapter's count against the one
+        // it was told of
+        void DrawDropDown()
+        {
+            if (_dropDownCount >= 0 && Adapter.Count != _dropDownCount)
+                throw new InvalidOperationException("The content of the adapter has changed but ListView did not receive a notification. "
+                    + "Make sure the content of your adapter is not modified from a background thread, but only from the UI thread.");
+        }
 
         bool _blockCompletion;
 
@@ -86,7 +111,7 @@ namespace Android.Widget
             set
             {
                 base.Text = value;
-                if (!_blockCompletion && Adapter is IFilterable f && f.Filter != null && EnoughToFilter()) f.Filter.Run(new Java.Lang.String(base.Text));
+                if (!_blockCompletion && Adapter is IFilterable f && f.Filter != null && EnoughToFilter()) f.Filter.Run(new Java.Lang.String(base.Text), DrawDropDown);
             }
         }
 
@@ -99,6 +124,7 @@ namespace Android.Widget
             base.Text = Adapter.GetItem(position)?.ToString();
             _blockCompletion = false;
             ItemClick?.Invoke(this, new AdapterView.ItemClickEventArgs(null, Adapter.GetView(position, null, null), position, Adapter.GetItemId(position)));
+            _dropDownCount = -1;
             Dismiss?.Invoke(this, EventArgs.Empty);
             return true;
         }

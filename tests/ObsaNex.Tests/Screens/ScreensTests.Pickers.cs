@@ -69,5 +69,16 @@ namespace ObsaNex.Tests.Screens
             Assert.Contains("item 0: Filter | bornes.shp | No filter", screen);
             Assert.Empty(Host.Errors);
         }
+
+        [Fact]
+        public void CadastreTownBox_TypingWhileTheSuggestionsShow_TheMatchIsPicked()
+        {
+            Gated("miCadastreWebBrowser");
+
+            var screen = Do("click txtCaUrl", "text txtCaUrl Lyon", "item txtCaUrl 0", "screen");
+
+            Assert.Contains("txtCaUrl InstantAutoCompleteTextView \"69123 - Lyon\"", screen);
+            Assert.Empty(Host.Errors);
+        }
     }
 }

@@ -106,9 +106,6 @@ namespace ObsaNex.Droid.Activities
                             list.Add(item);
 
 
-                        // MatchItems is replaced here rather than in PublishResults, so the list
-                        // the adapter reads changes before NotifyDataSetChanged is called.
-                        a.MatchItems = list.ToArray();
                         Java.Lang.String[] suggestions = new Java.Lang.String[list.Count];
 
                         for (int j = 0; j < list.Count; j++)
@@ -123,8 +120,10 @@ namespace ObsaNex.Droid.Activities
 
                 protected override void PublishResults(Java.Lang.ICharSequence constraint, FilterResults results)
                 {
-                    // Only refreshes the view; the filtered items were already stored by
-                    // PerformFiltering.
+                    // The matches replace MatchItems here, on the UI thread, just before the view
+                    // is told, so the list never sees its count change unannounced.
+                    if (results.Values != null)
+                        a.MatchItems = (String[])results.Values;
                     a.NotifyDataSetChanged();
                 }
             }
