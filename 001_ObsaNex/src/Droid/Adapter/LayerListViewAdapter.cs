@@ -210,9 +210,9 @@ namespace ObsaNex.Droid.Adapter
 					// count.
 					int releasedCount = (((item.LayerOverlay.Layers[item.Name] as ThinkGeo.MapSuite.Layers.FeatureLayer).FeatureIdsToExclude.Count));
 					var count = -1;
-					// Retries until the query succeeds; a query that always throws keeps this UI
-					// thread looping.
-					while (count == -1)
+					// Retries a few times while the query throws; a query that always throws no
+					// longer keeps this UI thread looping, and the count then shows as -1.
+					for (int tries = 0; count == -1 && tries < 3; tries++)
 					{
 						try
 						{
