@@ -134,7 +134,9 @@ namespace ObsaNex.Droid.FilePicker
             ListAdapter = _adapter;
 
             // The list itself is filled in OnResume, which always restarts at the initial folder.
+            // _directory starts there too, so a folder that cannot be listed still has one.
             _currentDirectory = _initialDirectory;
+            _directory = new DirectoryInfo(_initialDirectory);
         }
 
         protected override void OnListItemClick(Android.Widget.ListView l, View v, int position, long id)
@@ -255,11 +257,10 @@ namespace ObsaNex.Droid.FilePicker
                     if (System.IO.File.Exists(t))
                     {
                         // Deleting an ".agi" file also removes the directory of the same name
-                        // without the extension. Replace removes every ".agi" in the path, not
-                        // only the suffix.
-                        if (t.EndsWith(".agi") && System.IO.Directory.Exists(t.Replace(".agi", "")))
+                        // without the extension, next to it.
+                        if (t.EndsWith(".agi") && System.IO.Directory.Exists(System.IO.Path.ChangeExtension(t, null)))
                         {
-                            System.IO.Directory.Delete(t.Replace(".agi", ""), true);
+                            System.IO.Directory.Delete(System.IO.Path.ChangeExtension(t, null), true);
                         }
                         System.IO.File.Delete(t);
                     }
@@ -268,9 +269,9 @@ namespace ObsaNex.Droid.FilePicker
                         System.IO.Directory.Delete(t, true);
                     }
                 }
-                // Refreshes the directory that is currently listed. The deleted paths stay in
-                // _curSelection until AdjustSelection or RefreshFilesList rebuilds the check
-                // states.
+                // Every selected path is gone, so the selection is emptied before the directory
+                // that is currently listed is refreshed.
+                _curSelection.Clear();
                 RefreshFilesList(_directory.FullName);
                 Toast.MakeText(this, GetString(Resource.String.deleted), ToastLength.Short).Show();
             });
@@ -421,9 +422,9 @@ namespace ObsaNex.Droid.FilePicker
                 }
                 else
                 {
-                    // Here the pattern also filters directories, so subfolders not matching it,
-                    // for example with "*.txt", are not listed.
-                    foreach (var item in dir.GetFileSystemInfos(_searchPattern).Where(item => item.IsVisible()))
+                    // Here the pattern filters files only, so subfolders are listed whatever it is,
+                    // for example with "*.txt".
+                    foreach (var item in dir.GetDirectories().Concat<FileSystemInfo>(dir.GetFiles(_searchPattern)).Where(item => item.IsVisible()))
                     {
                         if (item.IsDirectory())
                         {
@@ -456,6 +457,7 @@ namespace ObsaNex.Droid.FilePicker
             }
 
             _directory = dir;
+            _currentDirectory = dir.FullName;
 
             _adapter.AddDirectoryContents(dirContents, _showParent && (dir.Parent != null), _checkboxFile, _checkboxDirectory);
             // Check states are index-based and survive the adapter reset, so they must be cleared
