@@ -1,6 +1,7 @@
 // Stands in for Android.Bluetooth (Mono.Android). The bonded devices are the files of ANDROID_BT_DIR (device name =
 // file name without extension); without the variable there is no adapter (DefaultAdapter is null). A socket to a
-// device reads the device file's lines in order, one line (ended by CR LF) per read, 100 ms apart; a file that is not
+// device reads the device file's lines in order, one line (ended by CR LF) per read, 100 ms apart (a last line that the
+// file does not end is sent without CR LF: a frame the device has only begun to send); a file that is not
 // text (a byte outside printable ASCII and line ends) is read as its bytes, unchanged, at most the bytes asked per read;
 // the place is kept per device across sockets; past the end a read blocks, as a device with nothing to send does, until
 // the socket is closed (then it is the end of the stream, 0 bytes).
@@ -84,12 +85,13 @@ namespace Android.Bluetooth
         internal bool HasMore { get { lock (this) return Next < (Binary ? Bytes.Length : Lines.Length); } }
 
         /// <summary>What the device sends next from the place reached: at most count bytes of a binary device file, else its
-        /// next line ended by CR LF; null at the end.</summary>
+        /// next line ended by CR LF (the last line without it when the file ends without a line end); null at the end.</summary>
         internal byte[] NextPiece(int count)
         {
             lock (this)
             {
-                if (!Binary) return Next < Lines.Length ? Encoding.ASCII.GetBytes(Lines[Next++].TrimEnd('\r', '\n') + "\r\n") : null;
+                if (!Binary) return Next < Lines.Length ? Encoding.ASCII.GetBytes(Lines[Next].TrimEnd('\r', '\n')
+                    + (++Next < Lines.Length || Bytes[Bytes.Length - 1] == '\n' ? "\r\n" : "")) : null;
                 if (Next >= Bytes.Length) return null;
                 var piece = Bytes.Skip(Next).Take(count).ToArray();
                 Next += piece.Length;
