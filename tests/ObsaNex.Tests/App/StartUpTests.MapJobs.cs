@@ -96,17 +96,18 @@ namespace ObsaNex.Tests.App
         }
 
         [Fact]
-        public void CableLocator_EachFrameOfTheDeviceIsReadOnce()
+        public void CableLocator_EachFrameOfTheDeviceIsReadOnce_AndAFrameOnlyBegunIsNotDecoded()
         {
             Launch();
             Do("menu miConfig", "item android:list 4", "check RD8000 true", "back", "back");
             Host.Close();
             var devices = BluetoothDevices();
-            File.WriteAllLines(Path.Combine(devices, "vLoc3.txt"), new[] { "LOG, LOC, 1, 33K, 125, 40, 0, 0", "LOG, LOC, 2, 33K, 150, 42, 0, 0" });
+            // the third frame is only begun (its read is shorter than the one before)
+            File.WriteAllText(Path.Combine(devices, "vLoc3.txt"), "LOG, LOC, 1, 33K, 125, 40, 0, 0\nLOG, LOC, 2, 33K, 150, 42, 0, 0\nLOG, LOC, 3, 33K, 1");
             Launch();
             Do("menu miDebugDetecteur");
 
-            ScreenWhen("LOG, LOC, 2,");
+            ScreenWhen("LOG, LOC, 3,");
             // a device with nothing more to send gives no more frames
             Thread.Sleep(1500);
             var screen = Screen();
@@ -117,14 +118,14 @@ namespace ObsaNex.Tests.App
         }
 
         [Fact]
-        public void CableLocator_AnMrt700FrameIsDecoded()
+        public void CableLocator_AnMrt700FrameIsDecoded_AndOneOnlyBegunIsNot()
         {
             // the locator is the bonded device whose name starts MRT700
             var devices = BluetoothDevices();
-            // two 19-byte frames: 5C 80, then frequency, depth and current (little-endian) at bytes 10, 12 and 14
+            // two 19-byte frames: 5C 80, then frequency, depth and current (little-endian) at bytes 10, 12 and 14; then 10 bytes of a third
             byte[] Frame(short hz, short depth, short current) => new byte[] { 0x5C, 0x80, 0, 0, 0, 0, 0, 0, 0, 0 }
                 .Concat(BitConverter.GetBytes(hz)).Concat(BitConverter.GetBytes(depth)).Concat(BitConverter.GetBytes(current)).Concat(new byte[3]).ToArray();
-            File.WriteAllBytes(Path.Combine(devices, "MRT700.bin"), Frame(8192, 150, 42).Concat(Frame(512, 175, 40)).ToArray());
+            File.WriteAllBytes(Path.Combine(devices, "MRT700.bin"), Frame(8192, 150, 42).Concat(Frame(512, 175, 40)).Concat(Frame(1024, 200, 30).Take(10)).ToArray());
             Launch();
             Do("menu miDebugDetecteur");
 

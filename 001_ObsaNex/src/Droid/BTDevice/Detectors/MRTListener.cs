@@ -62,7 +62,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 
 					while (running)
 					{
-						mmSocket.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
+						mmSocket.InputStream.ReadExactly(inBuffer1, 0, inBuffer1.Length);
 						lastFrame = inBuffer1;
 						Trame = BitConverter.ToString(lastFrame);
 						PostOnDebug();
@@ -79,6 +79,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 				}
 				catch (Exception)
 				{
+					mmSocket?.Close();
 					Thread.Sleep(1000);
 				}
 			}

@@ -62,10 +62,10 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 
 					while (running)
 					{
-						mmSocket.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
+						var count = mmSocket.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
 						// Only this read is parsed, so a frame split across reads is skipped
 						// rather than joined.
-						lastFrame = ASCIIByteArrayToString(inBuffer1);
+						lastFrame = ASCIIByteArrayToString(inBuffer1[..count]);
 
 						var fin = lastFrame.IndexOf("\r\n");
 
@@ -84,6 +84,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 				}
 				catch (Exception)
 				{
+					mmSocket?.Close();
 					Thread.Sleep(1000);
 				}
 			}

@@ -104,6 +104,7 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 				}
 				catch (Java.IO.IOException)
 				{
+					mmSocket?.Close();
 					_activity.RunOnUiThread(() =>
 					{
 						Toast.MakeText(_activity, _activity.GetString(Resource.String.bt_erreur),
@@ -113,6 +114,7 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 				}
 				catch (Exception e)
 				{
+					mmSocket?.Close();
 					_activity.RunOnUiThread(() =>
 					{
 						Toast.MakeText(_activity, e.Message,
