@@ -23,6 +23,7 @@ namespace ObsaNex.Droid
         BluetoothDevice gpsDevice;
         SynchronizationContext m_Context;
         bool running;
+        BluetoothSocket btSocket;
 
         public GpsExternListener(string deviceName)
         {
@@ -68,6 +69,8 @@ namespace ObsaNex.Droid
         internal void Stop()
         {
             running = false;
+            // Closing the socket ends a read that waits on a silent receiver.
+            btSocket?.Close();
         }
 
         internal void Start()
@@ -83,7 +86,6 @@ namespace ObsaNex.Droid
         private void BTConnect()
         {
             string remaingString = "";
-            BluetoothSocket btSocket = null;
             while (running)
             {
                 try
