@@ -9,5 +9,7 @@ namespace Android.Media
         public static MediaPlayer Create(Context context, int resid) => new MediaPlayer();
 
         public void Start() { }
+
+        public void Release() { }
     }
 }

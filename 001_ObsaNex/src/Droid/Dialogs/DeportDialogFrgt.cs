@@ -76,6 +76,7 @@ namespace ObsaNex.Droid.Dialogs
             {
                 Global.theLaser.OnChange -= theLaser_OnChange;
             }
+            PlayerFireLaser?.Release();
             base.OnDestroyView();
         }
 

@@ -48,6 +48,7 @@ namespace ObsaNex.Droid.Dialogs
             {
                 Global.theLaser.OnChange -= theLaser_OnChange;
             }
+            PlayerFireLaser?.Release();
             base.OnDestroyView();
         }
 

@@ -50,6 +50,7 @@ namespace ObsaNex.Droid.Dialogs
             {
                 Global.theLaser.OnChange -= theLaser_OnChange;
             }
+            _playerFireLaser?.Release();
             base.OnDestroyView();
         }
 
