@@ -220,12 +220,12 @@ namespace ObsaNex.Droid.Activities
                                 else if (_targetFeature.ColumnValues.ContainsKey("Z"))
                                 {
                                     // A feature with no project entity takes its target height
-                                    // from its "Z" column, parsed in the current culture.
+                                    // from its "Z" column, written with a dot decimal.
                                     PointShape targetS =
                                         new PointShape(targetPointShape.X, targetPointShape.Y,
                                             Double.Parse(
                                                 _targetFeature.
-                                                    ColumnValues["Z"]));
+                                                    ColumnValues["Z"], CultureInfo.InvariantCulture));
 
                                     compass.SetTarget(gpsS, targetS);
                                 }
@@ -252,7 +252,7 @@ namespace ObsaNex.Droid.Activities
                                         new PointShape(targetPointShape.X, targetPointShape.Y,
                                             Double.Parse(
                                                 _targetFeature.
-                                                    ColumnValues["Z"]));
+                                                    ColumnValues["Z"], CultureInfo.InvariantCulture));
 
                                     compass.SetTarget(gpsHAE, targetHAE);
                                 }
@@ -3869,6 +3869,14 @@ namespace ObsaNex.Droid.Activities
         protected override void OnDestroy()
         {
             Debug("OnDestroy MapActivity");
+            if (Global.getSetting_RD8000() && Global.theRD8000 != null)
+            {
+                Global.theRD8000.OnChange -= theRD8000_OnChange;
+            }
+            if (Global.theLaser != null)
+            {
+                Global.theLaser.OnChange -= theLaser_OnChange;
+            }
             _tmrGps.Dispose();
             TheMap.Dispose();
 
