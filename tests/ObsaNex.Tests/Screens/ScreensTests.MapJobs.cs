@@ -36,7 +36,7 @@ namespace ObsaNex.Tests.Screens
 
         // a project with one point placed by its Lambert 93 position
         private static readonly string[] ProjectWithAPoint = { "menu miCreateProject", "text editTextProjectName site3", "click btnCreateProject",
-            "click btnStart", "item classListView 0", "menu menugpsmanuel", "text editTextLatitude 700000", "text editTextLongitude 6600000",
+            "click btnStart", "item classListView 0", "menu menugpsmanuel", "text editTextLongitude 700000", "text editTextLatitude 6600000",
             "text textelevation 100", "click boutonSaveDeport" };
 
         // a user background, picked in the file browser the gated menu item opens
@@ -108,6 +108,8 @@ namespace ObsaNex.Tests.Screens
         public void ExportAndShare_Uncompressed_WithOneCsvPerLayer_SharesTheCsvAndTheGeoJson()
         {
             Do(ProjectWithAPoint);
+            // typed X 700000, Y 6600000: the origin of Lambert 93
+            Assert.Contains("x=\"3\" y=\"46.5\"", File.ReadAllText(Path.Combine(AppFolder, "Projets", "site3.agi")));
             SetSetting("ExportEtPartageCsv", true);
             SetSetting("ExportEtPartageGeoJson", true);
 

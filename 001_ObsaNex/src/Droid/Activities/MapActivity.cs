@@ -1484,9 +1484,10 @@ namespace ObsaNex.Droid.Activities
                                 {
                                     Proj4Projection projection = ProjectionManager.GetProjection(TheMap.UserBackgroundProjection, TheMap.CurrentProjectionName == "GoogleMap" ? ProjectionManager.ProjectionStyleGoogle : TheMap.UserBackgroundProjection);
 
-                                    // Without a projection the values go straight into the vertex.
-                                    // Otherwise they are converted from the background projection.
-                                    Vertex v = (projection == null ? new Vertex(latitude, longitude) : projection.ConvertToExternalProjection(latitude, longitude));
+                                    // Without a projection the values go straight into the vertex,
+                                    // longitude as X and latitude as Y. Otherwise they are converted
+                                    // from the background projection.
+                                    Vertex v = (projection == null ? new Vertex(longitude, latitude) : projection.ConvertToExternalProjection(longitude, latitude));
 
                                     TheMap.AndroidMap.TrackOverlay.TrackShapeLayer.InternalFeatures.Add(
                                         new Feature(v));
