@@ -15,7 +15,7 @@ using GpsDriver = Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android.Driver;
 
 namespace ObsaNex.Tests.Drivers
 {
-    /// <summary>The built-in GPS driver (003) over the Android stand-in's "gps" provider, and the proxy driver's identity (GnssDriver).</summary>
+    /// <summary>The built-in GPS driver (App) over the Android stand-in's "gps" provider, and the proxy driver's identity (GnssDriver).</summary>
     public class AndroidGpsTests : IDisposable
     {
         const string Fixes =
