@@ -18,7 +18,7 @@ using static ObsaNex.Tests.Drivers.SsiHostHelper;
 
 namespace ObsaNex.Tests.Drivers
 {
-    /// <summary>The generic instrument features of 002 on a sensor built on MockSensorBase with its own features.</summary>
+    /// <summary>The generic instrument features of MockBase on a sensor built on MockSensorBase with its own features.</summary>
     public class MockBaseTests
     {
         class InstrumentSimulator : MockSimulatorBase
