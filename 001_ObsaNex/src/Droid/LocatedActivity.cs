@@ -20,7 +20,7 @@ namespace ObsaNex.Droid
     /// <summary>
     /// Base of the screens that follow the position. Runs the start-up, then keeps GpsCurrInfo up to date from
     /// the GPS source of the settings: the built-in GPS (App driver over the location service), an external
-    /// Bluetooth NMEA receiver (its device name), or "Catalyst" (005 mock GNSS driver). The source runs while
+    /// Bluetooth NMEA receiver (its device name), or "Catalyst" (MockGnssAdapters mock GNSS driver). The source runs while
     /// the screen is in front, or behind it while _gpsNeededInBackground is set.
     /// </summary>
     public abstract class LocatedActivity : Activity

@@ -29,7 +29,7 @@ using static ObsaNex.Tests.Drivers.SsiHostHelper;
 
 namespace ObsaNex.Tests.Drivers
 {
-    /// <summary>The mock GNSS driver (005 on MockBase), driven as the SDK host drives it.</summary>
+    /// <summary>The mock GNSS driver (MockGnssAdapters on MockBase), driven as the SDK host drives it.</summary>
     public class MockGnssTests
     {
         static List<ObservationContainer> Record(SsiPositioningBase positioning)
