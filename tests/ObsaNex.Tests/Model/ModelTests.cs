@@ -217,7 +217,7 @@ namespace ObsaNex.Tests.Model
             if (ProjectionManager.Projections.Count > 0) return;
             var file = Path.Combine(AppContext.BaseDirectory, "Assets", "Projections.txt");
             if (!File.Exists(file))
-                file = Path.Combine(Path.GetDirectoryName(source), "..", "..", "..", "001_ObsaNex", "src", "Droid", "Assets", "Projections.txt");
+                file = Path.Combine(Path.GetDirectoryName(source), "..", "..", "..", "ObsaNex", "src", "Droid", "Assets", "Projections.txt");
             ProjectionManager.Load(file);
         }
 
