@@ -26,8 +26,8 @@ namespace App.Positioning {
         public PositioningFeature(Sensor sensor) : base(sensor) {
             _sensor = sensor;
             // Both subscriptions are made here and never removed, so this object stays reachable
-            // for as long as the sensor and its read data thread are.
-            _sensor._readDataThread.NewPositioningObservations += NewPositioningObservationsHandler;
+            // for as long as the sensor and its implementation are.
+            _sensor.Implementation.NewPositioningObservations += NewPositioningObservationsHandler;
             _sensor.ConnectionStateChanged += _sensor_ConnectionStateChanged;
         }
 
@@ -49,7 +49,7 @@ namespace App.Positioning {
         /// <param name="sender">object which sent this event</param>
         /// <param name="e">parameters to this event object which will contain the positioning observation</param>
         private void NewPositioningObservationsHandler(object sender, PositioningObservationEventArgs e) {
-            // Observations from the read data thread are dropped unless streaming has been
+            // Observations from the sensor implementation are dropped unless streaming has been
             // started, so events raised before StartPositioning or after a disconnect never reach
             // the caller.
             if (CurrentStreamingState == StreamingState.Streaming) {
@@ -87,7 +87,7 @@ namespace App.Positioning {
 
         /// <summary>
         ///     This function takes in the positioning settings,
-        ///     starts positioning on the read data thread and
+        ///     starts positioning on the sensor implementation and
         ///     sets the streaming state to streaming
         /// </summary>
         [SuppressMessage("Microsoft.Usage", "CA1806:DoNotIgnoreMethodResults", MessageId = "Brimeto.Ssi.Interfaces.Gnss.Positioning.PositioningSettings" +
@@ -100,10 +100,10 @@ namespace App.Positioning {
                 throw new ArgumentNullException("Settings");
             }
 
-            // The state is Requested while the read data thread starts, and becomes Streaming only
+            // The state is Requested while the sensor implementation starts, and becomes Streaming only
             // if that call returns without throwing.
             CurrentStreamingState = StreamingState.Requested;
-            _sensor._readDataThread.StartPositioning();
+            _sensor.Implementation.StartPositioning();
             CurrentStreamingState = StreamingState.Streaming;
         }
     }

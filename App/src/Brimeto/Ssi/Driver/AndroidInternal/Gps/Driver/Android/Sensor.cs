@@ -24,7 +24,6 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android
         #endregion Debug Information
 
         internal SensorImplementation Implementation { get; set; }
-        internal SensorImplementation _readDataThread => Implementation;
 
         public Sensor(Driver driver, SensorImplementation implementation)
         {

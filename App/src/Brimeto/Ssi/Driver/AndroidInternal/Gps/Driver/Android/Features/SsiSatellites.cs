@@ -28,7 +28,7 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android.Features {
             _sensor = sensor;
             // This subscription is never removed, so this object lives as long as the read data
             // thread.
-            _sensor._readDataThread.NewSatelliteValues += SatelliteValuesHandler;
+            _sensor.Implementation.NewSatelliteValues += SatelliteValuesHandler;
         }
 
         /// <summary>
@@ -80,13 +80,13 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android.Features {
         /// <summary>
         ///     This function enables streaming on the satellite values.
         ///     It sets the streaming state to Requested, starts the satellite streaming
-        ///     of the read data thread and then sets the state to Streaming.
+        ///     of the sensor implementation and then sets the state to Streaming.
         /// </summary>
         public override void StartSatelliteStreaming() {
             // The state is Requested during the start call. If the call throws, the state stays
             // Requested and updates are still withheld.
             CurrentStreamingState = StreamingState.Requested;
-            _sensor._readDataThread.StartSatelliteStreaming();
+            _sensor.Implementation.StartSatelliteStreaming();
             CurrentStreamingState = StreamingState.Streaming;
         }
 
@@ -97,7 +97,7 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android.Features {
             // The state is StopRequested during the stop call, which blocks updates at once
             // because the handler checks for Streaming only.
             CurrentStreamingState = StreamingState.StopRequested;
-            _sensor._readDataThread.StopSatelliteStreaming();
+            _sensor.Implementation.StopSatelliteStreaming();
             CurrentStreamingState = StreamingState.Stopped;
         }
 
@@ -114,12 +114,12 @@ namespace Brimeto.Ssi.Driver.AndroidInternal.Gps.Driver.Android.Features {
         }
 
         /// <summary>
-        ///     This handler receives the satellite information extracted by the readData class.
+        ///     This handler receives the satellite information extracted by the sensor implementation.
         ///     It checks if the current streaming state is streaming only then it sends this information
         ///     along to the top level application
         /// </summary>
         /// <param name="sender">the object that sent this event</param>
-        /// <param name="e">parameters received from readData class</param>
+        /// <param name="e">parameters received from the sensor implementation</param>
         /// <returns>nothing explicitly</returns>
         private void SatelliteValuesHandler(object sender, SatelliteUpdateEventArgs e) {
             // Updates outside the Streaming state are discarded and not queued.
