@@ -10,7 +10,7 @@ namespace Brimeto.Ssi.Driver.MockBase
     {
         private readonly Random random = Random.Shared;
 
-        private readonly ManualResetEvent isBusyHappened = new ManualResetEvent(false);
+        private readonly ManualResetEvent noLongerBusy = new ManualResetEvent(false);
         private readonly double targetDistance;
         private readonly ManualResetEvent waitForFinalizationEnd = new ManualResetEvent(false);
         private int InstrumentTimerInterval = 500;
@@ -90,9 +90,9 @@ namespace Brimeto.Ssi.Driver.MockBase
                 // Signals every waiter in WaitOnNoLongerBusy and Dispose, even when the instrument
                 // was not busy before; becoming busy clears the signal of an earlier busy period.
                 if (value == false)
-                    isBusyHappened.Set();
+                    noLongerBusy.Set();
                 else
-                    isBusyHappened.Reset();
+                    noLongerBusy.Reset();
                 isBusy = value;
             }
         }
@@ -115,7 +115,7 @@ namespace Brimeto.Ssi.Driver.MockBase
 
             // The event was reset when IsBusy became true, so only an IsBusy = false set since
             // then releases the wait; the timeout is 20 s.
-            if (!isBusyHappened.WaitOne(20000))
+            if (!noLongerBusy.WaitOne(20000))
                 throw new InvalidOperationException("Mock simulator base is still blocked waiting to be released.");
         }
 
@@ -228,7 +228,7 @@ namespace Brimeto.Ssi.Driver.MockBase
             {
                 // A busy instrument gets up to 20 s to signal idle before disposal fails; the
                 // thread loop keeps running in that case.
-                if (IsBusy && !isBusyHappened.WaitOne(20000))
+                if (IsBusy && !noLongerBusy.WaitOne(20000))
                     throw new InvalidOperationException("MockSimulatorBase is still blocked waiting to be released.");
 
                 waitForFinalizationEnd.Reset();

@@ -14,7 +14,7 @@ namespace Brimeto.Ssi.Driver.MockBase.Features
       private readonly ExternalPower powerConnection = new ExternalPower("Charger", ExternalPowerState.Connected);
       private readonly InternalBattery batteryB = new SimulatedBattery("Internal B");
       private readonly MockSensorBase sensor;
-      private bool instrumentTimer = false;
+      private bool isCharging = false;
 
       /// <summary>
       /// Initializes a new instance of the <see cref="SsiPower" /> class with the internal battery A, the internal battery B and the power connection.
@@ -48,7 +48,7 @@ namespace Brimeto.Ssi.Driver.MockBase.Features
                this.batteryA.ChargingState = BatteryChargingState.NotCharging;
                this.batteryB.ChargingState = BatteryChargingState.NotCharging;
                this.CurrentPowerSource = this.batteryA;
-               this.instrumentTimer = false;
+               this.isCharging = false;
             }
 
             OnCurrentPowerSourceChanged(this.sensor, new PowerSourceEventArgs(this.CurrentPowerSource));
@@ -76,7 +76,7 @@ namespace Brimeto.Ssi.Driver.MockBase.Features
                this.CurrentPowerSource = this.powerConnection;
                this.batteryA.ChargingState = BatteryChargingState.Charging;
                this.batteryB.ChargingState = BatteryChargingState.Charging;
-               this.instrumentTimer = true;
+               this.isCharging = true;
                OnCurrentPowerSourceChanged(this.sensor, new PowerSourceEventArgs(this.CurrentPowerSource));
             }
          }
