@@ -21,8 +21,8 @@ namespace MockGnssAdapters
       _sensor = sensor;
       // The simulator raises updates whether or not streaming was requested. The handler below
       // filters them by state.
-      _sensor.Simulator.NewSatelliteValues += SimulatorAboutToAnswer;
-      _sensor.ConnectionStateChanged += ConnectionStateIsChangedOnSensorAS;
+      _sensor.Simulator.NewSatelliteValues += SimulatorOnNewSatelliteValues;
+      _sensor.ConnectionStateChanged += SensorConnectionStateChanged;
     }
 
     #region Event handling
@@ -31,13 +31,13 @@ namespace MockGnssAdapters
     /// A disconnect only resets the state here and does not call the simulator's stop. Later
     /// updates are dropped by the state check.
     /// </summary>
-    void ConnectionStateIsChangedOnSensorAS(object sender, ConnectionStateChangedEventArgs e)
+    void SensorConnectionStateChanged(object sender, ConnectionStateChangedEventArgs e)
     {
       if (e.ConnectionState == ConnectionState.NotConnected)
         CurrentStreamingState = StreamingState.NotStreaming;
     }
 
-    void SimulatorAboutToAnswer(object sender, SatelliteUpdateEventArgs e)
+    void SimulatorOnNewSatelliteValues(object sender, SatelliteUpdateEventArgs e)
     {
       // Updates that arrive while the state is Starting or Stopping are dropped as well.
       if (CurrentStreamingState == StreamingState.Streaming)
