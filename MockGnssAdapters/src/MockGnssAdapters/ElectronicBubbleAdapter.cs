@@ -63,8 +63,8 @@ namespace MockGnssAdapters
         public override void SetCalibrationAgeLimit(int calibrationAgeLimit)
         {
             // No ThrowSensorErrors call here, so this setter succeeds even while sensor errors are
-            // simulated. The minute limit is passed unchanged to SetStoredHours.
-            mockSensor.Simulator.SetStoredHours(calibrationAgeLimit);
+            // simulated.
+            mockSensor.Simulator.SetCalibrationAgeLimit(calibrationAgeLimit);
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace MockGnssAdapters
             mockSensor.ThrowSensorErrors();
             // Pairs the simulator's current system time with the stored value last given to
             // SetCalibrationAgeLimit.
-            return new CalibrationAgeInformation(mockSensor.Simulator.GetSystemTime(), mockSensor.Simulator.GetStoredHours());
+            return new CalibrationAgeInformation(mockSensor.Simulator.GetSystemTime(), mockSensor.Simulator.GetCalibrationAgeLimit());
         }
     }
 }

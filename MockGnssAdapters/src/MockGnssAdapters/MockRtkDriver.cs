@@ -314,11 +314,11 @@ namespace MockGnssAdapters
         {
             _mockSensor.ThrowSensorErrors();
 
-            // Canceling is set before the simulator finishes calibration and Stopped after it, so
+            // Canceling is set before the simulator cancels the reference station and Stopped after, so
             // observers see the transition in that order. A reference station that already streams
             // is stopped.
             SurveyState = SurveyState.Canceling;
-            _mockSensor.Simulator.FinishCalibration();
+            _mockSensor.Simulator.CancelReferenceStation();
             _mockSensor.Simulator.StopReferenceStation();
             SurveyState = SurveyState.Stopped;
             // This always throws, even after a successful cancel; callers see the end state

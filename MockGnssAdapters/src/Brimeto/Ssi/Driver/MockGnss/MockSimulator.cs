@@ -45,11 +45,11 @@ namespace Brimeto.Ssi.Driver.MockGnss
         private List<Satellite> _satellites;
         private readonly List<ISatellite> _satelliteSelection;
         private const int numberOfSatellites = 10;
-        private static int _wait;
+        private static int _tickCount;
         private int _antennaType;
         private string _antennaSn;
         private bool _calibrationCanceled;
-        private int _calibrationRemainingHours;
+        private int _calibrationAgeLimit;
 
         public event EventHandler<TiltValuesChangedEventArgs> NewTiltValues;
         public event EventHandler<ElectronicBubbleStateChangedEventArgs> NewElectronicBubbleState;
@@ -63,7 +63,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
         public event EventHandler<SatelliteUpdateEventArgs> NewSatelliteValues;
         public event EventHandler<SatelliteUpdateEventArgs> SatellitesUpdate;
 
-        private int _erroriterator = -1;
+        private int _errorSign = -1;
         private ManualResetEvent _referenceStationCancelEvent = new ManualResetEvent(false);
 
         #endregion __  member variables
@@ -143,9 +143,9 @@ namespace Brimeto.Ssi.Driver.MockGnss
 
             if (_trackSatelliteUpdates)
             {
-                // _wait counts timer ticks. The filtered satellite list is published every 5th
+                // _tickCount counts timer ticks. The filtered satellite list is published every 5th
                 // tick, and the constellation is changed and re-flagged every 20th tick.
-                if ((_wait % 5) == 0)
+                if ((_tickCount % 5) == 0)
                 {
                     var container = new SatelliteContainer();
 
@@ -178,7 +178,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                     }
                 }
 
-                if ((_wait % 20) == 0)
+                if ((_tickCount % 20) == 0)
                 {
                     UpdateSatelliteStatus();
 
@@ -205,7 +205,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                         s.Azimuth = 0;
                 }
             }
-            _wait++;
+            _tickCount++;
         }
 
         public int GetAntennaTypeLastSet()
@@ -292,14 +292,14 @@ namespace Brimeto.Ssi.Driver.MockGnss
             SetCancel();
         }
 
-        internal void SetStoredHours(int hours)
+        internal void SetCalibrationAgeLimit(int calibrationAgeLimit)
         {
-            _calibrationRemainingHours = hours;
+            _calibrationAgeLimit = calibrationAgeLimit;
         }
 
-        internal int GetStoredHours()
+        internal int GetCalibrationAgeLimit()
         {
-            return _calibrationRemainingHours;
+            return _calibrationAgeLimit;
         }
 
         internal DateTime GetSystemTime()
@@ -367,11 +367,11 @@ namespace Brimeto.Ssi.Driver.MockGnss
             // The sign flips on every call (-1, 1, -1, ...), so consecutive positions scatter on
             // alternating sides of the base position. Latitude and longitude move by at most
             // 0.00034 and height by at most 1.
-            _erroriterator = (_erroriterator != -1 ? -1 : 1);
+            _errorSign = (_errorSign != -1 ? -1 : 1);
 
-            return new Coordinates(_simulatedBasePosition.Latitude + (_erroriterator * SimRange(Rnd, 0, 0.00034)),
-                _simulatedBasePosition.Longitude + (_erroriterator * SimRange(Rnd, 0, 0.00034)),
-                _simulatedBasePosition.Height + (_erroriterator * SimRange(Rnd, 0, 1)));
+            return new Coordinates(_simulatedBasePosition.Latitude + (_errorSign * SimRange(Rnd, 0, 0.00034)),
+                _simulatedBasePosition.Longitude + (_errorSign * SimRange(Rnd, 0, 0.00034)),
+                _simulatedBasePosition.Height + (_errorSign * SimRange(Rnd, 0, 1)));
         }
 
         private double SimRange(Random random, double min, double max)
@@ -413,7 +413,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
             WaitTimeOut(200);
         }
 
-        internal void FinishCalibration()
+        internal void CancelReferenceStation()
         {
             // The cancel only fires while no reference station is already streaming. Once
             // BeginReferenceStation has finished, this call does nothing.
@@ -526,9 +526,9 @@ namespace Brimeto.Ssi.Driver.MockGnss
             // A single draw decides both changes. A value below 0.2 adds one random satellite, and
             // a value above 0.8 removes one, so each happens with a probability of about 20% per
             // call.
-            double lowFrequency = Rnd.NextDouble();
-            double highFrequency = 0.2;
-            if (lowFrequency < highFrequency)
+            double draw = Rnd.NextDouble();
+            double addChance = 0.2;
+            if (draw < addChance)
             {
                 var type = (SatelliteType)Rnd.Next(0, 4);
                 char standardLetter;
@@ -551,7 +551,7 @@ namespace Brimeto.Ssi.Driver.MockGnss
                     SatelliteTypeChar = standardLetter,
                 });
             }
-            if (lowFrequency > 0.8 && _satellites.Count > 1)
+            if (draw > 0.8 && _satellites.Count > 1)
                 _satellites.RemoveRange(1, 1);
         }
 
@@ -570,9 +570,9 @@ namespace Brimeto.Ssi.Driver.MockGnss
         }
         public class SatelliteContainer: ISatelliteContainer
         {
-            private List<ISatellite> _satelits = new List<ISatellite>();
-            public void Add(ISatellite satellite) { _satelits.Add(satellite); }
-            public IEnumerable<ISatellite> Satellites { get { return _satelits; } }
+            private List<ISatellite> _satellites = new List<ISatellite>();
+            public void Add(ISatellite satellite) { _satellites.Add(satellite); }
+            public IEnumerable<ISatellite> Satellites { get { return _satellites; } }
         }
         #endregion __ private methods
     }
