@@ -76,8 +76,8 @@ namespace ObsaNex.file.agi
                 agi.bCorrectionDifferentielle = XmlHelper.GetSureXmlNodeAttribute(root, "./ssf", "correction").Equals("1");
                 agi.dicName = XmlHelper.GetSureXmlNodeAttribute(root, "./dictionary", "fileName");
 
-                XmlNodeList entitys = root.SelectNodes("./entity");
-                foreach (XmlNode n in entitys)
+                XmlNodeList entityNodes = root.SelectNodes("./entity");
+                foreach (XmlNode n in entityNodes)
                 {
                     agiEntity entity = agiEntity.DeSerialize(n, agi.ListClass);
                     // Entities whose type attribute is not point, line or area get no geometry and
