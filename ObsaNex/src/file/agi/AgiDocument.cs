@@ -779,8 +779,7 @@ namespace ObsaNex.file.agi
                 // or unparsable value gives DateTime.MinValue.
                 DateTime dt = DateTime.Parse(date + " " + time + "+00:00");
                 // Converts that time into the zone tz.
-                DateTime dateTime = TimeZoneInfo.ConvertTime(dt, tz);
-                return dateTime;
+                return TimeZoneInfo.ConvertTime(dt, tz);
             }
             catch
             {
@@ -797,9 +796,7 @@ namespace ObsaNex.file.agi
 
             try
             {
-                DateTime dt = DateTime.Parse(date + " " + time + "+00:00");
-
-                return dt;
+                return DateTime.Parse(date + " " + time + "+00:00");
             }
             catch
             {
