@@ -160,7 +160,7 @@ namespace ObsaNex.Droid.Exporter
             {
                 var colName = ShapeHelper.FormatColumnName(col.name);
                 DbfColumn dbfColumn;
-                switch (col.ac)
+                switch (col.type)
                 {
                     case @file.fdi.AttribType.Texte:
                         dbfColumn = new DbfColumn(colName, DbfColumnType.String, 253, 0);
@@ -216,7 +216,7 @@ namespace ObsaNex.Droid.Exporter
                 // to and is left out.
                 var col = GetAgiColumn(ac, key);
                 if (col == null) continue;
-                if (col.ac == @file.fdi.AttribType.Numerique)
+                if (col.type == @file.fdi.AttribType.Numerique)
                 {
                     // Numeric values are parsed and written back with the invariant culture.
                     // Unparsable text becomes "0".

@@ -639,7 +639,7 @@ namespace ObsaNex.file.agi
                     {
                         // CodeBarre is saved as text and Signature and Croquis as file, so these
                         // types read back as Texte and Fichier.
-                        switch (ac.ac)
+                        switch (ac.type)
                         {
                             case AttribType.Texte:
                             case AttribType.CodeBarre:

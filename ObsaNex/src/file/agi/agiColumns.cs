@@ -8,7 +8,7 @@ namespace ObsaNex.file.agi
     public class agiColumn
     {
         public String name = "";
-        public AttribType ac;
+        public AttribType type;
 
         public override string ToString()
         {
@@ -22,13 +22,13 @@ namespace ObsaNex.file.agi
         /// <summary>
         /// Column names are unique ignoring case. A duplicate is ignored even if its type differs.
         /// </summary>
-        public void AddColumnIfNew(String name, AttribType ac )
+        public void AddColumnIfNew(String name, AttribType type )
         {
             if (GetColumnByName(name) != null) return;
 
             agiColumn c = new agiColumn();
             c.name = name;
-            c.ac = ac;
+            c.type = type;
             Add(c);
         }
 
@@ -40,13 +40,13 @@ namespace ObsaNex.file.agi
         /// <summary>
         /// Same as AddColumnIfNew, but puts the new column first.
         /// </summary>
-        public void InsertColumnIfNew(String name, AttribType ac)
+        public void InsertColumnIfNew(String name, AttribType type)
         {
             if (GetColumnByName(name) != null) return;
 
             agiColumn c = new agiColumn();
             c.name = name;
-            c.ac = ac;
+            c.type = type;
             Insert(0, c);
         }
     }
