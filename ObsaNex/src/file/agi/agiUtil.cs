@@ -16,7 +16,7 @@ namespace ObsaNex.file.agi
         /// <summary>
         /// File extension of the survey format, including the leading dot.
         /// </summary>
-        public const string Extention = ".agi";
+        public const string Extension = ".agi";
 
         #region ReadAttributes
 
