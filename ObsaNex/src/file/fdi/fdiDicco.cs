@@ -98,18 +98,18 @@ namespace ObsaNex.file.fdi
         private bool readAFS(string filePath)
         {
             FilePath = filePath;
-            XmlDocument rawdra = new XmlDocument();
-            rawdra.Load(filePath);
+            XmlDocument doc = new XmlDocument();
+            doc.Load(filePath);
 
             // 1 on récupère l'entête du fichier (DictionaryS)
-            Name = rawdra.SelectSingleNode("//afs").Attributes["name"].Value;
-            Description = rawdra.SelectSingleNode("//afs").Attributes["description"].Value;
+            Name = doc.SelectSingleNode("//afs").Attributes["name"].Value;
+            Description = doc.SelectSingleNode("//afs").Attributes["description"].Value;
             // GetSafeAttributeAsInt is used only for TrackLog, so older .afs files without it
             // still load. The name and description attributes are required.
-            TrackLog = rawdra.SelectSingleNode("//afs").GetSafeAttributeAsInt("TrackLog");
+            TrackLog = doc.SelectSingleNode("//afs").GetSafeAttributeAsInt("TrackLog");
 
             // 2 on charge les différentes class de features
-            foreach (XmlNode layerNode in rawdra.SelectNodes("//layers/layer"))
+            foreach (XmlNode layerNode in doc.SelectNodes("//layers/layer"))
             {
                 ReadAfsLayer(layerNode);
             }
