@@ -13,13 +13,13 @@ namespace ObsaNex.file.fdi
         /// <summary>
         /// Also the default shown by the property editor for the maximum length.
         /// </summary>
-        private const int ML = 80;//max lenght
+        private const int DefaultMaxLength = 80;
         [ml_Category(40, "Propriété")]
         [ml_DisplayName(31, "Longueur")]
         [ml_Description(32, "Longueur maximum de la chaine de caractères")]
         [System.ComponentModel.Browsable(true)]
-        [System.ComponentModel.DefaultValue(ML)]
-        public int MaxLenght { get; set; } = 80;
+        [System.ComponentModel.DefaultValue(DefaultMaxLength)]
+        public int MaxLenght { get; set; } = DefaultMaxLength;
         [ml_Category(40, "Propriété")]
         [ml_DisplayName(21, "Défaut")]
         [ml_Description(33, "Valeur par défaut de la chaine de caractères")]
