@@ -108,7 +108,7 @@ namespace ObsaNex.Tests.Model
         {
             var d = fdiDicco.Load(Write("demo.afs", Afs));
             var text = (fdiAttribute_Text)d.GetAttributeByNames("Arbre", "Name");
-            Assert.Equal(5, text.MaxLenght);
+            Assert.Equal(5, text.MaxLength);
             Assert.Equal("A", text.DefaultValue);
 
             var num = (fdiAttribute_Numeric)d.GetAttributeByNames("Arbre", "Hauteur");

@@ -196,7 +196,7 @@ namespace ObsaNex.Droid.Dialogs
                                 (spinnerCom as Spinner).Adapter = adapter1;
                                 view = new EditText(Dialog.Context);
                                 (view as EditText).SetSingleLine(true);
-                                ((EditText)view).SetFilters(new IInputFilter[] { new InputFilterLengthFilter(((fdiAttribute_Text)att).MaxLenght) });
+                                ((EditText)view).SetFilters(new IInputFilter[] { new InputFilterLengthFilter(((fdiAttribute_Text)att).MaxLength) });
                                 break;
                             case AttribType.Numerique:
                                 spinnerCom = new Spinner(Dialog.Context);

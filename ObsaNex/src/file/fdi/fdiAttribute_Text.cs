@@ -19,7 +19,7 @@ namespace ObsaNex.file.fdi
         [ml_Description(32, "Longueur maximum de la chaine de caractères")]
         [System.ComponentModel.Browsable(true)]
         [System.ComponentModel.DefaultValue(DefaultMaxLength)]
-        public int MaxLenght { get; set; } = DefaultMaxLength;
+        public int MaxLength { get; set; } = DefaultMaxLength;
         [ml_Category(40, "Propriété")]
         [ml_DisplayName(21, "Défaut")]
         [ml_Description(33, "Valeur par défaut de la chaine de caractères")]
@@ -42,7 +42,7 @@ namespace ObsaNex.file.fdi
             fdiAttribute_Text attr = new fdiAttribute_Text();
             attr.Name = LineElem[0];
             if (LineElem.Length > 2)
-                attr.MaxLenght = int.Parse(LineElem[2]);
+                attr.MaxLength = int.Parse(LineElem[2]);
             if (LineElem.Length > 3)
                 attr.Option = getmandatoryEnum(LineElem[3]);
             if (LineElem.Length > 4)
@@ -69,7 +69,7 @@ namespace ObsaNex.file.fdi
         }
         public override void Save(StreamWriter w)
         {
-            w.WriteLine("   \"{0}\", {1}, {2}, {3}, \"{4}\", {5}, \"{6}\", {7}, color: {8};{9};{10}", fdiUtil.NormaliseEntry(Name), "text", MaxLenght, getmandatoryString(Option), fdiUtil.NormaliseEntry(Description), Visible ? "normal" : "invisible", fdiUtil.NormaliseEntry(DefaultValue ?? ""), "", DefaultTextColor.R, DefaultTextColor.G, DefaultTextColor.B);
+            w.WriteLine("   \"{0}\", {1}, {2}, {3}, \"{4}\", {5}, \"{6}\", {7}, color: {8};{9};{10}", fdiUtil.NormaliseEntry(Name), "text", MaxLength, getmandatoryString(Option), fdiUtil.NormaliseEntry(Description), Visible ? "normal" : "invisible", fdiUtil.NormaliseEntry(DefaultValue ?? ""), "", DefaultTextColor.R, DefaultTextColor.G, DefaultTextColor.B);
         }
 
         public override void SaveAFS(XmlTextWriter w)
@@ -77,13 +77,13 @@ namespace ObsaNex.file.fdi
             base.SaveAFS(w);
 
             w.WriteAttributeString("type", "text");
-            w.WriteAttributeString("maxlenght", MaxLenght.ToString());
+            w.WriteAttributeString("maxlenght", MaxLength.ToString());
             w.WriteAttributeString("default", DefaultValue);
         }
         public override void LoadAFS(XmlNode n)
         {
             base.LoadAFS(n);
-            MaxLenght = XmlHelper.GetSafeAttributeAsInt(n, "maxlenght");
+            MaxLength = XmlHelper.GetSafeAttributeAsInt(n, "maxlenght");
             // A missing default attribute leaves DefaultValue null, not the empty string the
             // initializer gives.
             DefaultValue = (n.Attributes["default"])?.InnerText ;
