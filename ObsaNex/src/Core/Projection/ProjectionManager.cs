@@ -28,21 +28,21 @@ namespace ObsaNex.Core.Projection
         {
             // Cached on first use; if the list has no EPSG:4326 entry the lookup returns null,
             // nothing is cached and the search repeats on each call.
-            get { return _cachedWGS84 ?? (_cachedWGS84 = GetProjectionStyle(4326)); }
+            get { return _cachedWGS84 ?? (_cachedWGS84 = GetProjectionStyle(TELTEREXProjectionStyle.WGS84)); }
         }
 
         private static TELTEREXProjectionStyle _cachedLambert93;
 
         public static TELTEREXProjectionStyle ProjectionStyleLambert93
         {
-            get { return _cachedLambert93 ?? (_cachedLambert93 = GetProjectionStyle(2154)); }
+            get { return _cachedLambert93 ?? (_cachedLambert93 = GetProjectionStyle(TELTEREXProjectionStyle.Lambert93)); }
         }
 
         private static TELTEREXProjectionStyle _cachedGoogle;
 
         public static TELTEREXProjectionStyle ProjectionStyleGoogle
         {
-            get { return _cachedGoogle ?? (_cachedGoogle = GetProjectionStyle(3857)); }
+            get { return _cachedGoogle ?? (_cachedGoogle = GetProjectionStyle(TELTEREXProjectionStyle.Google)); }
         }
 
         /// <summary>
