@@ -211,7 +211,7 @@ namespace ObsaNex.Core.Projection
             if (Projections.Count == 0)
                 throw new NullReferenceException();
             return Projections.FirstOrDefault(
-                telteRexProjectionEnum => telteRexProjectionEnum.ProjType == pType && telteRexProjectionEnum.ProjCode == value);
+                style => style.ProjType == pType && style.ProjCode == value);
         }
     }
 }
