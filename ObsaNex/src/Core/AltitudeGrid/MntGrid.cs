@@ -57,12 +57,12 @@ namespace ObsaNex.Core.AltitudeGrid
                     _yPas = double.Parse(items[5], CultureInfo.InvariantCulture);
 
                     var readOrder = int.Parse(items[6]);
-                    // When q is set, each node carries two leading values (coordinates) before the
-                    // height, so the first height is at index 2 and nodes span 3 tokens.
-                    var q = int.Parse(items[7]) > 0;
+                    // When withCoordinates is set, each node carries two leading values (coordinates)
+                    // before the height, so the first height is at index 2 and nodes span 3 tokens.
+                    var withCoordinates = int.Parse(items[7]) > 0;
                     var nbValPerNode = int.Parse(items[8]);
-                    // r adds one more token per node after the height.
-                    var r = int.Parse(items[9]) > 0;
+                    // withPrecision adds one more token per node after the height.
+                    var withPrecision = int.Parse(items[9]) > 0;
                     var translation = double.Parse(items[10], CultureInfo.InvariantCulture);
 
                     Name = "";
@@ -107,10 +107,10 @@ namespace ObsaNex.Core.AltitudeGrid
                     // list, independent of how values are wrapped across lines.
                     var mnts = all.Trim().Split(' ');
 
-                    var decal = q ? 2 : 0;
-                    var step = q ? 3 : 1;
+                    var decal = withCoordinates ? 2 : 0;
+                    var step = withCoordinates ? 3 : 1;
 
-                    if (r)
+                    if (withPrecision)
                         step++;
                     // The read orders differ by which axis varies fastest and which axis is
                     // flipped; storage is always [x, y] with y rising from yMin.
