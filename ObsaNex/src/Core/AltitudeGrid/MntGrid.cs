@@ -274,9 +274,6 @@ namespace ObsaNex.Core.AltitudeGrid
         /// </summary>
         private double GetGridCorrection(double x84, double y84)
         {
-            var xp = x84;
-            var yp = y84;
-
             //Get the point from where X and Y begins
             var unitX = (long)Math.Floor((x84 - _xMin) / _xPas);
             var unitY = (long)Math.Floor((y84 - _yMin) / _yPas);
@@ -289,8 +286,8 @@ namespace ObsaNex.Core.AltitudeGrid
 
             //Interpolation bilinéaire
             /* Unités mobiles entre 0 et 1*/
-            var tx = (xp - x1) / _xPas;
-            var ty = (yp - y1) / _yPas;
+            var tx = (x84 - x1) / _xPas;
+            var ty = (y84 - y1) / _yPas;
 
             /* On determine les valeurs */
             var tlk = _mGrid[unitX, unitY];
@@ -298,9 +295,7 @@ namespace ObsaNex.Core.AltitudeGrid
             var tlk1 = _mGrid[unitX + 1, unitY];
             var trk1 = _mGrid[unitX + 1, unitY + 1];
             /* Terme zmoyen */
-            var zP = (1 - tx) * (1 - ty) * tlk + (1 - tx) * ty * trk + tx * (1 - ty) * tlk1 + tx * ty * trk1;
-
-            return zP;
+            return (1 - tx) * (1 - ty) * tlk + (1 - tx) * ty * trk + tx * (1 - ty) * tlk1 + tx * ty * trk1;
         }
     }
 }
