@@ -17,8 +17,6 @@ namespace ObsaNex.Core
             res = System.Text.RegularExpressions.Regex.Replace(res, @"'|\(|\)|\/|\\|:|\.", "_");
             res = System.Text.RegularExpressions.Regex.Replace(res, @"\s|\r|\n|\t", "");
 
-            int sz = res.Length;
-
             return res.Trim();       
         }
 
