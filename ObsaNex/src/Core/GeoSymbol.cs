@@ -40,8 +40,8 @@ namespace ObsaNex.Core
                 result.Font = XmlHelper.GetSafeAttributeAsText(nRoot, "font");
                 result.UseDefault = string.Equals(XmlHelper.GetSafeAttributeAsText(nRoot, "enabled"), "false", StringComparison.InvariantCultureIgnoreCase);
                 var symbol = XmlHelper.GetSafeAttributeAsText(nRoot, "symbol");
-                int num = int.Parse(symbol);
-                result.Symbol = Convert.ToChar(num);
+                int charCode = int.Parse(symbol);
+                result.Symbol = Convert.ToChar(charCode);
             }
 
             return result;
