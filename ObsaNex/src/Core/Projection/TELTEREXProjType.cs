@@ -1,8 +1,6 @@
 using System;
 using ObsaNex.Core;
 using Exception = System.Exception;
-using xx = ThinkGeo.MapSuite.Layers;
-using x = ThinkGeo.MapSuite;
 
 namespace ObsaNex.Core.Projection
 {
