@@ -187,14 +187,14 @@ namespace ObsaNex.file.agi
                 // The stats element is written for readers of the file but is never read back by
                 // Load.
                 writer.WriteAttributeString("entities", entities.Count.ToString());
-                int nb = 0;
+                int nbPositions = 0;
                 foreach (agiEntity e in entities)
                 {
                     // Every entity must have geometry here; entities added with a null objGeo make
                     // Save throw after the old file has already been moved to .bak.
-                    nb += e.objGeo.getNbSommet();
+                    nbPositions += e.objGeo.getNbSommet();
                 }
-                writer.WriteAttributeString("positions", nb.ToString());
+                writer.WriteAttributeString("positions", nbPositions.ToString());
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("ssf");
