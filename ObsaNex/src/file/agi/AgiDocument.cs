@@ -76,8 +76,8 @@ namespace ObsaNex.file.agi
                 agi.bCorrectionDifferentielle = XmlHelper.GetSureXmlNodeAttribute(root, "./ssf", "correction").Equals("1");
                 agi.dicName = XmlHelper.GetSureXmlNodeAttribute(root, "./dictionary", "fileName");
 
-                XmlNodeList entitys = root.SelectNodes("./entity");
-                foreach (XmlNode n in entitys)
+                XmlNodeList entityNodes = root.SelectNodes("./entity");
+                foreach (XmlNode n in entityNodes)
                 {
                     agiEntity entity = agiEntity.DeSerialize(n, agi.ListClass);
                     // Entities whose type attribute is not point, line or area get no geometry and
@@ -187,14 +187,14 @@ namespace ObsaNex.file.agi
                 // The stats element is written for readers of the file but is never read back by
                 // Load.
                 writer.WriteAttributeString("entities", entities.Count.ToString());
-                int nb = 0;
+                int nbPositions = 0;
                 foreach (agiEntity e in entities)
                 {
                     // Every entity must have geometry here; entities added with a null objGeo make
                     // Save throw after the old file has already been moved to .bak.
-                    nb += e.objGeo.getNbSommet();
+                    nbPositions += e.objGeo.getNbSommet();
                 }
-                writer.WriteAttributeString("positions", nb.ToString());
+                writer.WriteAttributeString("positions", nbPositions.ToString());
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("ssf");
@@ -639,7 +639,7 @@ namespace ObsaNex.file.agi
                     {
                         // CodeBarre is saved as text and Signature and Croquis as file, so these
                         // types read back as Texte and Fichier.
-                        switch (ac.ac)
+                        switch (ac.type)
                         {
                             case AttribType.Texte:
                             case AttribType.CodeBarre:
@@ -779,8 +779,7 @@ namespace ObsaNex.file.agi
                 // or unparsable value gives DateTime.MinValue.
                 DateTime dt = DateTime.Parse(date + " " + time + "+00:00");
                 // Converts that time into the zone tz.
-                DateTime dateTime = TimeZoneInfo.ConvertTime(dt, tz);
-                return dateTime;
+                return TimeZoneInfo.ConvertTime(dt, tz);
             }
             catch
             {
@@ -797,9 +796,7 @@ namespace ObsaNex.file.agi
 
             try
             {
-                DateTime dt = DateTime.Parse(date + " " + time + "+00:00");
-
-                return dt;
+                return DateTime.Parse(date + " " + time + "+00:00");
             }
             catch
             {
