@@ -16,7 +16,7 @@ namespace ObsaNex.Droid
         /// DiffModeString has no separate case for Sbas; the value 3 has no member and falls to the
         /// default text.
         /// </summary>
-        public enum DiffentialMode { Network = 0, [Description("GPS")] Gps = 1, [Description("GNSS")] Dgnss = 2, [Description("Rtk Fixe")] RtkFixe = 4, [Description("Rtk Flottant")] RtkFlottant = 5, [Description("Rtx")] Rtx = 6, [Description("Rtx Code")] RtxCode = 7, [Description("SBAS")] Sbas = 2,[Description("XFill")] Xfill = 8, [Description("XFill Rtx")]XfillRtx = 9}
+        public enum DifferentialMode { Network = 0, [Description("GPS")] Gps = 1, [Description("GNSS")] Dgnss = 2, [Description("Rtk Fixe")] RtkFixe = 4, [Description("Rtk Flottant")] RtkFlottant = 5, [Description("Rtx")] Rtx = 6, [Description("Rtx Code")] RtxCode = 7, [Description("SBAS")] Sbas = 2,[Description("XFill")] Xfill = 8, [Description("XFill Rtx")]XfillRtx = 9}
 
 
 
@@ -70,7 +70,7 @@ namespace ObsaNex.Droid
 		/// </summary>
 		internal double PDop;
 		/// <summary>
-		/// Differential GPS status (see DiffentialMode)
+		/// Differential GPS status (see DifferentialMode)
 		/// </summary>
 		internal int DGps; 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace ObsaNex.Droid
         /// The cast never checks range, so a DGps value with no member still yields an enum value
         /// without a name.
         /// </summary>
-        internal DiffentialMode DiffMode => (DiffentialMode)this.DGps;
+        internal DifferentialMode DiffMode => (DifferentialMode)this.DGps;
         //---------------------------------------------
         #endregion
 
@@ -177,23 +177,23 @@ namespace ObsaNex.Droid
         internal string DiffModeString(Context context)
 		{
 			switch (this.DGps) {
-			case (int)DiffentialMode.Network:
+			case (int)DifferentialMode.Network:
 				return context.GetString(Resource.String.DGpsNetwork);
-			case (int)DiffentialMode.Gps:
+			case (int)DifferentialMode.Gps:
 				return context.GetString(Resource.String.DGpsGS);
-			case (int)DiffentialMode.Dgnss:
+			case (int)DifferentialMode.Dgnss:
                 return context.GetString(Resource.String.DGpsDGPS);
-            case (int)DiffentialMode.RtkFixe:
+            case (int)DifferentialMode.RtkFixe:
 				return context.GetString(Resource.String.DGpsRtkFixe);
-			case (int)DiffentialMode.RtkFlottant:
+			case (int)DifferentialMode.RtkFlottant:
 				return context.GetString(Resource.String.DGpsRtkFlottant);
-			case (int)DiffentialMode.Rtx:
+			case (int)DifferentialMode.Rtx:
 				return context.GetString(Resource.String.DGpsRtx);
-			case (int)DiffentialMode.RtxCode:
+			case (int)DifferentialMode.RtxCode:
 				return context.GetString(Resource.String.DGpsRtxCode);
-			case (int)DiffentialMode.Xfill:
+			case (int)DifferentialMode.Xfill:
 				return context.GetString(Resource.String.DGpsXFill);
-			case (int)DiffentialMode.XfillRtx:
+			case (int)DifferentialMode.XfillRtx:
 				return context.GetString(Resource.String.DGpsXFillRtx);
 			default:
 				// pas de def
