@@ -85,7 +85,7 @@ namespace ObsaNex.Droid
         /// </summary>
         private void BTConnect()
         {
-            string remaingString = "";
+            string remainingString = "";
             while (running)
             {
                 try
@@ -105,7 +105,7 @@ namespace ObsaNex.Droid
                     while (running)
                     {
                         // Reads up to 1024 bytes at a time; a sentence split across reads is kept
-                        // in remaingString until its newline arrives.
+                        // in remainingString until its newline arrives.
                         byte[] reception = new byte[1024];
                         if (!btSocket.IsConnected)
                         {
@@ -114,12 +114,12 @@ namespace ObsaNex.Droid
                         int readBytesNumber = btSocket.InputStream.Read(reception, 0, reception.Length);
                         if (readBytesNumber > 0)
                         {
-                            remaingString += AsciiByteArrayToString(reception, readBytesNumber);
+                            remainingString += AsciiByteArrayToString(reception, readBytesNumber);
                             // After splitting on '\n', each part that ends in '\r' is a complete
                             // sentence; the part after the last newline, which lacks '\r', is
                             // carried into the next read.
-                            var stringArray = remaingString.Split('\n');
-                            remaingString = "";
+                            var stringArray = remainingString.Split('\n');
+                            remainingString = "";
                             foreach (var str in stringArray)
                             {
                                 if (str.EndsWith("\r"))
@@ -128,7 +128,7 @@ namespace ObsaNex.Droid
                                 }
                                 else
                                 {
-                                    remaingString = str;
+                                    remainingString = str;
                                 }
                             }
                         }
