@@ -638,7 +638,7 @@ namespace ObsaNex.Droid
             {
                 if (GetSetting_Laser())
                 {
-                    return BTLaserFactory.GetDetector((Android.App.Activity)context);
+                    return BTLaserFactory.GetLaser((Android.App.Activity)context);
                 }
                 return null;
             }

@@ -6,25 +6,25 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 {
     public static class BTLaserFactory
     {
-        private static BaseBTLaserListener _theDetector;
+        private static BaseBTLaserListener _theLaser;
 
         /// <summary>
         /// One shared listener. Only a successful Init is cached, so after a failure the next call
         /// tries a new TruPulseListener.
         /// </summary>
-        public static BaseBTLaserListener GetDetector(Activity context)
+        public static BaseBTLaserListener GetLaser(Activity context)
         {
             Console.WriteLine("> getLaser");
 
-            if (_theDetector != null)
+            if (_theLaser != null)
             {
-                return _theDetector;
+                return _theLaser;
             }
 
             var myLaserListener = new TruPulseListener();
             if (myLaserListener.Init(context))
             {
-                _theDetector = myLaserListener;
+                _theLaser = myLaserListener;
                 return myLaserListener;
             }
 
