@@ -139,16 +139,16 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 					DistanceH = dist;
 
 				if (double.TryParse(Args[4].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
-					    out var dist1))
-					Azimuth = dist1;
+					    out var azimuth))
+					Azimuth = azimuth;
 
 				if (double.TryParse(Args[6].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
-					    out var dist2))
-					Angle = dist2;
+					    out var angle))
+					Angle = angle;
 
 				if (double.TryParse(Args[8].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
-					    out var dist3))
-					Pente = dist3;
+					    out var pente))
+					Pente = pente;
 
 				// Height from horizontal distance and vertical angle in degrees: 10 m at 45
 				// degrees gives 10 * tan(pi/4) = 10 m.
