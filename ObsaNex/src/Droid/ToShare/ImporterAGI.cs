@@ -52,10 +52,10 @@ namespace ObsaNex.Droid.ToShare
                 {
                     fc = dico.GetClassByName(agiC.Name);
                     if (fc != null)
-                        color = ThinkGeo.MapSuite.Drawing.GeoColor.FromArgb(((Color) fc.DefaultColor).A,
-                                                                             ((Color) fc.DefaultColor).R,
-                                                                             ((Color) fc.DefaultColor).G,
-                                                                             ((Color) fc.DefaultColor).B);
+                        color = ThinkGeo.MapSuite.Drawing.GeoColor.FromArgb(fc.DefaultColor.A,
+                                                                             fc.DefaultColor.R,
+                                                                             fc.DefaultColor.G,
+                                                                             fc.DefaultColor.B);
                     else
                         color = ThinkGeo.MapSuite.Drawing.GeoColor.GetRandomGeoColor(ThinkGeo.MapSuite.Drawing.RandomColorType.All);
 
