@@ -42,7 +42,6 @@ namespace ObsaNex.Droid.ToShare
 
                 ThinkGeo.MapSuite.Drawing.GeoColor color;
 
-                int symbolSize = symbolsize;
                 fdiClass fc = null;
                 // Without a dictionary, or when this class is not in it, a random colour is
                 // picked. Colours can then differ from one load to the next.
@@ -89,7 +88,7 @@ namespace ObsaNex.Droid.ToShare
                                     SymbolSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(color),
                                     SymbolPen = new ThinkGeo.MapSuite.Drawing.GeoPen(
                                         ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, 1),
-                                    SymbolSize = (float)symbolSize
+                                    SymbolSize = (float)symbolsize
                                 };
                             else
                             {
@@ -128,7 +127,7 @@ namespace ObsaNex.Droid.ToShare
                                 SymbolSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(color),
                                 SymbolPen = new ThinkGeo.MapSuite.Drawing.GeoPen(
                                     ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, 1),
-                                SymbolSize = (float)symbolSize
+                                SymbolSize = (float)symbolsize
                             };
 
                             var sssymb = new PointStyle()
@@ -138,7 +137,7 @@ namespace ObsaNex.Droid.ToShare
                                 SymbolSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(DiccoHelper.getNullConditionColor(fc)),
                                 SymbolPen = new ThinkGeo.MapSuite.Drawing.GeoPen(
                                     ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, 1),
-                                SymbolSize = (float)symbolSize
+                                SymbolSize = (float)symbolsize
                             };
 
                             // The ValueStyle draws features by their "TEST" value. Features
