@@ -64,10 +64,10 @@ namespace ObsaNex.Droid.ToShare
                 switch (agiC.ShapeType)
                 {
                     case Core.GsiShapeType.glpShape_point:
-                        AgiInMemoryFeatureLayer temp = new AgiInMemoryFeatureLayer();
-                        temp.agiDocument = agi;
-                        temp.agiClass = fc;
-                        overlay.Layers.Add(agiC.Name,temp);
+                        AgiInMemoryFeatureLayer layerpoint = new AgiInMemoryFeatureLayer();
+                        layerpoint.agiDocument = agi;
+                        layerpoint.agiClass = fc;
+                        overlay.Layers.Add(agiC.Name,layerpoint);
 
 
                         // With a condition, the class symbol (font glyph or default) is not used.
@@ -108,17 +108,17 @@ namespace ObsaNex.Droid.ToShare
                                 style.XOffsetInPixel =-(symbolsize/2f);
                                 style.YOffsetInPixel = 0;
                             }
-                            temp.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(style);
-                            temp.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+                            layerpoint.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(style);
+                            layerpoint.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
                         }
                         else
                         {
                             // The "TEST" column has to exist before any feature carries a "TEST"
                             // attribute, so it is added here, while the layer is briefly opened,
                             // before the styles and the feature loop.
-                            temp.Open();
-                            temp.Columns.Add(new FeatureSourceColumn("TEST"));
-                            temp.Close();
+                            layerpoint.Open();
+                            layerpoint.Columns.Add(new FeatureSourceColumn("TEST"));
+                            layerpoint.Close();
                             var valueStyle = new ValueStyle() { ColumnName = "TEST" };
                             var ssymb = new PointStyle()
                             {
@@ -148,8 +148,8 @@ namespace ObsaNex.Droid.ToShare
                             valueStyle.ValueItems.Add(new ValueItem("", ssymb));
                             valueStyle.ValueItems.Add(new ValueItem("x", sssymb));
 
-                            temp.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(valueStyle);
-                            temp.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+                            layerpoint.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(valueStyle);
+                            layerpoint.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
 
                         }
@@ -160,14 +160,14 @@ namespace ObsaNex.Droid.ToShare
                         textStyle.DuplicateRule = LabelDuplicateRule.UnlimitedDuplicateLabels;
                         textStyle.PointPlacement = PointPlacement.LowerCenter;
                         textStyle.YOffsetInPixel = -20;
-                        temp.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(textStyle);
-                        temp.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+                        layerpoint.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(textStyle);
+                        layerpoint.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
-                        temp.Open();
+                        layerpoint.Open();
 
-                        temp.Columns.Add(new FeatureSourceColumn("Etiquette"));
+                        layerpoint.Columns.Add(new FeatureSourceColumn("Etiquette"));
 
-                        temp.EditTools.BeginTransaction();
+                        layerpoint.EditTools.BeginTransaction();
 
                         // Every class goes through the whole entity list and keeps only the
                         // entities whose class name equals this one, so the cost grows as classes
@@ -224,7 +224,7 @@ namespace ObsaNex.Droid.ToShare
                                             // on the entity, which links the map feature to its
                                             // source record.
                                             entity.featureId =
-                                                temp.EditTools.Add(pointShape,
+                                                layerpoint.EditTools.Add(pointShape,
 
                                                     att
 
@@ -255,7 +255,7 @@ namespace ObsaNex.Droid.ToShare
                                             }
 
                                             entity.featureId =
-                                                temp.EditTools.Add(pointShape,
+                                                layerpoint.EditTools.Add(pointShape,
                                                     att
                                                 );
                                         }
@@ -265,12 +265,12 @@ namespace ObsaNex.Droid.ToShare
                             }
                         }
 
-                        temp.EditTools.CommitTransaction();
-                        temp.Close();
+                        layerpoint.EditTools.CommitTransaction();
+                        layerpoint.Close();
                         // The projection is set only after the transaction has been committed and
                         // the layer closed, so the features go in with their raw coordinates. The
                         // projection applies only when they are drawn.
-                        temp.FeatureSource.Projection = proj;
+                        layerpoint.FeatureSource.Projection = proj;
                         break;
                     case Core.GsiShapeType.glpShape_polyline:
                         AgiInMemoryFeatureLayer layerline = new AgiInMemoryFeatureLayer();
