@@ -527,16 +527,11 @@ namespace ObsaNex.Droid
             return prefManager.GetBoolean(Pref_Transparency, Boolean.Parse(context.GetString(Resource.String.pref_transparent_default)));
         }
         /// <summary>
-        /// Only the parse on the last line sets the result; the stored value must be an integer
-        /// string or int.Parse throws.
+        /// The stored value must be an integer string or int.Parse throws.
         /// </summary>
         internal static int getSetting_EtiquetteChoice()
         {
-            var def = context.GetString(Resource.String.pref_etiquettechoice_default);
-            var contains = prefManager.Contains(global::ObsaNex.Droid.Global.Pref_EtiquetteChoice);
-            var str = prefManager.GetString(global::ObsaNex.Droid.Global.Pref_EtiquetteChoice, "2");
-            var choice = int.Parse(prefManager.GetString(global::ObsaNex.Droid.Global.Pref_EtiquetteChoice, context.GetString(Resource.String.pref_etiquettechoice_default)));
-            return choice;
+            return int.Parse(prefManager.GetString(Pref_EtiquetteChoice, context.GetString(Resource.String.pref_etiquettechoice_default)));
         }
         internal static bool getSetting_CoordsGPSCourantes()
         {
