@@ -366,14 +366,14 @@ namespace ObsaNex.Droid
 
         internal static int getSetting_SymbolSize()
         {
-            string freq = prefManager.GetString(Pref_SymbolSize, context.GetString(Resource.String.pref_symbol_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_SymbolSize, context.GetString(Resource.String.pref_symbol_size_default));
+            return int.Parse(size);
         }
 
         internal static int getSetting_LineSize()
         {
-            string freq = prefManager.GetString(Pref_LineSize, context.GetString(Resource.String.pref_line_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_LineSize, context.GetString(Resource.String.pref_line_size_default));
+            return int.Parse(size);
         }
 
         internal static int getSetting_CroquisSize()
@@ -401,14 +401,14 @@ namespace ObsaNex.Droid
 
         internal static int getSetting_AreaSize()
         {
-            string freq = prefManager.GetString(Pref_AreaSize, context.GetString(Resource.String.pref_area_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_AreaSize, context.GetString(Resource.String.pref_area_size_default));
+            return int.Parse(size);
         }
 
         internal static int getSetting_EtiquetteSize()
         {
-            string freq = prefManager.GetString(Pref_EtiquetteSize, context.GetString(Resource.String.pref_etiquette_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_EtiquetteSize, context.GetString(Resource.String.pref_etiquette_size_default));
+            return int.Parse(size);
         }
 
         internal static int getCacheDuration(string prefCacheDuration)
@@ -487,13 +487,13 @@ namespace ObsaNex.Droid
 
         internal static float getSetting_HauteurLaser()
         {
-            float hauteurAntenne = 0;
+            float hauteurLaser = 0;
             string str = prefManager.GetString(Pref_HauteurLaser, context.GetString(Resource.String.pref_HauteurLaser_Default));
             if (!string.IsNullOrEmpty(str))
             {
-                hauteurAntenne = float.Parse(str, NumberStyles.Float, CultureInfo.InvariantCulture);
+                hauteurLaser = float.Parse(str, NumberStyles.Float, CultureInfo.InvariantCulture);
             }
-            return hauteurAntenne;
+            return hauteurLaser;
         }
 
         internal static TELTEREXProjectionStyle getSetting_Projection()
