@@ -223,28 +223,28 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSPassword, "");
         }
 
-        internal static void setSetting_WMSUrl(string key)
+        internal static void setSetting_WMSUrl(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSUrl, key);
+            editor.PutString(Pref_WMSUrl, value);
             editor.Commit();
         }
-        internal static void setSetting_GPUrl(string key)
+        internal static void setSetting_GPUrl(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_GPUrl, key);
+            editor.PutString(Pref_GPUrl, value);
             editor.Commit();
         }
-        internal static void setSetting_WMSLogin(string key)
+        internal static void setSetting_WMSLogin(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSLogin, key);
+            editor.PutString(Pref_WMSLogin, value);
             editor.Commit();
         }
-        internal static void setSetting_WMSPassword(string key)
+        internal static void setSetting_WMSPassword(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSPassword, key);
+            editor.PutString(Pref_WMSPassword, value);
             editor.Commit();
         }
 
@@ -253,10 +253,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSVersion, "");
         }
 
-        internal static void setSetting_WMSVersion(string key)
+        internal static void setSetting_WMSVersion(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSVersion, key);
+            editor.PutString(Pref_WMSVersion, value);
             editor.Commit();
         }
 
@@ -265,10 +265,10 @@ namespace ObsaNex.Droid
             return prefManager.GetInt(Pref_WMSServerMaxWidth, 0);
         }
 
-        internal static void setSetting_WMSServerMaxWidth(int key)
+        internal static void setSetting_WMSServerMaxWidth(int value)
         {
             var editor = prefManager.Edit();
-            editor.PutInt(Pref_WMSServerMaxWidth, key);
+            editor.PutInt(Pref_WMSServerMaxWidth, value);
             editor.Commit();
         }
 
@@ -277,10 +277,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSLayers, "");
         }
 
-        internal static void setSetting_WMSLayers(string key)
+        internal static void setSetting_WMSLayers(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSLayers, key);
+            editor.PutString(Pref_WMSLayers, value);
             editor.Commit();
         }
         
@@ -289,10 +289,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSStyles, "");
         }
 
-        internal static void setSetting_WMSStyles(string key)
+        internal static void setSetting_WMSStyles(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSStyles, key);
+            editor.PutString(Pref_WMSStyles, value);
             editor.Commit();
         }
 
@@ -301,10 +301,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_GPLayers, "");
         }
 
-        internal static void setSetting_GPLayers(string key)
+        internal static void setSetting_GPLayers(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_GPLayers, key);
+            editor.PutString(Pref_GPLayers, value);
             editor.Commit();
         }
 
@@ -347,11 +347,11 @@ namespace ObsaNex.Droid
         {
             return prefManager.GetString(Pref_CadHistory, "");
         }
-        internal static void setSetting_CadHistory(string key)
+        internal static void setSetting_CadHistory(string value)
         {
             var editor = prefManager.Edit();
 
-            editor.PutString(Pref_CadHistory, key);
+            editor.PutString(Pref_CadHistory, value);
             editor.Commit();
         }
 
@@ -590,10 +590,10 @@ namespace ObsaNex.Droid
         {
             return prefManager.GetString(Pref_Language, "");
         }
-        internal static void setSetting_Language(string key)
+        internal static void setSetting_Language(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_Language, key);
+            editor.PutString(Pref_Language, value);
             editor.Commit();
         }
         internal static void setSetting_ExportCSV(string key, bool value)
