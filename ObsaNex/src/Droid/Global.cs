@@ -378,8 +378,7 @@ namespace ObsaNex.Droid
 
         internal static int getSetting_CroquisSize()
         {
-            int size = prefManager.GetInt("CroquisSize", 1);
-            return size;
+            return prefManager.GetInt("CroquisSize", 1);
         }
         internal static void setSetting_CroquisSize(int size)
         {
@@ -389,8 +388,7 @@ namespace ObsaNex.Droid
         }
         internal static int getSetting_CroquisColor()
         {
-            int colorId = prefManager.GetInt("CroquisColor", -1);
-            return colorId;
+            return prefManager.GetInt("CroquisColor", -1);
         }
         internal static void setSetting_CroquisColor(int colorId)
         {
@@ -503,8 +501,7 @@ namespace ObsaNex.Droid
         }
         internal static string getSetting_Geoide()
         {
-            var key = prefManager.GetString(Pref_Geoide, context.GetString(Resource.String.pref_geoide_default));
-            return key;
+            return prefManager.GetString(Pref_Geoide, context.GetString(Resource.String.pref_geoide_default));
         }
         internal static ThinkGeo.MapSuite.Shapes.AreaUnit getSetting_AreaUnit()
         {
