@@ -27,8 +27,6 @@ namespace ObsaNex.Droid
             try
             {
                 c.MoveToFirst();
-                // document_id is computed but never read.
-                int document_id = c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data);
                 tmp = c.GetString(0);
                 tmp = tmp.Split(':')[1];
             }
