@@ -23,18 +23,18 @@ namespace ObsaNex.Droid
             // colon is used as the media _id. A value with no colon makes Split(':')[1] throw.
             var c = activity.ContentResolver.Query(contentURI, null, null, null, null);
 
-            string tmp;
+            string mediaId;
             try
             {
                 c.MoveToFirst();
-                tmp = c.GetString(0);
-                tmp = tmp.Split(':')[1];
+                mediaId = c.GetString(0);
+                mediaId = mediaId.Split(':')[1];
             }
             finally
             {
                 c.Close();
             }
-            using (c = activity.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new[] { tmp }, null))
+            using (c = activity.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new[] { mediaId }, null))
             {
                 c.MoveToFirst();
                 string path = c.GetString(c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data));
