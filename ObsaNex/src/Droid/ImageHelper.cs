@@ -37,8 +37,7 @@ namespace ObsaNex.Droid
             using (c = activity.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new[] { mediaId }, null))
             {
                 c.MoveToFirst();
-                string path = c.GetString(c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data));
-                return path;
+                return c.GetString(c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data));
             }
 
         }
@@ -64,9 +63,7 @@ namespace ObsaNex.Droid
             options.InSampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);
             options.InJustDecodeBounds = false;
 
-            var image = await DecodeFileAsync(fileSource, options);
-
-            return image;
+            return await DecodeFileAsync(fileSource, options);
         }
 
         private static int CalculateInSampleSize(Options options, int reqWidth, int reqHeight)
