@@ -78,9 +78,9 @@ namespace ObsaNex.Droid
                 // halves stay above the target. For example, a 4000x3000 image with a 200x200
                 // target gives 2000/1500; halves of 1500/8 = 187 stop the loop, so the factor is 8
                 // and the result is 500x375.
-                var heightRatio = (int)(height / 2f);
-                var widthRatio = (int)(width / 2f);
-                while ((heightRatio / inSampleSize) > reqHeight && (widthRatio / inSampleSize) > reqWidth)
+                var halfHeight = (int)(height / 2f);
+                var halfWidth = (int)(width / 2f);
+                while ((halfHeight / inSampleSize) > reqHeight && (halfWidth / inSampleSize) > reqWidth)
                 {
                     inSampleSize *= 2;
                 }
