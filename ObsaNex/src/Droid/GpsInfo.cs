@@ -130,7 +130,7 @@ namespace ObsaNex.Droid
         }
 
         /// <returns>The z HAE.</returns>
-		public float GetZHAE(GridBase _grilleAltitude, float hauteurAntenne)
+		public float GetZHAE(GridBase grilleAltitude, float hauteurAntenne)
 		{
 
 			// Zero counts as "no height" here. A true height of exactly 0 m is treated as missing,
@@ -139,9 +139,9 @@ namespace ObsaNex.Droid
 
 			// Sea-level to ellipsoid conversion happens only when the grid covers the point. The
 			// result is stored in AltHae, which also clears _altMsl.
-			if (AltHae == 0 && _grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
+			if (AltHae == 0 && grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
 			{
-				this.AltHae = (float)_grilleAltitude.GetGridMsl2Hae(this.Longitude, this.Latitude, _altMsl, 0.0, ProjectionManager.ProjectionStyleWgs84);
+				this.AltHae = (float)grilleAltitude.GetGridMsl2Hae(this.Longitude, this.Latitude, _altMsl, 0.0, ProjectionManager.ProjectionStyleWgs84);
 			}
 
 			if (AltHae == 0) return 0;
@@ -153,16 +153,16 @@ namespace ObsaNex.Droid
 		}
 
         /// <returns>The z MSL.</returns>
-		public float GetZMSL(GridBase _grilleAltitude, float hauteurAntenne)
+		public float GetZMSL(GridBase grilleAltitude, float hauteurAntenne)
         {
 
             if (AltHae == 0 && _altMsl == 0) return 0;
 
             // on recupere les donnees de conversion
-            if (_altMsl == 0 && _grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
+            if (_altMsl == 0 && grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
             {
                 // The converted value is cached in _altMsl and reused until AltHae is set again.
-                _altMsl = (float)_grilleAltitude.GetGridHae2Msl(this.Longitude, this.Latitude, AltHae, 0.0, 0.0, ProjectionManager.ProjectionStyleWgs84);
+                _altMsl = (float)grilleAltitude.GetGridHae2Msl(this.Longitude, this.Latitude, AltHae, 0.0, 0.0, ProjectionManager.ProjectionStyleWgs84);
             }
 
             if (_altMsl == 0) return 0;
