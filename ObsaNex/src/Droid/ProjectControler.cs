@@ -132,16 +132,16 @@ namespace ObsaNex.Droid
         /// </summary>
         internal static string GetFeatureName4ListViews(agiEntity agiEntity, int position)
         {
-            string Mystring;
+            string featureName;
             if (agiEntity.Attrib.Keys.Contains("Name"))
             {
-                Mystring = agiEntity.classe + " / " + agiEntity.Attrib["Name"];
+                featureName = agiEntity.classe + " / " + agiEntity.Attrib["Name"];
             }
             else
             {
-                Mystring = agiEntity.classe + " " + position;
+                featureName = agiEntity.classe + " " + position;
             }
-            return Mystring;
+            return featureName;
         }
 
         /// <summary>
