@@ -62,8 +62,7 @@ namespace ObsaNex.Droid
         public static string AsciiByteArrayToString(byte[] characters, int len)
         {
             var encoding = new ASCIIEncoding();
-            var constructedString = encoding.GetString(characters, 0, len);
-            return (constructedString);
+            return encoding.GetString(characters, 0, len);
         }
 
         internal void Stop()

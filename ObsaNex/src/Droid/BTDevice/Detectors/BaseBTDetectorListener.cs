@@ -68,9 +68,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 		protected static string ASCIIByteArrayToString(byte[] characters)
 		{
 			var encoding = new ASCIIEncoding();
-			var constructedString = encoding.GetString(characters, 0, characters.Length);
-
-			return constructedString;
+			return encoding.GetString(characters, 0, characters.Length);
 		}
 
 		private void SafeOnChange(object args)

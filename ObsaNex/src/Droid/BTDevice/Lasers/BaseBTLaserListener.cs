@@ -115,8 +115,7 @@ namespace ObsaNex.Droid.BTDevice.Lasers
         protected static string ASCIIByteArrayToString(byte[] characters)
         {
             ASCIIEncoding encoding = new ASCIIEncoding();
-            string constructedString = encoding.GetString(characters, 0, characters.Length);
-            return (constructedString);
+            return encoding.GetString(characters, 0, characters.Length);
         }
 
         // Executé via Post
