@@ -58,7 +58,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 				{
 					var t = _mmServerSocket.Accept();
 					_lastFrame = "";
-					var etoile = false;
+					var frameComplete = false;
 					// A connection that sends no complete CR LF terminated frame within five
 					// seconds is dropped without decoding.
 					var expire = DateTime.Now.AddSeconds(5);
@@ -68,10 +68,10 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 						t.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
 						_lastFrame += ASCIIByteArrayToString(inBuffer1);
 
-						etoile = _lastFrame.EndsWith("\r\n");
-					} while (etoile == false && DateTime.Now <= expire);
+						frameComplete = _lastFrame.EndsWith("\r\n");
+					} while (frameComplete == false && DateTime.Now <= expire);
 
-					if (etoile)
+					if (frameComplete)
 					{
 						//neutralisation du carractère de fin de chaine
 						_lastFrame = _lastFrame.Replace("\0", "");

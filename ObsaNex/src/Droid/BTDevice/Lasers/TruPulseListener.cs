@@ -66,7 +66,7 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 						UUID.FromString("00001101-0000-1000-8000-00805f9b34fb"));
 					mmSocket.Connect();
 					lastFrame = "";
-					var etoile = false;
+					var frameComplete = false;
 					// Reads are appended until the text ends with CR LF, because one frame can
 					// arrive split over several reads.
 					do
@@ -77,10 +77,10 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 						// NUL characters; they are stripped before parsing.
 						lastFrame += ASCIIByteArrayToString(inBuffer1);
 
-						etoile = lastFrame.EndsWith("\r\n");
-					} while (etoile == false);
+						frameComplete = lastFrame.EndsWith("\r\n");
+					} while (frameComplete == false);
 
-					if (etoile)
+					if (frameComplete)
 					{
 						//neutralisation du carractère de fin de chaine
 						lastFrame = lastFrame.Replace("\0", "");
