@@ -56,7 +56,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 			while (_running)
 				try
 				{
-					var t = _mmServerSocket.Accept();
+					var socket = _mmServerSocket.Accept();
 					_lastFrame = "";
 					var frameComplete = false;
 					// A connection that sends no complete CR LF terminated frame within five
@@ -65,7 +65,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 					do
 					{
 						var inBuffer1 = new byte[1024];
-						t.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
+						socket.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
 						_lastFrame += ASCIIByteArrayToString(inBuffer1);
 
 						frameComplete = _lastFrame.EndsWith("\r\n");
@@ -98,7 +98,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 						_lastFrame = "";
 					}
 
-					t.Close();
+					socket.Close();
 				}
 				catch (Exception e)
 				{
