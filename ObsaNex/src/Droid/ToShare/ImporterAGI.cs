@@ -12,7 +12,6 @@ using ThinkGeo.MapSuite.Android;
 using ThinkGeo.MapSuite.Layers;
 using ThinkGeo.MapSuite.Shapes;
 using ThinkGeo.MapSuite.Styles;
-using Color = System.Drawing.Color;
 
 namespace ObsaNex.Droid.ToShare
 {
