@@ -223,28 +223,28 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSPassword, "");
         }
 
-        internal static void setSetting_WMSUrl(string key)
+        internal static void setSetting_WMSUrl(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSUrl, key);
+            editor.PutString(Pref_WMSUrl, value);
             editor.Commit();
         }
-        internal static void setSetting_GPUrl(string key)
+        internal static void setSetting_GPUrl(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_GPUrl, key);
+            editor.PutString(Pref_GPUrl, value);
             editor.Commit();
         }
-        internal static void setSetting_WMSLogin(string key)
+        internal static void setSetting_WMSLogin(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSLogin, key);
+            editor.PutString(Pref_WMSLogin, value);
             editor.Commit();
         }
-        internal static void setSetting_WMSPassword(string key)
+        internal static void setSetting_WMSPassword(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSPassword, key);
+            editor.PutString(Pref_WMSPassword, value);
             editor.Commit();
         }
 
@@ -253,10 +253,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSVersion, "");
         }
 
-        internal static void setSetting_WMSVersion(string key)
+        internal static void setSetting_WMSVersion(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSVersion, key);
+            editor.PutString(Pref_WMSVersion, value);
             editor.Commit();
         }
 
@@ -265,10 +265,10 @@ namespace ObsaNex.Droid
             return prefManager.GetInt(Pref_WMSServerMaxWidth, 0);
         }
 
-        internal static void setSetting_WMSServerMaxWidth(int key)
+        internal static void setSetting_WMSServerMaxWidth(int value)
         {
             var editor = prefManager.Edit();
-            editor.PutInt(Pref_WMSServerMaxWidth, key);
+            editor.PutInt(Pref_WMSServerMaxWidth, value);
             editor.Commit();
         }
 
@@ -277,10 +277,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSLayers, "");
         }
 
-        internal static void setSetting_WMSLayers(string key)
+        internal static void setSetting_WMSLayers(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSLayers, key);
+            editor.PutString(Pref_WMSLayers, value);
             editor.Commit();
         }
         
@@ -289,10 +289,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_WMSStyles, "");
         }
 
-        internal static void setSetting_WMSStyles(string key)
+        internal static void setSetting_WMSStyles(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_WMSStyles, key);
+            editor.PutString(Pref_WMSStyles, value);
             editor.Commit();
         }
 
@@ -301,10 +301,10 @@ namespace ObsaNex.Droid
             return prefManager.GetString(Pref_GPLayers, "");
         }
 
-        internal static void setSetting_GPLayers(string key)
+        internal static void setSetting_GPLayers(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_GPLayers, key);
+            editor.PutString(Pref_GPLayers, value);
             editor.Commit();
         }
 
@@ -347,11 +347,11 @@ namespace ObsaNex.Droid
         {
             return prefManager.GetString(Pref_CadHistory, "");
         }
-        internal static void setSetting_CadHistory(string key)
+        internal static void setSetting_CadHistory(string value)
         {
             var editor = prefManager.Edit();
 
-            editor.PutString(Pref_CadHistory, key);
+            editor.PutString(Pref_CadHistory, value);
             editor.Commit();
         }
 
@@ -366,20 +366,19 @@ namespace ObsaNex.Droid
 
         internal static int getSetting_SymbolSize()
         {
-            string freq = prefManager.GetString(Pref_SymbolSize, context.GetString(Resource.String.pref_symbol_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_SymbolSize, context.GetString(Resource.String.pref_symbol_size_default));
+            return int.Parse(size);
         }
 
         internal static int getSetting_LineSize()
         {
-            string freq = prefManager.GetString(Pref_LineSize, context.GetString(Resource.String.pref_line_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_LineSize, context.GetString(Resource.String.pref_line_size_default));
+            return int.Parse(size);
         }
 
         internal static int getSetting_CroquisSize()
         {
-            int size = prefManager.GetInt("CroquisSize", 1);
-            return size;
+            return prefManager.GetInt("CroquisSize", 1);
         }
         internal static void setSetting_CroquisSize(int size)
         {
@@ -389,8 +388,7 @@ namespace ObsaNex.Droid
         }
         internal static int getSetting_CroquisColor()
         {
-            int colorId = prefManager.GetInt("CroquisColor", -1);
-            return colorId;
+            return prefManager.GetInt("CroquisColor", -1);
         }
         internal static void setSetting_CroquisColor(int colorId)
         {
@@ -401,14 +399,14 @@ namespace ObsaNex.Droid
 
         internal static int getSetting_AreaSize()
         {
-            string freq = prefManager.GetString(Pref_AreaSize, context.GetString(Resource.String.pref_area_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_AreaSize, context.GetString(Resource.String.pref_area_size_default));
+            return int.Parse(size);
         }
 
         internal static int getSetting_EtiquetteSize()
         {
-            string freq = prefManager.GetString(Pref_EtiquetteSize, context.GetString(Resource.String.pref_etiquette_size_default));
-            return int.Parse(freq);
+            string size = prefManager.GetString(Pref_EtiquetteSize, context.GetString(Resource.String.pref_etiquette_size_default));
+            return int.Parse(size);
         }
 
         internal static int getCacheDuration(string prefCacheDuration)
@@ -487,13 +485,13 @@ namespace ObsaNex.Droid
 
         internal static float getSetting_HauteurLaser()
         {
-            float hauteurAntenne = 0;
+            float hauteurLaser = 0;
             string str = prefManager.GetString(Pref_HauteurLaser, context.GetString(Resource.String.pref_HauteurLaser_Default));
             if (!string.IsNullOrEmpty(str))
             {
-                hauteurAntenne = float.Parse(str, NumberStyles.Float, CultureInfo.InvariantCulture);
+                hauteurLaser = float.Parse(str, NumberStyles.Float, CultureInfo.InvariantCulture);
             }
-            return hauteurAntenne;
+            return hauteurLaser;
         }
 
         internal static TELTEREXProjectionStyle getSetting_Projection()
@@ -503,8 +501,7 @@ namespace ObsaNex.Droid
         }
         internal static string getSetting_Geoide()
         {
-            var key = prefManager.GetString(Pref_Geoide, context.GetString(Resource.String.pref_geoide_default));
-            return key;
+            return prefManager.GetString(Pref_Geoide, context.GetString(Resource.String.pref_geoide_default));
         }
         internal static ThinkGeo.MapSuite.Shapes.AreaUnit getSetting_AreaUnit()
         {
@@ -527,16 +524,11 @@ namespace ObsaNex.Droid
             return prefManager.GetBoolean(Pref_Transparency, Boolean.Parse(context.GetString(Resource.String.pref_transparent_default)));
         }
         /// <summary>
-        /// Only the parse on the last line sets the result; the stored value must be an integer
-        /// string or int.Parse throws.
+        /// The stored value must be an integer string or int.Parse throws.
         /// </summary>
         internal static int getSetting_EtiquetteChoice()
         {
-            var def = context.GetString(Resource.String.pref_etiquettechoice_default);
-            var contains = prefManager.Contains(global::ObsaNex.Droid.Global.Pref_EtiquetteChoice);
-            var str = prefManager.GetString(global::ObsaNex.Droid.Global.Pref_EtiquetteChoice, "2");
-            var choice = int.Parse(prefManager.GetString(global::ObsaNex.Droid.Global.Pref_EtiquetteChoice, context.GetString(Resource.String.pref_etiquettechoice_default)));
-            return choice;
+            return int.Parse(prefManager.GetString(Pref_EtiquetteChoice, context.GetString(Resource.String.pref_etiquettechoice_default)));
         }
         internal static bool getSetting_CoordsGPSCourantes()
         {
@@ -595,10 +587,10 @@ namespace ObsaNex.Droid
         {
             return prefManager.GetString(Pref_Language, "");
         }
-        internal static void setSetting_Language(string key)
+        internal static void setSetting_Language(string value)
         {
             var editor = prefManager.Edit();
-            editor.PutString(Pref_Language, key);
+            editor.PutString(Pref_Language, value);
             editor.Commit();
         }
         internal static void setSetting_ExportCSV(string key, bool value)
@@ -638,7 +630,7 @@ namespace ObsaNex.Droid
             {
                 if (GetSetting_Laser())
                 {
-                    return BTLaserFactory.GetDetector((Android.App.Activity)context);
+                    return BTLaserFactory.GetLaser((Android.App.Activity)context);
                 }
                 return null;
             }

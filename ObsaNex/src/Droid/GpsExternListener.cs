@@ -62,8 +62,7 @@ namespace ObsaNex.Droid
         public static string AsciiByteArrayToString(byte[] characters, int len)
         {
             var encoding = new ASCIIEncoding();
-            var constructedString = encoding.GetString(characters, 0, len);
-            return (constructedString);
+            return encoding.GetString(characters, 0, len);
         }
 
         internal void Stop()
@@ -85,7 +84,7 @@ namespace ObsaNex.Droid
         /// </summary>
         private void BTConnect()
         {
-            string remaingString = "";
+            string remainingString = "";
             while (running)
             {
                 try
@@ -105,7 +104,7 @@ namespace ObsaNex.Droid
                     while (running)
                     {
                         // Reads up to 1024 bytes at a time; a sentence split across reads is kept
-                        // in remaingString until its newline arrives.
+                        // in remainingString until its newline arrives.
                         byte[] reception = new byte[1024];
                         if (!btSocket.IsConnected)
                         {
@@ -114,12 +113,12 @@ namespace ObsaNex.Droid
                         int readBytesNumber = btSocket.InputStream.Read(reception, 0, reception.Length);
                         if (readBytesNumber > 0)
                         {
-                            remaingString += AsciiByteArrayToString(reception, readBytesNumber);
+                            remainingString += AsciiByteArrayToString(reception, readBytesNumber);
                             // After splitting on '\n', each part that ends in '\r' is a complete
                             // sentence; the part after the last newline, which lacks '\r', is
                             // carried into the next read.
-                            var stringArray = remaingString.Split('\n');
-                            remaingString = "";
+                            var stringArray = remainingString.Split('\n');
+                            remainingString = "";
                             foreach (var str in stringArray)
                             {
                                 if (str.EndsWith("\r"))
@@ -128,7 +127,7 @@ namespace ObsaNex.Droid
                                 }
                                 else
                                 {
-                                    remaingString = str;
+                                    remainingString = str;
                                 }
                             }
                         }

@@ -16,7 +16,7 @@ namespace ObsaNex.Droid
         /// DiffModeString has no separate case for Sbas; the value 3 has no member and falls to the
         /// default text.
         /// </summary>
-        public enum DiffentialMode { Network = 0, [Description("GPS")] Gps = 1, [Description("GNSS")] Dgnss = 2, [Description("Rtk Fixe")] RtkFixe = 4, [Description("Rtk Flottant")] RtkFlottant = 5, [Description("Rtx")] Rtx = 6, [Description("Rtx Code")] RtxCode = 7, [Description("SBAS")] Sbas = 2,[Description("XFill")] Xfill = 8, [Description("XFill Rtx")]XfillRtx = 9}
+        public enum DifferentialMode { Network = 0, [Description("GPS")] Gps = 1, [Description("GNSS")] Dgnss = 2, [Description("Rtk Fixe")] RtkFixe = 4, [Description("Rtk Flottant")] RtkFlottant = 5, [Description("Rtx")] Rtx = 6, [Description("Rtx Code")] RtxCode = 7, [Description("SBAS")] Sbas = 2,[Description("XFill")] Xfill = 8, [Description("XFill Rtx")]XfillRtx = 9}
 
 
 
@@ -70,7 +70,7 @@ namespace ObsaNex.Droid
 		/// </summary>
 		internal double PDop;
 		/// <summary>
-		/// Differential GPS status (see DiffentialMode)
+		/// Differential GPS status (see DifferentialMode)
 		/// </summary>
 		internal int DGps; 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace ObsaNex.Droid
         /// The cast never checks range, so a DGps value with no member still yields an enum value
         /// without a name.
         /// </summary>
-        internal DiffentialMode DiffMode => (DiffentialMode)this.DGps;
+        internal DifferentialMode DiffMode => (DifferentialMode)this.DGps;
         //---------------------------------------------
         #endregion
 
@@ -130,7 +130,7 @@ namespace ObsaNex.Droid
         }
 
         /// <returns>The z HAE.</returns>
-		public float GetZHAE(GridBase _grilleAltitude, float hauteurAntenne)
+		public float GetZHAE(GridBase grilleAltitude, float hauteurAntenne)
 		{
 
 			// Zero counts as "no height" here. A true height of exactly 0 m is treated as missing,
@@ -139,9 +139,9 @@ namespace ObsaNex.Droid
 
 			// Sea-level to ellipsoid conversion happens only when the grid covers the point. The
 			// result is stored in AltHae, which also clears _altMsl.
-			if (AltHae == 0 && _grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
+			if (AltHae == 0 && grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
 			{
-				this.AltHae = (float)_grilleAltitude.GetGridMsl2Hae(this.Longitude, this.Latitude, _altMsl, 0.0, ProjectionManager.ProjectionStyleWgs84);
+				this.AltHae = (float)grilleAltitude.GetGridMsl2Hae(this.Longitude, this.Latitude, _altMsl, 0.0, ProjectionManager.ProjectionStyleWgs84);
 			}
 
 			if (AltHae == 0) return 0;
@@ -153,16 +153,16 @@ namespace ObsaNex.Droid
 		}
 
         /// <returns>The z MSL.</returns>
-		public float GetZMSL(GridBase _grilleAltitude, float hauteurAntenne)
+		public float GetZMSL(GridBase grilleAltitude, float hauteurAntenne)
         {
 
             if (AltHae == 0 && _altMsl == 0) return 0;
 
             // on recupere les donnees de conversion
-            if (_altMsl == 0 && _grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
+            if (_altMsl == 0 && grilleAltitude.IsCovered(this.Longitude, this.Latitude, ProjectionManager.ProjectionStyleWgs84))
             {
                 // The converted value is cached in _altMsl and reused until AltHae is set again.
-                _altMsl = (float)_grilleAltitude.GetGridHae2Msl(this.Longitude, this.Latitude, AltHae, 0.0, 0.0, ProjectionManager.ProjectionStyleWgs84);
+                _altMsl = (float)grilleAltitude.GetGridHae2Msl(this.Longitude, this.Latitude, AltHae, 0.0, 0.0, ProjectionManager.ProjectionStyleWgs84);
             }
 
             if (_altMsl == 0) return 0;
@@ -177,23 +177,23 @@ namespace ObsaNex.Droid
         internal string DiffModeString(Context context)
 		{
 			switch (this.DGps) {
-			case (int)DiffentialMode.Network:
+			case (int)DifferentialMode.Network:
 				return context.GetString(Resource.String.DGpsNetwork);
-			case (int)DiffentialMode.Gps:
+			case (int)DifferentialMode.Gps:
 				return context.GetString(Resource.String.DGpsGS);
-			case (int)DiffentialMode.Dgnss:
+			case (int)DifferentialMode.Dgnss:
                 return context.GetString(Resource.String.DGpsDGPS);
-            case (int)DiffentialMode.RtkFixe:
+            case (int)DifferentialMode.RtkFixe:
 				return context.GetString(Resource.String.DGpsRtkFixe);
-			case (int)DiffentialMode.RtkFlottant:
+			case (int)DifferentialMode.RtkFlottant:
 				return context.GetString(Resource.String.DGpsRtkFlottant);
-			case (int)DiffentialMode.Rtx:
+			case (int)DifferentialMode.Rtx:
 				return context.GetString(Resource.String.DGpsRtx);
-			case (int)DiffentialMode.RtxCode:
+			case (int)DifferentialMode.RtxCode:
 				return context.GetString(Resource.String.DGpsRtxCode);
-			case (int)DiffentialMode.Xfill:
+			case (int)DifferentialMode.Xfill:
 				return context.GetString(Resource.String.DGpsXFill);
-			case (int)DiffentialMode.XfillRtx:
+			case (int)DifferentialMode.XfillRtx:
 				return context.GetString(Resource.String.DGpsXFillRtx);
 			default:
 				// pas de def

@@ -23,24 +23,21 @@ namespace ObsaNex.Droid
             // colon is used as the media _id. A value with no colon makes Split(':')[1] throw.
             var c = activity.ContentResolver.Query(contentURI, null, null, null, null);
 
-            string tmp;
+            string mediaId;
             try
             {
                 c.MoveToFirst();
-                // document_id is computed but never read.
-                int document_id = c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data);
-                tmp = c.GetString(0);
-                tmp = tmp.Split(':')[1];
+                mediaId = c.GetString(0);
+                mediaId = mediaId.Split(':')[1];
             }
             finally
             {
                 c.Close();
             }
-            using (c = activity.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new[] { tmp }, null))
+            using (c = activity.ContentResolver.Query(Android.Provider.MediaStore.Images.Media.ExternalContentUri, null, "_id = ? ", new[] { mediaId }, null))
             {
                 c.MoveToFirst();
-                string path = c.GetString(c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data));
-                return path;
+                return c.GetString(c.GetColumnIndex(Android.Provider.MediaStore.Images.Media.InterfaceConsts.Data));
             }
 
         }
@@ -66,9 +63,7 @@ namespace ObsaNex.Droid
             options.InSampleSize = CalculateInSampleSize(options, reqWidth, reqHeight);
             options.InJustDecodeBounds = false;
 
-            var image = await DecodeFileAsync(fileSource, options);
-
-            return image;
+            return await DecodeFileAsync(fileSource, options);
         }
 
         private static int CalculateInSampleSize(Options options, int reqWidth, int reqHeight)
@@ -83,9 +78,9 @@ namespace ObsaNex.Droid
                 // halves stay above the target. For example, a 4000x3000 image with a 200x200
                 // target gives 2000/1500; halves of 1500/8 = 187 stop the loop, so the factor is 8
                 // and the result is 500x375.
-                var heightRatio = (int)(height / 2f);
-                var widthRatio = (int)(width / 2f);
-                while ((heightRatio / inSampleSize) > reqHeight && (widthRatio / inSampleSize) > reqWidth)
+                var halfHeight = (int)(height / 2f);
+                var halfWidth = (int)(width / 2f);
+                while ((halfHeight / inSampleSize) > reqHeight && (halfWidth / inSampleSize) > reqWidth)
                 {
                     inSampleSize *= 2;
                 }

@@ -12,7 +12,6 @@ using ThinkGeo.MapSuite.Android;
 using ThinkGeo.MapSuite.Layers;
 using ThinkGeo.MapSuite.Shapes;
 using ThinkGeo.MapSuite.Styles;
-using Color = System.Drawing.Color;
 
 namespace ObsaNex.Droid.ToShare
 {
@@ -42,7 +41,6 @@ namespace ObsaNex.Droid.ToShare
 
                 ThinkGeo.MapSuite.Drawing.GeoColor color;
 
-                int symbolSize = symbolsize;
                 fdiClass fc = null;
                 // Without a dictionary, or when this class is not in it, a random colour is
                 // picked. Colours can then differ from one load to the next.
@@ -52,10 +50,10 @@ namespace ObsaNex.Droid.ToShare
                 {
                     fc = dico.GetClassByName(agiC.Name);
                     if (fc != null)
-                        color = ThinkGeo.MapSuite.Drawing.GeoColor.FromArgb(((Color) fc.DefaultColor).A,
-                                                                             ((Color) fc.DefaultColor).R,
-                                                                             ((Color) fc.DefaultColor).G,
-                                                                             ((Color) fc.DefaultColor).B);
+                        color = ThinkGeo.MapSuite.Drawing.GeoColor.FromArgb(fc.DefaultColor.A,
+                                                                             fc.DefaultColor.R,
+                                                                             fc.DefaultColor.G,
+                                                                             fc.DefaultColor.B);
                     else
                         color = ThinkGeo.MapSuite.Drawing.GeoColor.GetRandomGeoColor(ThinkGeo.MapSuite.Drawing.RandomColorType.All);
 
@@ -65,10 +63,10 @@ namespace ObsaNex.Droid.ToShare
                 switch (agiC.ShapeType)
                 {
                     case Core.GsiShapeType.glpShape_point:
-                        AgiInMemoryFeatureLayer temp = new AgiInMemoryFeatureLayer();
-                        temp.agiDocument = agi;
-                        temp.agiClass = fc;
-                        overlay.Layers.Add(agiC.Name,temp);
+                        AgiInMemoryFeatureLayer layerpoint = new AgiInMemoryFeatureLayer();
+                        layerpoint.agiDocument = agi;
+                        layerpoint.agiClass = fc;
+                        overlay.Layers.Add(agiC.Name,layerpoint);
 
 
                         // With a condition, the class symbol (font glyph or default) is not used.
@@ -89,7 +87,7 @@ namespace ObsaNex.Droid.ToShare
                                     SymbolSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(color),
                                     SymbolPen = new ThinkGeo.MapSuite.Drawing.GeoPen(
                                         ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, 1),
-                                    SymbolSize = (float)symbolSize
+                                    SymbolSize = (float)symbolsize
                                 };
                             else
                             {
@@ -109,17 +107,17 @@ namespace ObsaNex.Droid.ToShare
                                 style.XOffsetInPixel =-(symbolsize/2f);
                                 style.YOffsetInPixel = 0;
                             }
-                            temp.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(style);
-                            temp.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+                            layerpoint.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(style);
+                            layerpoint.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
                         }
                         else
                         {
                             // The "TEST" column has to exist before any feature carries a "TEST"
                             // attribute, so it is added here, while the layer is briefly opened,
                             // before the styles and the feature loop.
-                            temp.Open();
-                            temp.Columns.Add(new FeatureSourceColumn("TEST"));
-                            temp.Close();
+                            layerpoint.Open();
+                            layerpoint.Columns.Add(new FeatureSourceColumn("TEST"));
+                            layerpoint.Close();
                             var valueStyle = new ValueStyle() { ColumnName = "TEST" };
                             var ssymb = new PointStyle()
                             {
@@ -128,7 +126,7 @@ namespace ObsaNex.Droid.ToShare
                                 SymbolSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(color),
                                 SymbolPen = new ThinkGeo.MapSuite.Drawing.GeoPen(
                                     ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, 1),
-                                SymbolSize = (float)symbolSize
+                                SymbolSize = (float)symbolsize
                             };
 
                             var sssymb = new PointStyle()
@@ -138,7 +136,7 @@ namespace ObsaNex.Droid.ToShare
                                 SymbolSolidBrush = new ThinkGeo.MapSuite.Drawing.GeoSolidBrush(DiccoHelper.getNullConditionColor(fc)),
                                 SymbolPen = new ThinkGeo.MapSuite.Drawing.GeoPen(
                                     ThinkGeo.MapSuite.Drawing.GeoColor.SimpleColors.Black, 1),
-                                SymbolSize = (float)symbolSize
+                                SymbolSize = (float)symbolsize
                             };
 
                             // The ValueStyle draws features by their "TEST" value. Features
@@ -149,8 +147,8 @@ namespace ObsaNex.Droid.ToShare
                             valueStyle.ValueItems.Add(new ValueItem("", ssymb));
                             valueStyle.ValueItems.Add(new ValueItem("x", sssymb));
 
-                            temp.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(valueStyle);
-                            temp.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+                            layerpoint.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(valueStyle);
+                            layerpoint.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
 
                         }
@@ -161,14 +159,14 @@ namespace ObsaNex.Droid.ToShare
                         textStyle.DuplicateRule = LabelDuplicateRule.UnlimitedDuplicateLabels;
                         textStyle.PointPlacement = PointPlacement.LowerCenter;
                         textStyle.YOffsetInPixel = -20;
-                        temp.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(textStyle);
-                        temp.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
+                        layerpoint.ZoomLevelSet.ZoomLevel01.CustomStyles.Add(textStyle);
+                        layerpoint.ZoomLevelSet.ZoomLevel01.ApplyUntilZoomLevel = ApplyUntilZoomLevel.Level20;
 
-                        temp.Open();
+                        layerpoint.Open();
 
-                        temp.Columns.Add(new FeatureSourceColumn("Etiquette"));
+                        layerpoint.Columns.Add(new FeatureSourceColumn("Etiquette"));
 
-                        temp.EditTools.BeginTransaction();
+                        layerpoint.EditTools.BeginTransaction();
 
                         // Every class goes through the whole entity list and keeps only the
                         // entities whose class name equals this one, so the cost grows as classes
@@ -225,7 +223,7 @@ namespace ObsaNex.Droid.ToShare
                                             // on the entity, which links the map feature to its
                                             // source record.
                                             entity.featureId =
-                                                temp.EditTools.Add(pointShape,
+                                                layerpoint.EditTools.Add(pointShape,
 
                                                     att
 
@@ -256,7 +254,7 @@ namespace ObsaNex.Droid.ToShare
                                             }
 
                                             entity.featureId =
-                                                temp.EditTools.Add(pointShape,
+                                                layerpoint.EditTools.Add(pointShape,
                                                     att
                                                 );
                                         }
@@ -266,12 +264,12 @@ namespace ObsaNex.Droid.ToShare
                             }
                         }
 
-                        temp.EditTools.CommitTransaction();
-                        temp.Close();
+                        layerpoint.EditTools.CommitTransaction();
+                        layerpoint.Close();
                         // The projection is set only after the transaction has been committed and
                         // the layer closed, so the features go in with their raw coordinates. The
                         // projection applies only when they are drawn.
-                        temp.FeatureSource.Projection = proj;
+                        layerpoint.FeatureSource.Projection = proj;
                         break;
                     case Core.GsiShapeType.glpShape_polyline:
                         AgiInMemoryFeatureLayer layerline = new AgiInMemoryFeatureLayer();

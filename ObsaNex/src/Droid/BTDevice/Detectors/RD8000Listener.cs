@@ -56,22 +56,22 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 			while (_running)
 				try
 				{
-					var t = _mmServerSocket.Accept();
+					var socket = _mmServerSocket.Accept();
 					_lastFrame = "";
-					var etoile = false;
+					var frameComplete = false;
 					// A connection that sends no complete CR LF terminated frame within five
 					// seconds is dropped without decoding.
 					var expire = DateTime.Now.AddSeconds(5);
 					do
 					{
 						var inBuffer1 = new byte[1024];
-						t.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
+						socket.InputStream.Read(inBuffer1, 0, inBuffer1.Length);
 						_lastFrame += ASCIIByteArrayToString(inBuffer1);
 
-						etoile = _lastFrame.EndsWith("\r\n");
-					} while (etoile == false && DateTime.Now <= expire);
+						frameComplete = _lastFrame.EndsWith("\r\n");
+					} while (frameComplete == false && DateTime.Now <= expire);
 
-					if (etoile)
+					if (frameComplete)
 					{
 						//neutralisation du carractère de fin de chaine
 						_lastFrame = _lastFrame.Replace("\0", "");
@@ -98,7 +98,7 @@ namespace ObsaNex.Droid.BTDevice.Detectors
 						_lastFrame = "";
 					}
 
-					t.Close();
+					socket.Close();
 				}
 				catch (Exception e)
 				{

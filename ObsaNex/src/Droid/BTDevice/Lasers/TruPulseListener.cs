@@ -66,7 +66,7 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 						UUID.FromString("00001101-0000-1000-8000-00805f9b34fb"));
 					mmSocket.Connect();
 					lastFrame = "";
-					var etoile = false;
+					var frameComplete = false;
 					// Reads are appended until the text ends with CR LF, because one frame can
 					// arrive split over several reads.
 					do
@@ -77,10 +77,10 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 						// NUL characters; they are stripped before parsing.
 						lastFrame += ASCIIByteArrayToString(inBuffer1);
 
-						etoile = lastFrame.EndsWith("\r\n");
-					} while (etoile == false);
+						frameComplete = lastFrame.EndsWith("\r\n");
+					} while (frameComplete == false);
 
-					if (etoile)
+					if (frameComplete)
 					{
 						//neutralisation du carractère de fin de chaine
 						lastFrame = lastFrame.Replace("\0", "");
@@ -139,16 +139,16 @@ namespace ObsaNex.Droid.BTDevice.Lasers
 					DistanceH = dist;
 
 				if (double.TryParse(Args[4].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
-					    out var dist1))
-					Azimuth = dist1;
+					    out var azimuth))
+					Azimuth = azimuth;
 
 				if (double.TryParse(Args[6].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
-					    out var dist2))
-					Angle = dist2;
+					    out var angle))
+					Angle = angle;
 
 				if (double.TryParse(Args[8].Trim(), NumberStyles.Any, CultureInfo.InvariantCulture,
-					    out var dist3))
-					Pente = dist3;
+					    out var pente))
+					Pente = pente;
 
 				// Height from horizontal distance and vertical angle in degrees: 10 m at 45
 				// degrees gives 10 * tan(pi/4) = 10 m.
