@@ -156,7 +156,7 @@ namespace ObsaNex.Droid.Adapter
 			var result = await sd.ShowDialog("ObsaNex", context.GetString(Resource.String.q_delete), false,
 				false, Show_Dialog.MessageResult.OK,
 				"", Show_Dialog.MessageResult.CANCEL, "", Show_Dialog.MessageResult.NONE, "",
-				16843605, 0);
+				Android.Resource.Attribute.AlertDialogIcon, 0);
 			if (result == Show_Dialog.MessageResult.OK)
 			{
 				context.modif = true;
