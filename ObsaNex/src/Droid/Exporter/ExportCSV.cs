@@ -143,7 +143,7 @@ namespace ObsaNex.Droid.Exporter
 				
                     // Columns are added in the same order as in writeHeader; changing one order
                     // without the other shifts the columns.
-                    if (Global.getSetting_ExportCSV("ExportCSVID"))
+                    if (Global.getSetting_ExportCSV(Global.Pref_ExportCSVID))
                         csvWrite += _itemID + ";";
 				
                     if (Global.getSetting_ExportCSV("ExportCSVLayerName"))
@@ -202,7 +202,7 @@ namespace ObsaNex.Droid.Exporter
 
                         string csvWrite = "";
 				
-                        if (Global.getSetting_ExportCSV("ExportCSVID"))
+                        if (Global.getSetting_ExportCSV(Global.Pref_ExportCSVID))
                             csvWrite += _itemID + ";";
 				
                         if (Global.getSetting_ExportCSV("ExportCSVLayerName"))
@@ -273,7 +273,7 @@ namespace ObsaNex.Droid.Exporter
 
             if (Global.getSetting_ExportCSV("ExportCSVHeader"))
             {
-                if (Global.getSetting_ExportCSV("ExportCSVID"))
+                if (Global.getSetting_ExportCSV(Global.Pref_ExportCSVID))
                     writer.Write("Id;");
 			
                 if (Global.getSetting_ExportCSV("ExportCSVLayerName"))
