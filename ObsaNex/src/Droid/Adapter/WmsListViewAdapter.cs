@@ -206,8 +206,7 @@ namespace ObsaNex.Droid.Adapter
 
 		public Java.Lang.Object[] NewArray(int size)
 		{
-			Java.Lang.Object[] item = new WmsUrl[size];
-			return item;
+			return new WmsUrl[size];
 		}
 	}
 }

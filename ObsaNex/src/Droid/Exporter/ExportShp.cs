@@ -220,8 +220,7 @@ namespace ObsaNex.Droid.Exporter
                 {
                     // Numeric values are parsed and written back with the invariant culture.
                     // Unparsable text becomes "0".
-                    var preValue = double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var dval) ? dval.ToString(CultureInfo.InvariantCulture) : "0";
-                    value = preValue;
+                    value = double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var dval) ? dval.ToString(CultureInfo.InvariantCulture) : "0";
                 }
 
                 // Every value is cut to 250 characters, which fits even the narrowest string field

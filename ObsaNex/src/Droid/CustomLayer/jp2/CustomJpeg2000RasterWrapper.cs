@@ -292,8 +292,6 @@ namespace ObsaNex.Droid.CustomLayer.jp2
             else if (wk2 == 0)
                 quality_layer = (image.NativeImage as J2kImage).DefaultTileInfo.QualityLayerCount / 2;
 
-            var jdc = _jpeg2000filename;
-
             var openOptions = new J2kOpenOptions
             {
                 ResolutionLevelsToDiscard = wk2,
@@ -302,7 +300,7 @@ namespace ObsaNex.Droid.CustomLayer.jp2
             };
 
             // Opened anew with these options for each request and disposed after decoding.
-            using (J2kImage jimage = new J2kImage(jdc, openOptions))
+            using (J2kImage jimage = new J2kImage(_jpeg2000filename, openOptions))
             {
                 J2kImageData imageData = jimage.DecodeArea(left, top, width, height, new J2kDecodingOptions());
 

@@ -88,8 +88,7 @@ namespace ObsaNex.Droid.CustomLayer.jp2
             }
 
 
-            var image = new GeoImage(canvasWidth, canvasHeight) { NativeImage = bmp };
-            return image;
+            return new GeoImage(canvasWidth, canvasHeight) { NativeImage = bmp };
         }
     }
 }
