@@ -26,7 +26,7 @@ namespace ObsaNex.Droid.Dialogs
 
             var view = inflater.Inflate(Resource.Layout.dialog_duplicateLine, container, false);
             var valider = view.FindViewById<Button>(Resource.Id.boutonDuplicateLine);
-            valider.Click += onSaveDeportClick;
+            valider.Click += onDuplicateLineClick;
 
             offsetH = view.FindViewById<EditText>(Resource.Id.editTextOffsetH);
             iteration = view.FindViewById<EditText>(Resource.Id.editTextIteration);
@@ -56,7 +56,7 @@ namespace ObsaNex.Droid.Dialogs
         }
 
 
-        private void onSaveDeportClick(object sender, EventArgs e)
+        private void onDuplicateLineClick(object sender, EventArgs e)
         {
             try
             {
