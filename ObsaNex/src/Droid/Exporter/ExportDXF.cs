@@ -131,14 +131,14 @@ namespace ObsaNex.Droid.Exporter
 
                         case ObsaNex.Core.GsiShapeType.PolyLine3D:
 
-                            List<Vector3> vecPolylineClosed = new List<Vector3>();
+                            List<Vector3> vecPolylineOpen = new List<Vector3>();
                             foreach (agiPoint p1 in p.objGeo.ListeDesSommets)
                             {
                                 double x2, y2;
                                 Projette(p1.x, p1.y, out x2, out y2);
-                                vecPolylineClosed.Add(new Vector3(x2, y2, p1.getMSL(MapActivity.TheMap.GrilleAltitude, ProjectionManager.ProjectionStyleWgs84)));
+                                vecPolylineOpen.Add(new Vector3(x2, y2, p1.getMSL(MapActivity.TheMap.GrilleAltitude, ProjectionManager.ProjectionStyleWgs84)));
                             }
-                            var polyline = new Polyline(vecPolylineClosed);
+                            var polyline = new Polyline(vecPolylineOpen);
                             polyline.Layer = dxfLayer;
                             dxf.AddEntity(polyline);
 
