@@ -208,7 +208,7 @@ namespace ObsaNex.Droid.Adapter
 
 					// Excluded ids are hidden by the filter, so total = visible count + excluded
 					// count.
-					int releasedCount = (((item.LayerOverlay.Layers[item.Name] as ThinkGeo.MapSuite.Layers.FeatureLayer).FeatureIdsToExclude.Count));
+					int excludedCount = (((item.LayerOverlay.Layers[item.Name] as ThinkGeo.MapSuite.Layers.FeatureLayer).FeatureIdsToExclude.Count));
 					var count = -1;
 					// Retries a few times while the query throws; a query that always throws no
 					// longer keeps this UI thread looping, and the count then shows as -1.
@@ -220,7 +220,7 @@ namespace ObsaNex.Droid.Adapter
 						}
 						catch { }
 					}
-					text2.Text = String.Format(context.GetString(Resource.String.content_desc_filter_applied), count, count + releasedCount);
+					text2.Text = String.Format(context.GetString(Resource.String.content_desc_filter_applied), count, count + excludedCount);
 
 				}
 				text1.SetTextColor(Color.Black);
