@@ -109,7 +109,7 @@ namespace ObsaNex.Droid.Dialogs
             Global.setSetting_CroquisSize(size);
         }
 
-        private String getPhotoFilePath()
+        private String getPhotoFolderPath()
         {
             // Sketches go into a folder named after the project file without its extension, beside
             // it; for a project at /data/site.agi the folder is /data/site.
@@ -120,7 +120,7 @@ namespace ObsaNex.Droid.Dialogs
         {
             // The name has second precision, so two sketches saved within the same second share a
             // path and the second overwrites the first.
-            String filepath = Path.Combine(getPhotoFilePath(), "C" + DateTime.Now.ToString("ddMMyyHHmmss") + ".jpg");
+            String filepath = Path.Combine(getPhotoFolderPath(), "C" + DateTime.Now.ToString("ddMMyyHHmmss") + ".jpg");
 
             // The stroke colour passed here is the current pen colour on a white background; scale
             // 1 keeps the pad's own size.

@@ -46,7 +46,7 @@ namespace ObsaNex.Droid.Dialogs
             return view;
         }
 
-        private string getPhotoFilePath()
+        private string getPhotoFolderPath()
         {
             // The folder is the project file's path without its extension, so "/data/p1.agi" gives
             // "/data/p1".
@@ -62,7 +62,7 @@ namespace ObsaNex.Droid.Dialogs
         {
             // The name is "S" plus day, month, two-digit year, hour, minute and second, e.g.
             // S150324093005.jpg. Two signatures saved in the same second get the same name.
-            var filepath = Path.Combine(getPhotoFilePath(), "S" + DateTime.Now.ToString("ddMMyyHHmmss") + ".jpg");
+            var filepath = Path.Combine(getPhotoFolderPath(), "S" + DateTime.Now.ToString("ddMMyyHHmmss") + ".jpg");
 
             // The signature is rendered black on white as JPEG. The stream is disposed once it has
             // been copied.
