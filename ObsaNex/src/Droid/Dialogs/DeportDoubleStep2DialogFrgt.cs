@@ -78,10 +78,10 @@ namespace ObsaNex.Droid.Dialogs
                 // with it.
                 ProjectControler.offsetH = float.Parse(_offsetH.Text, CultureInfo.InvariantCulture);
 
-                var _offsetV = 0f;
+                var offsetV = 0f;
                 try
                 {
-                    _offsetV = float.Parse(this._offsetV.Text, CultureInfo.InvariantCulture);
+                    offsetV = float.Parse(_offsetV.Text, CultureInfo.InvariantCulture);
                 }
                 catch (Exception)
                 {
@@ -91,7 +91,7 @@ namespace ObsaNex.Droid.Dialogs
                 // ProjectControler.offsetV still holds step one's value including laser height;
                 // with 2.7 from step one, 1.1 typed here and 1.5 laser height the result is (2.7 +
                 // 1.1 + 1.5) / 2 = 2.65.
-                ProjectControler.offsetV = (ProjectControler.offsetV + _offsetV + Global.getSetting_HauteurLaser()) / 2f;
+                ProjectControler.offsetV = (ProjectControler.offsetV + offsetV + Global.getSetting_HauteurLaser()) / 2f;
                 ProjectControler.orientation = _orientation.Checked;
 
                 (Activity as MapActivity).StartRecordingGPS();
