@@ -121,10 +121,10 @@ namespace ObsaNex.Droid.Exporter
                 string Attribut = "";
                 // The attribute values keep the order of Attrib and skip "Name", which has its own
                 // column; they must line up with the header built from ListColumn.
-                foreach (var Key in agiEntity.Attrib)
+                foreach (var kvp in agiEntity.Attrib)
                 {
-                    if (Key.Key != "Name")
-                        Attribut = Attribut + Key.Value + ";";
+                    if (kvp.Key != "Name")
+                        Attribut = Attribut + kvp.Value + ";";
                 }
                 // Removes the trailing separator, so the attribute part ends without ";" and the
                 // row has no empty last field.
