@@ -92,10 +92,10 @@ namespace ObsaNex.Droid.Adapter
 			// Feature numbers shown to the user start at 1.
 			var name = ProjectControler.GetFeatureName4ListViews(ae, position + 1);
 			Color color = ProjectControler.GetFeatureColor4ListViews(ae);
-			var t1 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGItype);
-			var t2 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGIcoord);
-			var t3 = convertView.FindViewById<TextView>(Resource.Id.tvRowAGInom);
-			t1.Text = name + (!string.IsNullOrEmpty(def) ? " - " + def : "");
+			var tvType = convertView.FindViewById<TextView>(Resource.Id.tvRowAGItype);
+			var tvCoord = convertView.FindViewById<TextView>(Resource.Id.tvRowAGIcoord);
+			var tvName = convertView.FindViewById<TextView>(Resource.Id.tvRowAGInom);
+			tvType.Text = name + (!string.IsNullOrEmpty(def) ? " - " + def : "");
 			// Only points show coordinates; lines leave the coordinate text empty.
 			if (ae.type == GsiShapeType.POINT)
 			{
@@ -124,16 +124,16 @@ namespace ObsaNex.Droid.Adapter
 				else
 					z = ae.objGeo.MoyenneDesSommets.z_hae.ToString("n3");
 
-				t2.Text = "x=" + x.ToString("n3") + " | y=" + y.ToString("n3") + " | z=" + z;
+				tvCoord.Text = "x=" + x.ToString("n3") + " | y=" + y.ToString("n3") + " | z=" + z;
 			}
 			else
 			{
 				// A surface shows its area in the unit of the settings.
-				t2.Text = ae.type == GsiShapeType.POLYGON ? MapActivity.TheMap.AreaText(ae) : "";
+				tvCoord.Text = ae.type == GsiShapeType.POLYGON ? MapActivity.TheMap.AreaText(ae) : "";
 			}
-			t1.SetTextColor(color);
-			t3.Text = name;
-			t3.SetTextColor(color);
+			tvType.SetTextColor(color);
+			tvName.Text = name;
+			tvName.SetTextColor(color);
 		}
 
 		public override Java.Lang.Object GetItem(int position)
