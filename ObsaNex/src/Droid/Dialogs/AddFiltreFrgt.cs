@@ -186,7 +186,7 @@ namespace ObsaNex.Droid.Dialogs
                     {
                         fdiAttribute = att;
 
-                        View spinnerCom = null, view = null, view2 = null;
+                        View spinnerCom = null, view = null, maxView = null;
                         switch (att.getType())
                         {
                             case AttribType.Texte:
@@ -203,14 +203,14 @@ namespace ObsaNex.Droid.Dialogs
                                 ArrayAdapter<string> adapter2 = new ArrayAdapter<string>(Dialog.Context, global::Android.Resource.Layout.SimpleSpinnerDropDownItem, NumeriqueAdapterList);
                                 adapter2.SetDropDownViewResource(global::Android.Resource.Layout.SimpleSpinnerDropDownItem);
                                 (spinnerCom as Spinner).Adapter = adapter2;
-                                (spinnerCom as Spinner).ItemSelected += (object o, AdapterView.ItemSelectedEventArgs args) => view2.Visibility = args.Position == NumeriqueComparaisonList.FindIndex(x => x.Equals(Comparaison.EntreXetY)) ? ViewStates.Visible : ViewStates.Gone;
+                                (spinnerCom as Spinner).ItemSelected += (object o, AdapterView.ItemSelectedEventArgs args) => maxView.Visibility = args.Position == NumeriqueComparaisonList.FindIndex(x => x.Equals(Comparaison.EntreXetY)) ? ViewStates.Visible : ViewStates.Gone;
 
                                 view = new EditText(Dialog.Context);
                                 (view as EditText).InputType = InputTypes.NumberFlagDecimal | InputTypes.ClassNumber;
                                 (view as EditText).Hint = "Min";
-                                view2 = new EditText(Dialog.Context);
-                                (view2 as EditText).InputType = InputTypes.NumberFlagDecimal | InputTypes.ClassNumber;
-                                (view2 as EditText).Hint = "Max";
+                                maxView = new EditText(Dialog.Context);
+                                (maxView as EditText).InputType = InputTypes.NumberFlagDecimal | InputTypes.ClassNumber;
+                                (maxView as EditText).Hint = "Max";
                                 break;
                             case AttribType.Menu:
                                 view = new Activities.AttributesActivity.InstantAutoCompleteTextView(Dialog.Context);
@@ -253,7 +253,7 @@ namespace ObsaNex.Droid.Dialogs
                         {
                             if (spinnerCom != null) _layout.AddView(spinnerCom);
                             _layout.AddView(_currentView);
-                            if (view2 != null) _layout.AddView(view2);
+                            if (maxView != null) _layout.AddView(maxView);
                         }
                     }
                 }
@@ -264,7 +264,7 @@ namespace ObsaNex.Droid.Dialogs
                 {
                     if (column.ColumnName == selected)
                     {
-                        View spinnerCom = null, view = null, view2 = null;
+                        View spinnerCom = null, view = null, maxView = null;
                         // Shapefile columns are mapped by DBF type name onto the editors used for
                         // project attributes. Other types get no editor and no fdiAttribute, so Add
                         // adds no filter.
@@ -288,14 +288,14 @@ namespace ObsaNex.Droid.Dialogs
                                 var adapterNum = new ArrayAdapter<string>(Dialog.Context, global::Android.Resource.Layout.SimpleSpinnerDropDownItem, NumeriqueAdapterList);
                                 adapterNum.SetDropDownViewResource(global::Android.Resource.Layout.SimpleSpinnerDropDownItem);
                                 (spinnerCom as Spinner).Adapter = adapterNum;
-                                (spinnerCom as Spinner).ItemSelected += (object o, AdapterView.ItemSelectedEventArgs args) => view2.Visibility = args.Position == NumeriqueComparaisonList.FindIndex(x => x.Equals(Comparaison.EntreXetY)) ? ViewStates.Visible : ViewStates.Gone;
+                                (spinnerCom as Spinner).ItemSelected += (object o, AdapterView.ItemSelectedEventArgs args) => maxView.Visibility = args.Position == NumeriqueComparaisonList.FindIndex(x => x.Equals(Comparaison.EntreXetY)) ? ViewStates.Visible : ViewStates.Gone;
 
                                 view = new EditText(Dialog.Context);
                                 (view as EditText).InputType = InputTypes.NumberFlagDecimal | InputTypes.ClassNumber;
                                 (view as EditText).Hint = "Min";
-                                view2 = new EditText(Dialog.Context);
-                                (view2 as EditText).InputType = InputTypes.NumberFlagDecimal | InputTypes.ClassNumber;
-                                (view2 as EditText).Hint = "Max";
+                                maxView = new EditText(Dialog.Context);
+                                (maxView as EditText).InputType = InputTypes.NumberFlagDecimal | InputTypes.ClassNumber;
+                                (maxView as EditText).Hint = "Max";
                                 break;
                             case "Date":
                                 fdiAttribute = new fdiAttribute_Date("") { Name = column.ColumnName };
@@ -315,7 +315,7 @@ namespace ObsaNex.Droid.Dialogs
                         {
                             if (spinnerCom != null) _layout.AddView(spinnerCom);
                             _layout.AddView(_currentView);
-                            if (view2 != null) _layout.AddView(view2);
+                            if (maxView != null) _layout.AddView(maxView);
                         }
                     }
                 }
