@@ -41,8 +41,7 @@ namespace ObsaNex.Droid.FilePicker
         /// </summary>
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            var menuid = item.ItemId;
-            switch (menuid)
+            switch (item.ItemId)
             {
                 case Resource.Id.action_ok:
                     OnOK();
