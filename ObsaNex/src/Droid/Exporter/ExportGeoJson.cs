@@ -114,9 +114,9 @@ namespace ObsaNex.Droid.Exporter
                                 _attrs3.Add(v.Key, v.Value);
                             }
 
-                            var scope = new System.Collections.Generic.List<LineString>();
-                            scope.Add(new LineString(_ring));
-                            var _gon = new Polygon(scope);
+                            var rings = new System.Collections.Generic.List<LineString>();
+                            rings.Add(new LineString(_ring));
+                            var _gon = new Polygon(rings);
 
                             var _polygonFeature = new Feature(_gon, _attrs3);
                             geoJSON.Features.Add(_polygonFeature);
