@@ -274,27 +274,27 @@ namespace ObsaNex.Droid.CustomLayer.jp2
             // floor(sqrt(source pixels across the view / canvas width)). For 4096 into 1024 the
             // ratio is 4, so 2 levels are discarded. Values above 3 get one more (16 gives 5),
             // capped at 7.
-            int wk2 = (int)Math.Pow(((worldExtent.Width * originalWidth / originalExtent.Width) / canvasWidth), 0.5);
+            int levelsToDiscard = (int)Math.Pow(((worldExtent.Width * originalWidth / originalExtent.Width) / canvasWidth), 0.5);
 
 
-            if (wk2 > 3)
-                wk2++;
+            if (levelsToDiscard > 3)
+                levelsToDiscard++;
 
-            if (wk2 > 7)
-                wk2 = 7;
+            if (levelsToDiscard > 7)
+                levelsToDiscard = 7;
 
-            // One layer when zoomed out, a quarter at wk2 1, half at 0. Integer division: 10
+            // One layer when zoomed out, a quarter at levelsToDiscard 1, half at 0. Integer division: 10
             // layers give 2 or 5.
             int quality_layer = 1;
 
-            if (wk2 == 1)
+            if (levelsToDiscard == 1)
                 quality_layer = (image.NativeImage as J2kImage).DefaultTileInfo.QualityLayerCount / 4;
-            else if (wk2 == 0)
+            else if (levelsToDiscard == 0)
                 quality_layer = (image.NativeImage as J2kImage).DefaultTileInfo.QualityLayerCount / 2;
 
             var openOptions = new J2kOpenOptions
             {
-                ResolutionLevelsToDiscard = wk2,
+                ResolutionLevelsToDiscard = levelsToDiscard,
                 QualityLayersToKeep = quality_layer,
                 IgnoreColorInformation = true
             };
