@@ -86,7 +86,7 @@ namespace ObsaNex.Droid.Dialogs
             {
                 foreach (var attrib in _filteredLayer.AgiLayer.agiClass.Attributes)
                 {
-                    // Only these five attribute types get an editor in ListViewOnItemSelected.
+                    // Only these five attribute types get an editor in SpinnerOnItemSelected.
                     // Listing others would leave the input area empty.
                     if (attrib.getType() == AttribType.Texte ||
                         attrib.getType() == AttribType.Numerique ||
@@ -106,7 +106,7 @@ namespace ObsaNex.Droid.Dialogs
                 }
             }
             _spinner.Adapter = lstAdapter;
-            _spinner.ItemSelected += new System.EventHandler<AdapterView.ItemSelectedEventArgs>(ListViewOnItemSelected);
+            _spinner.ItemSelected += new System.EventHandler<AdapterView.ItemSelectedEventArgs>(SpinnerOnItemSelected);
 
             _layout = view.FindViewById<LinearLayout>(Resource.Id.LayoutAttriFiltrDial);
             var btnAdd = view.FindViewById<Button>(Resource.Id.btnAddAttriFiltrDial);
@@ -174,7 +174,7 @@ namespace ObsaNex.Droid.Dialogs
         /// Rebuilds the input row for the chosen attribute and sets fdiAttribute, which OnClick
         /// uses to pick the filter type.
         /// </summary>
-        private void ListViewOnItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
+        private void SpinnerOnItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
             var selected = (string)((ArrayAdapter)_spinner.Adapter).GetItem(e.Position);
 
