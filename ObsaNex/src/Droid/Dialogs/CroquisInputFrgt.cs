@@ -41,11 +41,11 @@ namespace ObsaNex.Droid.Dialogs
             Dialog.SetTitle(this._title);
 
             view.FindViewById<Android.Widget.Button>(Resource.Id.btnOk).Click += onBtnOk_Click;
-            view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).ProgressChanged += onSizeChanged_Click;
+            view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).ProgressChanged += onSizeChanged;
 
             colorGroup = view.FindViewById<Android.Widget.RadioGroup>(Resource.Id.radioGroupColor);
             colorGroup.CheckedChange += ColorGroupOnCheckedChange;
-            // Setting Progress here fires onSizeChanged_Click, which applies the stored width to
+            // Setting Progress here fires onSizeChanged, which applies the stored width to
             // the pad and writes the same value back to the settings.
             view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).Progress = Global.getSetting_CroquisSize();
             var id = Global.getSetting_CroquisColor();
@@ -102,7 +102,7 @@ namespace ObsaNex.Droid.Dialogs
             Global.setSetting_CroquisColor(checkedChangeEventArgs.CheckedId);
         }
 
-        private void onSizeChanged_Click(object sender, EventArgs eventArgs)
+        private void onSizeChanged(object sender, EventArgs eventArgs)
         {
             int size = view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).Progress;
             view.FindViewById<SignaturePadView>(Resource.Id.padView).StrokeWidth = size;
