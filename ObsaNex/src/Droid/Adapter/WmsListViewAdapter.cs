@@ -41,10 +41,10 @@ namespace ObsaNex.Droid.Adapter
 		{
 			Android.Views.View view = Android.Views.LayoutInflater.From(context).Inflate(Resource.Layout.wms_list_item_layout, null);
 
-			var layout1 = view.FindViewById<Android.Widget.LinearLayout>(Resource.Id.content_layout);
+			var contentLayout = view.FindViewById<Android.Widget.LinearLayout>(Resource.Id.content_layout);
 			// Tag is set here and refreshed by FillValues, so a reused row acts on its bound position.
-			layout1.Tag = position;
-			layout1.Click += (sender, args) =>
+			contentLayout.Tag = position;
+			contentLayout.Click += (sender, args) =>
 			{
 				try
 				{
@@ -54,9 +54,9 @@ namespace ObsaNex.Droid.Adapter
 				catch { }
 			};
 
-			Android.Widget.TextView url = view.FindViewById<Android.Widget.TextView>(Resource.Id.filter);
-			url.Tag = position;
-			url.Click += (sender, args) =>
+			Android.Widget.TextView edit = view.FindViewById<Android.Widget.TextView>(Resource.Id.filter);
+			edit.Tag = position;
+			edit.Click += (sender, args) =>
 			{
 				try
 				{
