@@ -106,12 +106,12 @@ namespace ObsaNex.Droid.Exporter
                             var _pt = new netDxf.Entities.Point(x1, y1, pStart.getMSL(MapActivity.TheMap.GrilleAltitude, ProjectionManager.ProjectionStyleWgs84));
                             _pt.Layer = dxfLayer;
 
-                            var _pt2 = new Insert(dxfBlock);
-                            _pt2.Layer = dxfLayer;
-                            _pt2.Position = _pt.Position;
+                            var dxfInsert = new Insert(dxfBlock);
+                            dxfInsert.Layer = dxfLayer;
+                            dxfInsert.Position = _pt.Position;
 
                             var color2 = ProjectControler.CurrentDico.GetClassByName(agiClass.Name)?.DefaultColor;
-                            _pt2.Color = new AciColor(color2 ?? System.Drawing.Color.Black);
+                            dxfInsert.Color = new AciColor(color2 ?? System.Drawing.Color.Black);
 
                             Vector3 _position = _pt.Position;
                             foreach (var kStr in p.Attrib)
@@ -119,13 +119,13 @@ namespace ObsaNex.Droid.Exporter
                                 // The insert's attributes are positioned relative to the point
                                 // with the same 0.2 and 0.4 steps used in the block definition. A
                                 // key the block (built from the class's first point) lacks is skipped.
-                                if (_pt2.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")) == null) continue;
-                                _pt2.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")).Value = kStr.Value;
+                                if (dxfInsert.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")) == null) continue;
+                                dxfInsert.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")).Value = kStr.Value;
                                 _position.Y = _position.Y + 0.2;
-                                _pt2.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")).Position = _position;
+                                dxfInsert.Attributes.AttributeWithTag(kStr.Key.Replace(" ", "_")).Position = _position;
                                 _position.Y = _position.Y + 0.4;
                             }
-                            dxf.AddEntity(_pt2);
+                            dxf.AddEntity(dxfInsert);
 
                             break;
 
