@@ -41,11 +41,11 @@ namespace ObsaNex.Droid.Dialogs
             Dialog.SetTitle(this._title);
 
             view.FindViewById<Android.Widget.Button>(Resource.Id.btnOk).Click += onBtnOk_Click;
-            view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).ProgressChanged += onSizeChanged_Click;
+            view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).ProgressChanged += onSizeChanged;
 
             colorGroup = view.FindViewById<Android.Widget.RadioGroup>(Resource.Id.radioGroupColor);
             colorGroup.CheckedChange += ColorGroupOnCheckedChange;
-            // Setting Progress here fires onSizeChanged_Click, which applies the stored width to
+            // Setting Progress here fires onSizeChanged, which applies the stored width to
             // the pad and writes the same value back to the settings.
             view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).Progress = Global.getSetting_CroquisSize();
             var id = Global.getSetting_CroquisColor();
@@ -102,14 +102,14 @@ namespace ObsaNex.Droid.Dialogs
             Global.setSetting_CroquisColor(checkedChangeEventArgs.CheckedId);
         }
 
-        private void onSizeChanged_Click(object sender, EventArgs eventArgs)
+        private void onSizeChanged(object sender, EventArgs eventArgs)
         {
             int size = view.FindViewById<Android.Widget.SeekBar>(Resource.Id.seekBarCroquisSize).Progress;
             view.FindViewById<SignaturePadView>(Resource.Id.padView).StrokeWidth = size;
             Global.setSetting_CroquisSize(size);
         }
 
-        private String getPhotoFilePath()
+        private String getPhotoFolderPath()
         {
             // Sketches go into a folder named after the project file without its extension, beside
             // it; for a project at /data/site.agi the folder is /data/site.
@@ -120,7 +120,7 @@ namespace ObsaNex.Droid.Dialogs
         {
             // The name has second precision, so two sketches saved within the same second share a
             // path and the second overwrites the first.
-            String filepath = Path.Combine(getPhotoFilePath(), "C" + DateTime.Now.ToString("ddMMyyHHmmss") + ".jpg");
+            String filepath = Path.Combine(getPhotoFolderPath(), "C" + DateTime.Now.ToString("ddMMyyHHmmss") + ".jpg");
 
             // The stroke colour passed here is the current pen colour on a white background; scale
             // 1 keeps the pad's own size.
