@@ -248,7 +248,7 @@ namespace ObsaNex.Droid.Activities
                     View.FindViewById<Button>(Resource.Id.btnPause).SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.ic_pause_gris, 0, 0);
 
 
-                    ((Button)btnSommet).Text = GetString(Resource.String.MagnetoButtonSommet);
+                    btnSommet.Text = GetString(Resource.String.MagnetoButtonSommet);
                     btnStop.Visibility = ViewStates.Visible;
 
 
@@ -263,7 +263,7 @@ namespace ObsaNex.Droid.Activities
                     btnSommet.Enabled = true;
                     View.FindViewById<Button>(Resource.Id.btnSommet).SetCompoundDrawablesWithIntrinsicBounds(0, Resource.Drawable.ic_sommet_on_bleu, 0, 0);
 
-                    ((Button)btnSommet).Text = GetString(Resource.String.MagnetoButtonSommetMoy);
+                    btnSommet.Text = GetString(Resource.String.MagnetoButtonSommetMoy);
                     btnStop.Visibility = ViewStates.Visible;
 
 

@@ -786,12 +786,12 @@ namespace ObsaNex.Droid.Activities
 
 
                 //clean GP Cache
-                Preference Clean_Cache_GP = (Preference)FindPreference("CleanCacheGP");
+                Preference Clean_Cache_GP = FindPreference("CleanCacheGP");
                 Clean_Cache_GP.PreferenceClick += onCleanGPCacheClick;
                 Clean_Cache_GP.Summary = getCleanCacheSummary(_tiledbGP);
 
                 //infos GP Cache
-                Preference Get_Infos = (Preference)FindPreference("GetInformations");
+                Preference Get_Infos = FindPreference("GetInformations");
                 Get_Infos.PreferenceClick += onInfoGeoportail;    
             }
             private void onInfoGeoportail(object sender, Preference.PreferenceClickEventArgs e)
@@ -812,7 +812,7 @@ namespace ObsaNex.Droid.Activities
                 }
 
 
-                Preference Clean_Cache_GP = (Preference)FindPreference("CleanCacheGP");
+                Preference Clean_Cache_GP = FindPreference("CleanCacheGP");
                 Clean_Cache_GP.Summary = this.getCleanCacheSummary(_tiledbGP);
             }
 
@@ -900,12 +900,12 @@ namespace ObsaNex.Droid.Activities
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
                 //clean OSM Cache
-                Preference Clean_Cache_OSM = (Preference)FindPreference("CleanCacheOSM");
+                Preference Clean_Cache_OSM = FindPreference("CleanCacheOSM");
                 Clean_Cache_OSM.PreferenceClick += onCleanOSMCacheClick;
                 Clean_Cache_OSM.Summary = this.getCleanCacheSummary(_tiledbOsm);
 
                 //clean GM0
-                Preference Clean_Cache_GM0 = (Preference)FindPreference("CleanCacheGM0");
+                Preference Clean_Cache_GM0 = FindPreference("CleanCacheGM0");
                 Clean_Cache_GM0.PreferenceClick += onCleanGM0CacheClick;
                 Clean_Cache_GM0.Summary = this.getCleanCacheSummary(_tiledbGm0);
 
@@ -915,7 +915,7 @@ namespace ObsaNex.Droid.Activities
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
                 //clean GM2
-                Preference Clean_Cache_GM2 = (Preference)FindPreference("CleanCacheGM2");
+                Preference Clean_Cache_GM2 = FindPreference("CleanCacheGM2");
                 Clean_Cache_GM2.PreferenceClick += onCleanGM2CacheClick;
                 Clean_Cache_GM2.Summary = this.getCleanCacheSummary(_tiledbGm2);
 
@@ -925,7 +925,7 @@ namespace ObsaNex.Droid.Activities
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
                 //clean wms
-                Preference Clean_Cache_WMS = (Preference)FindPreference("CleanCacheWMS");
+                Preference Clean_Cache_WMS = FindPreference("CleanCacheWMS");
                 Clean_Cache_WMS.PreferenceClick += onCleanWMSCacheClick;
                 Clean_Cache_WMS.Summary = this.getCleanCacheSummary(_tiledbWms);
             }
@@ -934,7 +934,7 @@ namespace ObsaNex.Droid.Activities
                 //// WMS
                 _tiledbWms.ClearCache();
 
-                Preference Clean_Cache_WMS = (Preference)FindPreference("CleanCacheWMS");
+                Preference Clean_Cache_WMS = FindPreference("CleanCacheWMS");
                 Clean_Cache_WMS.Summary = this.getCleanCacheSummary(_tiledbWms);
             }
 
@@ -944,7 +944,7 @@ namespace ObsaNex.Droid.Activities
                 _tiledbGm2.ClearCache();
 
 
-                Preference Clean_Cache_GM2 = (Preference)FindPreference("CleanCacheGM2");
+                Preference Clean_Cache_GM2 = FindPreference("CleanCacheGM2");
                 Clean_Cache_GM2.Summary = this.getCleanCacheSummary(_tiledbGm2);
             }
             private void onCleanGM0CacheClick(object sender, Preference.PreferenceClickEventArgs e)
@@ -952,7 +952,7 @@ namespace ObsaNex.Droid.Activities
                 //// Google maps
                 _tiledbGm0.ClearCache();
 
-                Preference Clean_Cache_GM0 = (Preference)FindPreference("CleanCacheGM0");
+                Preference Clean_Cache_GM0 = FindPreference("CleanCacheGM0");
                 Clean_Cache_GM0.Summary = this.getCleanCacheSummary(_tiledbGm0);
             }
 
@@ -964,7 +964,7 @@ namespace ObsaNex.Droid.Activities
                 // base cache file size.
                 _tiledbOsmLayer.ClearCache();
 
-                Preference Clean_Cache_OSM = (Preference)FindPreference("CleanCacheOSM");
+                Preference Clean_Cache_OSM = FindPreference("CleanCacheOSM");
                 Clean_Cache_OSM.Summary = this.getCleanCacheSummary(_tiledbOsm);
             }
 
@@ -1131,12 +1131,12 @@ namespace ObsaNex.Droid.Activities
                 productKey.PreferenceChange += OnProductKeyPreferenceChange;
 
                 //Contact The Developer via email
-                Preference MailMe = (Preference)FindPreference("MailMe");
+                Preference MailMe = FindPreference("MailMe");
                 MailMe.PreferenceClick += onMailMe;
 
 
                 //Contact Tech Service via Phone Call
-                Preference CallMe = (Preference)FindPreference("CallMe");
+                Preference CallMe = FindPreference("CallMe");
                 CallMe.PreferenceClick += onCallMe;
 
             }

@@ -164,7 +164,7 @@ namespace ObsaNex.Droid.Activities
                 }
                 var t = view as LinearLayout;
 
-                var layout = t.GetChildAt(0) as View;
+                var layout = t.GetChildAt(0);
 
                 view.FindViewById<TextView>(Resource.Id.txtMemberId).Text = (MatchItems[position]);
                 var s = view.FindViewById<TextView>(Resource.Id.txtMemberId);
