@@ -22,7 +22,7 @@ namespace ObsaNex.Droid.Activities
         {
             Tuple.Create(Resource.Id.ExportCSVFileByLayer, "ExportCSVFileByLayer"),
             Tuple.Create(Resource.Id.ExportCSVHeader, "ExportCSVHeader"),
-            Tuple.Create(Resource.Id.ExportCSVID, "ExportCSVID"),
+            Tuple.Create(Resource.Id.ExportCSVID, Global.Pref_ExportCSVID),
             Tuple.Create(Resource.Id.ExportCSVLayerName, "ExportCSVLayerName"),
             Tuple.Create(Resource.Id.ExportCSVName, "ExportCSVName"),
             Tuple.Create(Resource.Id.ExportCSVX, "ExportCSVX"),

@@ -270,7 +270,7 @@ namespace ObsaNex.Droid.Activities
                 }
 
                 // Fournisseur GPS Externe
-                ListPreference gpsext = (ListPreference)FindPreference("GpsExterne");
+                ListPreference gpsext = (ListPreference)FindPreference(Global.Pref_GpsExterne);
                 gpsext.Summary = getGpsExterneSummary(gpsext.Value, false);
 
                 gpsext.PreferenceChange += OnGpsExternePreferenceChange;
@@ -330,7 +330,7 @@ namespace ObsaNex.Droid.Activities
 
                 //// Filtre GPS
 
-                gpsext = (ListPreference)FindPreference("FiltreGps");
+                gpsext = (ListPreference)FindPreference(Global.Pref_FiltreGps);
 
                 gpsext.Summary = getFiltreGpsSummary(gpsext.Value);
                 gpsext.PreferenceChange += OnFiltreGpsPreferenceChange;
@@ -339,12 +339,12 @@ namespace ObsaNex.Droid.Activities
                 gpsext.SetEntryValues(Global.filtresValue.ToArray());
 
                 // Gps precision
-                EditTextPreference gpsprecision = (EditTextPreference)FindPreference("Precision_GPS");
+                EditTextPreference gpsprecision = (EditTextPreference)FindPreference(Global.Pref_PrecisionGPS);
                 gpsprecision.Summary = getGpsPrecisionSummary(gpsprecision.Text);
                 gpsprecision.PreferenceChange += OnGpsPrecisionPreferenceChange;
 
                 //gps hauteur antenne
-                EditTextPreference gpshauteur = (EditTextPreference)FindPreference("HauteurAntenne_GPS");
+                EditTextPreference gpshauteur = (EditTextPreference)FindPreference(Global.Pref_HauteurAntenneGPS);
                 gpshauteur.Summary = getGpsHauteurAntenneSummary(gpshauteur.Text);
                 gpshauteur.PreferenceChange += OnGpsHauteurAntennePreferenceChange;
             }
@@ -385,7 +385,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsExternePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                ListPreference gpsext = (ListPreference)FindPreference("GpsExterne");
+                ListPreference gpsext = (ListPreference)FindPreference(Global.Pref_GpsExterne);
                 // The changed flag compares the saved value with the incoming one. The restart
                 // hint shows only when they differ.
                 gpsext.Summary = getGpsExterneSummary(e.NewValue.ToString(), gpsext.Value != e.NewValue.ToString());
@@ -415,7 +415,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnFiltreGpsPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                ListPreference gpsfiltre = (ListPreference)FindPreference("FiltreGps");
+                ListPreference gpsfiltre = (ListPreference)FindPreference(Global.Pref_FiltreGps);
                 gpsfiltre.Summary = getFiltreGpsSummary(e.NewValue.ToString());
             }
 
@@ -435,7 +435,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsPrecisionPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference gpsprecision = (EditTextPreference)FindPreference("Precision_GPS");
+                EditTextPreference gpsprecision = (EditTextPreference)FindPreference(Global.Pref_PrecisionGPS);
                 gpsprecision.Summary = getGpsPrecisionSummary(e.NewValue.ToString());
             }
 
@@ -458,7 +458,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsHauteurAntennePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference gpshauteur = (EditTextPreference)FindPreference("HauteurAntenne_GPS");
+                EditTextPreference gpshauteur = (EditTextPreference)FindPreference(Global.Pref_HauteurAntenneGPS);
                 gpshauteur.Summary = getGpsHauteurAntenneSummary(e.NewValue.ToString());
             }
 
@@ -475,74 +475,74 @@ namespace ObsaNex.Droid.Activities
                 arrayGeoidesName = Global.geoidesName.ToArray();
                 arrayGeoidesValue = Global.geoidesValue.ToArray();
 
-                ListPreference EtiquetteChoice = (ListPreference)FindPreference("EtiquetteChoice");
+                ListPreference EtiquetteChoice = (ListPreference)FindPreference(Global.Pref_EtiquetteChoice);
                 int etiquetteIndex = EtiquetteChoice.FindIndexOfValue(EtiquetteChoice.Value);
                 EtiquetteChoice.Summary = etiquetteIndex < 0 ? EtiquetteChoice.Value : EtiquetteChoice.GetEntries()[etiquetteIndex];
                 EtiquetteChoice.PreferenceChange += OnEtiquetteChoicePreferenceChange;
 
-                EditTextPreference SymbolSize = (EditTextPreference)FindPreference("SymbolSize");
+                EditTextPreference SymbolSize = (EditTextPreference)FindPreference(Global.Pref_SymbolSize);
                 SymbolSize.Summary = this.GetSymbolSizeSummary(SymbolSize.Text);
                 SymbolSize.PreferenceChange += OnSymbolSizePreferenceChange;
 
-                EditTextPreference LineSize = (EditTextPreference)FindPreference("LineSize");
+                EditTextPreference LineSize = (EditTextPreference)FindPreference(Global.Pref_LineSize);
                 LineSize.Summary = this.GetLineSizeSummary(LineSize.Text);
                 LineSize.PreferenceChange += OnLineSizePreferenceChange;
 
-                EditTextPreference AreaSize = (EditTextPreference)FindPreference("AreaSize");
+                EditTextPreference AreaSize = (EditTextPreference)FindPreference(Global.Pref_AreaSize);
                 AreaSize.Summary = this.GetAreaSizeSummary(AreaSize.Text);
                 AreaSize.PreferenceChange += OnAreaSizePreferenceChange;
 
-                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference("EtiquetteSize");
+                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference(Global.Pref_EtiquetteSize);
                 EtiquetteSize.Summary = this.GetEtiquetteSizeSummary(EtiquetteSize.Text);
                 EtiquetteSize.PreferenceChange += OnEtiquetteSizePreferenceChange;
 
-                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference("Projection");
+                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference(Global.Pref_Projection);
                 Projection.Summary = Global.getSetting_Projection().ToString();
                 Projection.PreferenceChange += OnProjectionPreferenceChange;
 
-                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference("Geoide");
+                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference(Global.Pref_Geoide);
                 Geoide.Summary = GetGeoideSummary(Global.getSetting_Geoide());
                 Geoide.PreferenceChange += OnGeoidePreferenceChange;
 
-                ListPreference AreaUnit = (ListPreference)FindPreference("AreaUnit");
+                ListPreference AreaUnit = (ListPreference)FindPreference(Global.AreaUnit);
                 AreaUnit.Summary = AreaUnit.Value;
                 AreaUnit.PreferenceChange += OnAreaUnitPreferenceChange;
             }
             private void OnEtiquetteChoicePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                ListPreference EtiquetteChoice = (ListPreference)FindPreference("EtiquetteChoice");
+                ListPreference EtiquetteChoice = (ListPreference)FindPreference(Global.Pref_EtiquetteChoice);
                 // FindIndexOfValue gives -1 for a value not in the list, and that index would
                 // throw.
                 EtiquetteChoice.Summary = EtiquetteChoice.GetEntries()[EtiquetteChoice.FindIndexOfValue(e.NewValue.ToString())];
             }
             private void OnAreaSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference AreaSize = (EditTextPreference)FindPreference("AreaSize");
+                EditTextPreference AreaSize = (EditTextPreference)FindPreference(Global.Pref_AreaSize);
                 AreaSize.Summary = this.GetAreaSizeSummary(e.NewValue.ToString());
             }
             private void OnEtiquetteSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference("EtiquetteSize");
+                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference(Global.Pref_EtiquetteSize);
                 EtiquetteSize.Summary = this.GetEtiquetteSizeSummary(e.NewValue.ToString());
             }
             private void OnLineSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference LineSize = (EditTextPreference)FindPreference("LineSize");
+                EditTextPreference LineSize = (EditTextPreference)FindPreference(Global.Pref_LineSize);
                 LineSize.Summary = this.GetLineSizeSummary(e.NewValue.ToString());
             }
             private void OnSymbolSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference SymbolSize = (EditTextPreference)FindPreference("SymbolSize");
+                EditTextPreference SymbolSize = (EditTextPreference)FindPreference(Global.Pref_SymbolSize);
                 SymbolSize.Summary = this.GetSymbolSizeSummary(e.NewValue.ToString());
             }
             private void OnProjectionPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference("Projection");
+                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference(Global.Pref_Projection);
                 Projection.Summary = ProjectionManager.Deserialize(e.NewValue.ToString()).ToString();
             }
             private void OnGeoidePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference("Geoide");
+                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference(Global.Pref_Geoide);
                 Geoide.Summary = GetGeoideSummary(e.NewValue.ToString());
             }
             private string GetSymbolSizeSummary(string value)
@@ -577,7 +577,7 @@ namespace ObsaNex.Droid.Activities
             void OnAreaUnitPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
 
-                ListPreference Language = (ListPreference)FindPreference("AreaUnit");
+                ListPreference Language = (ListPreference)FindPreference(Global.AreaUnit);
 
                 Language.Summary = e.NewValue.ToString();
 
@@ -592,7 +592,7 @@ namespace ObsaNex.Droid.Activities
                 base.OnCreate(savedInstanceState);
                 this.AddPreferencesFromResource(Resource.Xml.prefs_gps_setting);
                 //freq GPS
-                EditTextPreference GpsF = (EditTextPreference)FindPreference("Freq_GPS");
+                EditTextPreference GpsF = (EditTextPreference)FindPreference(Global.Pref_FreqGPS);
                 GpsF.Summary = getGpsFreqSummary(GpsF.Text);
                 GpsF.PreferenceChange += OnGpsFreqPreferenceChange;
 
@@ -625,7 +625,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsFreqPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference GpsF = (EditTextPreference)FindPreference("Freq_GPS");
+                EditTextPreference GpsF = (EditTextPreference)FindPreference(Global.Pref_FreqGPS);
                 GpsF.Summary = getGpsFreqSummary(e.NewValue.ToString());
             }
 
@@ -661,11 +661,11 @@ namespace ObsaNex.Droid.Activities
                     FindPreference("RD8000_AlerteProfondeur").SetIcon(Resource.Mipmap.ic_lockmenu2);
                 }
 
-                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference("RD8000_DiametreCanalisation");
+                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference(Global.Pref_RD8000_DiametreCanalisation_cm);
                 Rd8000diam.Summary = getRd8000DiametreCanalisationSummary(Rd8000diam.Text);
                 Rd8000diam.PreferenceChange += OnRd8000DiametreCanalisationPreferenceChange;
 
-                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference("RD8000_AlerteProfondeur");
+                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference(Global.Pref_RD8000_AlerteProfondeur_cm);
                 Rd8000Pro.Summary = getRD8000_AlerteProfondeurSummary(Rd8000Pro.Text);
                 Rd8000Pro.PreferenceChange += OnRD8000_AlerteProfondeurPreferenceChange;
             }
@@ -684,7 +684,7 @@ namespace ObsaNex.Droid.Activities
             }
             private void OnRD8000_AlerteProfondeurPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference("RD8000_AlerteProfondeur");
+                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference(Global.Pref_RD8000_AlerteProfondeur_cm);
                 Rd8000Pro.Summary = getRD8000_AlerteProfondeurSummary(e.NewValue.ToString());
             }
             private string getRd8000DiametreCanalisationSummary(string value)
@@ -702,7 +702,7 @@ namespace ObsaNex.Droid.Activities
             }
             private void OnRd8000DiametreCanalisationPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference("RD8000_DiametreCanalisation");
+                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference(Global.Pref_RD8000_DiametreCanalisation_cm);
                 Rd8000diam.Summary = getRd8000DiametreCanalisationSummary(e.NewValue.ToString());
             }
 
@@ -780,7 +780,7 @@ namespace ObsaNex.Droid.Activities
                     gppass.Summary = args.NewValue.ToString();
                 };
                 //durée du cache
-                EditTextPreference cache = (EditTextPreference)FindPreference("CacheDurationGP");
+                EditTextPreference cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationGP);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
@@ -895,7 +895,7 @@ namespace ObsaNex.Droid.Activities
                 this.Activity.ActionBar.SetDisplayHomeAsUpEnabled(true);
 
                 //durée du cache
-                EditTextPreference cache = (EditTextPreference)FindPreference("CacheDurationOSM");
+                EditTextPreference cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationOSM);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
@@ -910,7 +910,7 @@ namespace ObsaNex.Droid.Activities
                 Clean_Cache_GM0.Summary = this.getCleanCacheSummary(_tiledbGm0);
 
                 //durée du cache
-                cache = (EditTextPreference)FindPreference("CacheDurationGM2");
+                cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationGM2);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
@@ -920,7 +920,7 @@ namespace ObsaNex.Droid.Activities
                 Clean_Cache_GM2.Summary = this.getCleanCacheSummary(_tiledbGm2);
 
                 //durée du cache
-                cache = (EditTextPreference)FindPreference("CacheDurationWMS");
+                cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationWMS);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
@@ -1023,7 +1023,7 @@ namespace ObsaNex.Droid.Activities
                 this.AddPreferencesFromResource(Resource.Xml.prefs_laser);
 
                 //hauteur laser
-                EditTextPreference LaserHT = (EditTextPreference)FindPreference("HauteurLaser");
+                EditTextPreference LaserHT = (EditTextPreference)FindPreference(Global.Pref_HauteurLaser);
                 LaserHT.Summary = getGpsHauteurLaserSummary(LaserHT.Text);
                 LaserHT.PreferenceChange += OnGpsHauteurLaserPreferenceChange;
             }
@@ -1044,7 +1044,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsHauteurLaserPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference LaserHT = (EditTextPreference)FindPreference("HauteurLaser");
+                EditTextPreference LaserHT = (EditTextPreference)FindPreference(Global.Pref_HauteurLaser);
                 LaserHT.Summary = getGpsHauteurLaserSummary(e.NewValue.ToString());
             }
         }
@@ -1056,7 +1056,7 @@ namespace ObsaNex.Droid.Activities
                 this.AddPreferencesFromResource(Resource.Xml.prefs_language);
 
                 //langue appli
-                ListPreference Language = (ListPreference)FindPreference("Language");
+                ListPreference Language = (ListPreference)FindPreference(Global.Pref_Language);
                 Language.Summary = GetLanguageSummary(Language.Value, false);
                 Language.SetIcon(getLanguageIcon(Language.Value));
                 Language.PreferenceChange += OnLanguagePreferenceChange;
@@ -1087,7 +1087,7 @@ namespace ObsaNex.Droid.Activities
             private void OnLanguagePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
 
-                ListPreference Language = (ListPreference)FindPreference("Language");
+                ListPreference Language = (ListPreference)FindPreference(Global.Pref_Language);
 
                 Language.Summary = GetLanguageSummary(e.NewValue.ToString(), Language.Value != e.NewValue.ToString());
                 Language.SetIcon(getLanguageIcon(e.NewValue.ToString()));
