@@ -754,7 +754,7 @@ namespace ObsaNex.Droid.Activities
                 base.OnCreate(savedInstanceState);
                 // The cache object is made before the preferences load, because the clean entry
                 // summary reads its file size.
-                _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGP_v799", "GP_v799");
+                _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGPId, Global.TileCacheGPId);
 
                 this.AddPreferencesFromResource(Resource.Xml.prefs_geoportail);
                 this.Activity.ActionBar.SetDisplayHomeAsUpEnabled(true);
@@ -805,10 +805,10 @@ namespace ObsaNex.Droid.Activities
                 _tiledbGP.ClearCache();
                 // After clearing, the database file is deleted if it exists. A new cache object is
                 // then made, so later size reads and clears use a fresh database.
-                if (System.IO.File.Exists("/mnt/sdcard/MapSuiteData/TileCachesGP_v799"))
+                if (System.IO.File.Exists(Global.TileCachePath + Global.TileCacheGPId))
                 {
-                    System.IO.File.Delete("/mnt/sdcard/MapSuiteData/TileCachesGP_v799");
-                    _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGP_v799", "GP_v799");
+                    System.IO.File.Delete(Global.TileCachePath + Global.TileCacheGPId);
+                    _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGPId, Global.TileCacheGPId);
                 }
 
 
@@ -882,13 +882,13 @@ namespace ObsaNex.Droid.Activities
                 base.OnCreate(savedInstanceState);
                 // All caches are opened before the preferences load, because each clean summary
                 // reads its file size.
-                _tiledbOsm = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesOSM_v799", "OSM_v799");
+                _tiledbOsm = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheOsmId, Global.TileCacheOsmId);
                 _tiledbOsmLayer = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesOSM_v799_layer", "OSM_v799_layer");
 
-                _tiledbGm0 = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGM0_v799", "GM0_v799");
-                _tiledbGm2 = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGM2_v799", "GM2_v799");
+                _tiledbGm0 = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGM0Id, Global.TileCacheGM0Id);
+                _tiledbGm2 = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGM2Id, Global.TileCacheGM2Id);
 
-                _tiledbWms = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesWMS_v799", "WMS_v799");
+                _tiledbWms = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheWmsId, Global.TileCacheWmsId);
 
 
                 this.AddPreferencesFromResource(Resource.Xml.prefs_caches);

@@ -290,7 +290,7 @@ namespace ObsaNex.Droid.Activities
                     alert.SetPositiveButton(Resource.String.ok,
                         (senderAlert, arg) =>
                         {
-                            Intent intent = OpenBrowser(true, @"/mnt/sdcard/ObsaNex", "*.*", false, false, false, false, null, GetString(Resource.String.wms_select_load_file_title));
+                            Intent intent = OpenBrowser(true, Global.UserFolder, "*.*", false, false, false, false, null, GetString(Resource.String.wms_select_load_file_title));
                             this.StartActivityForResult(intent, loadUrlsRequest);
                             OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
                         });
