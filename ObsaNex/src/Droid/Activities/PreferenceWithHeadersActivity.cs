@@ -577,9 +577,9 @@ namespace ObsaNex.Droid.Activities
             void OnAreaUnitPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
 
-                ListPreference Language = (ListPreference)FindPreference(Global.AreaUnit);
+                ListPreference AreaUnit = (ListPreference)FindPreference(Global.AreaUnit);
 
-                Language.Summary = e.NewValue.ToString();
+                AreaUnit.Summary = e.NewValue.ToString();
 
 
             }
@@ -1164,8 +1164,8 @@ namespace ObsaNex.Droid.Activities
             {
                 var uri = Android.Net.Uri.Parse("tel:0100000000");
                 // ActionDial only fills in the dialer, so no call permission is needed.
-                Intent intent2 = new Intent(Intent.ActionDial, uri);
-                this.StartActivity(intent2);
+                Intent intent = new Intent(Intent.ActionDial, uri);
+                this.StartActivity(intent);
             }
         }
         public class Prefs9Fragment : PreferenceFragment
