@@ -193,23 +193,21 @@ namespace ObsaNex.Droid.Activities
                 // Each line of the asset file is "code;name" and is shown as "code - name";
                 // LoadUrlAction later takes the text before the first '-' as the code. A line
                 // without ';' throws here.
-                var postalCodes1 = new List<string>(36000);
+                var towns = new List<string>(36000);
                 using (var postalCodes = new StreamReader(Assets.Open("cadastre/CommuneInsee.txt")))
                 {
                     string line;
                     while ((line = postalCodes.ReadLine()) != null)
                     {
                         string[] tokens = line.Split(';');
-                        postalCodes1.Add(tokens[0] + " - " + tokens[1]);
+                        towns.Add(tokens[0] + " - " + tokens[1]);
                     }
                 }
-
-                string[] countries = postalCodes1.ToArray();
 
                 var adapter = new AutoAdapter(
                     this,
                     Resource.Layout.id_txtView,
-                    countries
+                    towns.ToArray()
                 );
 
                 adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
@@ -271,8 +269,7 @@ namespace ObsaNex.Droid.Activities
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            var id = item.ItemId;
-            switch (id)
+            switch (item.ItemId)
             {
                 case Resource.Id.menu_about:
                     // -1 marks the next WMSAdd result as a new entry to append.
@@ -480,7 +477,7 @@ namespace ObsaNex.Droid.Activities
 
             var titles = Global.getWMS_UrlsTitles();
             var urls = Global.getWMS_Urls();
-            var urll = urls.ToList();
+            var urlList = urls.ToList();
             _urls = new List<WmsUrl>();
             // Titles and URLs are stored as two parallel lists. If there are fewer URLs than
             // titles, the loop throws and keeps only the pairs built so far.
@@ -488,7 +485,7 @@ namespace ObsaNex.Droid.Activities
             {
                 for (int i = 0; i < titles.Count; i++)
                 {
-                    _urls.Add(new WmsUrl() { summary = titles[i], url = urll[i] });
+                    _urls.Add(new WmsUrl() { summary = titles[i], url = urlList[i] });
                 }
             }
             catch (Exception) { }
@@ -583,9 +580,9 @@ namespace ObsaNex.Droid.Activities
                 // capabilities.
                 if (url == "GMAPS")
                 {
-                    var data2 = new Intent();
-                    data2.PutExtra("url", "GMAPS");
-                    SetResult(Result.Ok, data2);
+                    var data = new Intent();
+                    data.PutExtra("url", "GMAPS");
+                    SetResult(Result.Ok, data);
                     Finish();
                     return;
                 }
@@ -657,18 +654,18 @@ namespace ObsaNex.Droid.Activities
 
         private void SetListViewFromFile(string fn)
         {
-            var habs = new List<WmsUrl>();
+            var servers = new List<WmsUrl>();
             foreach (var line in File.ReadAllLines(fn))
             {
                 if (!string.IsNullOrEmpty(line))
                 {
-                    var hab = new WmsUrl();
-                    hab.summary = line.Split(';')[0];
-                    hab.url = line.Split(';')[1];
-                    habs.Add(hab);
+                    var server = new WmsUrl();
+                    server.summary = line.Split(';')[0];
+                    server.url = line.Split(';')[1];
+                    servers.Add(server);
                 }
             }
-            _urls = habs;
+            _urls = servers;
         }
 
         private Intent OpenBrowser(bool showParent, string initialFolder, string SearchPattern, bool selectMultiFile, bool selectMultiFileAcrossDir, bool selectMultiDir, bool enablefeature, string[] history = null, string title = null)
