@@ -26,7 +26,7 @@ namespace ObsaNex.Droid.Activities
         /// <summary>
         /// Opens the filters of one layer, passed by its index in FilteredLayers.
         /// </summary>
-        internal void EditFeature(FilteredLayer layer)
+        internal void EditFilters(FilteredLayer layer)
         {
             Intent intent = new Intent(this, typeof(LayerFilterClassActivity));
             intent.PutExtra("LayerIndex", LayerManager.Instance.FilteredLayers.IndexOf(layer));

@@ -247,7 +247,7 @@ namespace ObsaNex.Droid.Adapter
 		{
 			try
 			{
-				context.EditFeature(_items[pos]);
+				context.EditFilters(_items[pos]);
 			}
 			catch
 			{
