@@ -429,15 +429,15 @@ namespace ObsaNex.Droid.Activities
             }
             else if (requestCode == addUrlsRequest && resultCode == Result.Ok)
             {
-                WmsUrl newFeature = data.GetParcelableExtra(@"WmsUrl") as WmsUrl;
-                // _iUrlToEdit is the row from EditFeature, or -1 from the add menu.
+                WmsUrl wmsUrl = data.GetParcelableExtra(@"WmsUrl") as WmsUrl;
+                // _iUrlToEdit is the row from EditUrl, or -1 from the add menu.
                 if (_iUrlToEdit >= 0)
                 {
-                    _urls[_iUrlToEdit] = newFeature;
+                    _urls[_iUrlToEdit] = wmsUrl;
                 }
                 else
                 {
-                    _urls.Add(newFeature);
+                    _urls.Add(wmsUrl);
                 }
                 RefreshListView(true);
             }
@@ -493,12 +493,12 @@ namespace ObsaNex.Droid.Activities
             RefreshListView(false);
         }
 
-        internal void EditFeature(WmsUrl entity, int pos)
+        internal void EditUrl(WmsUrl wmsUrl, int pos)
         {
             _iUrlToEdit = pos;
 
             Intent intentEdit = new Intent(this, typeof(WMSAdd));
-            intentEdit.PutExtra(@"WmsUrl", entity);
+            intentEdit.PutExtra(@"WmsUrl", wmsUrl);
             this.StartActivityForResult(intentEdit, addUrlsRequest);
             OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
 
@@ -506,7 +506,7 @@ namespace ObsaNex.Droid.Activities
 
         }
 
-        internal void FeatureRemoved()
+        internal void UrlRemoved()
         {
             adapter.CloseAllItems();
         }

@@ -126,7 +126,7 @@ namespace ObsaNex.Droid.Adapter
 		{
 			context._urls.RemoveAt(pos);
 			context.RefreshListView(true);
-			context.FeatureRemoved();
+			context.UrlRemoved();
 			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewTitle).Text = "";
 			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewLayDesc).Text = "";
 
@@ -139,7 +139,7 @@ namespace ObsaNex.Droid.Adapter
 		void UrlEdit(int pos)
 		{
 			WmsUrl item = _items[pos];
-			context.EditFeature(item, pos);
+			context.EditUrl(item, pos);
 			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewTitle).Text = "";
 			context.FindViewById<Android.Widget.TextView>(Resource.Id.txtViewLayDesc).Text = "";
 
