@@ -1024,11 +1024,11 @@ namespace ObsaNex.Droid.Activities
 
                 //hauteur laser
                 EditTextPreference LaserHT = (EditTextPreference)FindPreference(Global.Pref_HauteurLaser);
-                LaserHT.Summary = getGpsHauteurLaserSummary(LaserHT.Text);
-                LaserHT.PreferenceChange += OnGpsHauteurLaserPreferenceChange;
+                LaserHT.Summary = getHauteurLaserSummary(LaserHT.Text);
+                LaserHT.PreferenceChange += OnHauteurLaserPreferenceChange;
             }
 
-            private string getGpsHauteurLaserSummary(string value)
+            private string getHauteurLaserSummary(string value)
             {
                 if (value == "0" || string.IsNullOrEmpty(value))
                 {
@@ -1042,10 +1042,10 @@ namespace ObsaNex.Droid.Activities
                 }
             }
 
-            private void OnGpsHauteurLaserPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
+            private void OnHauteurLaserPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
                 EditTextPreference LaserHT = (EditTextPreference)FindPreference(Global.Pref_HauteurLaser);
-                LaserHT.Summary = getGpsHauteurLaserSummary(e.NewValue.ToString());
+                LaserHT.Summary = getHauteurLaserSummary(e.NewValue.ToString());
             }
         }
         public class Prefs7Fragment : PreferenceFragment
