@@ -270,7 +270,7 @@ namespace ObsaNex.Droid.Activities
                 }
 
                 // Fournisseur GPS Externe
-                ListPreference gpsext = (ListPreference)FindPreference("GpsExterne");
+                ListPreference gpsext = (ListPreference)FindPreference(Global.Pref_GpsExterne);
                 gpsext.Summary = getGpsExterneSummary(gpsext.Value, false);
 
                 gpsext.PreferenceChange += OnGpsExternePreferenceChange;
@@ -330,7 +330,7 @@ namespace ObsaNex.Droid.Activities
 
                 //// Filtre GPS
 
-                gpsext = (ListPreference)FindPreference("FiltreGps");
+                gpsext = (ListPreference)FindPreference(Global.Pref_FiltreGps);
 
                 gpsext.Summary = getFiltreGpsSummary(gpsext.Value);
                 gpsext.PreferenceChange += OnFiltreGpsPreferenceChange;
@@ -339,12 +339,12 @@ namespace ObsaNex.Droid.Activities
                 gpsext.SetEntryValues(Global.filtresValue.ToArray());
 
                 // Gps precision
-                EditTextPreference gpsprecision = (EditTextPreference)FindPreference("Precision_GPS");
+                EditTextPreference gpsprecision = (EditTextPreference)FindPreference(Global.Pref_PrecisionGPS);
                 gpsprecision.Summary = getGpsPrecisionSummary(gpsprecision.Text);
                 gpsprecision.PreferenceChange += OnGpsPrecisionPreferenceChange;
 
                 //gps hauteur antenne
-                EditTextPreference gpshauteur = (EditTextPreference)FindPreference("HauteurAntenne_GPS");
+                EditTextPreference gpshauteur = (EditTextPreference)FindPreference(Global.Pref_HauteurAntenneGPS);
                 gpshauteur.Summary = getGpsHauteurAntenneSummary(gpshauteur.Text);
                 gpshauteur.PreferenceChange += OnGpsHauteurAntennePreferenceChange;
             }
@@ -385,7 +385,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsExternePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                ListPreference gpsext = (ListPreference)FindPreference("GpsExterne");
+                ListPreference gpsext = (ListPreference)FindPreference(Global.Pref_GpsExterne);
                 // The changed flag compares the saved value with the incoming one. The restart
                 // hint shows only when they differ.
                 gpsext.Summary = getGpsExterneSummary(e.NewValue.ToString(), gpsext.Value != e.NewValue.ToString());
@@ -415,7 +415,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnFiltreGpsPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                ListPreference gpsfiltre = (ListPreference)FindPreference("FiltreGps");
+                ListPreference gpsfiltre = (ListPreference)FindPreference(Global.Pref_FiltreGps);
                 gpsfiltre.Summary = getFiltreGpsSummary(e.NewValue.ToString());
             }
 
@@ -435,7 +435,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsPrecisionPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference gpsprecision = (EditTextPreference)FindPreference("Precision_GPS");
+                EditTextPreference gpsprecision = (EditTextPreference)FindPreference(Global.Pref_PrecisionGPS);
                 gpsprecision.Summary = getGpsPrecisionSummary(e.NewValue.ToString());
             }
 
@@ -458,7 +458,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsHauteurAntennePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference gpshauteur = (EditTextPreference)FindPreference("HauteurAntenne_GPS");
+                EditTextPreference gpshauteur = (EditTextPreference)FindPreference(Global.Pref_HauteurAntenneGPS);
                 gpshauteur.Summary = getGpsHauteurAntenneSummary(e.NewValue.ToString());
             }
 
@@ -475,74 +475,74 @@ namespace ObsaNex.Droid.Activities
                 arrayGeoidesName = Global.geoidesName.ToArray();
                 arrayGeoidesValue = Global.geoidesValue.ToArray();
 
-                ListPreference EtiquetteChoice = (ListPreference)FindPreference("EtiquetteChoice");
+                ListPreference EtiquetteChoice = (ListPreference)FindPreference(Global.Pref_EtiquetteChoice);
                 int etiquetteIndex = EtiquetteChoice.FindIndexOfValue(EtiquetteChoice.Value);
                 EtiquetteChoice.Summary = etiquetteIndex < 0 ? EtiquetteChoice.Value : EtiquetteChoice.GetEntries()[etiquetteIndex];
                 EtiquetteChoice.PreferenceChange += OnEtiquetteChoicePreferenceChange;
 
-                EditTextPreference SymbolSize = (EditTextPreference)FindPreference("SymbolSize");
+                EditTextPreference SymbolSize = (EditTextPreference)FindPreference(Global.Pref_SymbolSize);
                 SymbolSize.Summary = this.GetSymbolSizeSummary(SymbolSize.Text);
                 SymbolSize.PreferenceChange += OnSymbolSizePreferenceChange;
 
-                EditTextPreference LineSize = (EditTextPreference)FindPreference("LineSize");
+                EditTextPreference LineSize = (EditTextPreference)FindPreference(Global.Pref_LineSize);
                 LineSize.Summary = this.GetLineSizeSummary(LineSize.Text);
                 LineSize.PreferenceChange += OnLineSizePreferenceChange;
 
-                EditTextPreference AreaSize = (EditTextPreference)FindPreference("AreaSize");
+                EditTextPreference AreaSize = (EditTextPreference)FindPreference(Global.Pref_AreaSize);
                 AreaSize.Summary = this.GetAreaSizeSummary(AreaSize.Text);
                 AreaSize.PreferenceChange += OnAreaSizePreferenceChange;
 
-                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference("EtiquetteSize");
+                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference(Global.Pref_EtiquetteSize);
                 EtiquetteSize.Summary = this.GetEtiquetteSizeSummary(EtiquetteSize.Text);
                 EtiquetteSize.PreferenceChange += OnEtiquetteSizePreferenceChange;
 
-                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference("Projection");
+                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference(Global.Pref_Projection);
                 Projection.Summary = Global.getSetting_Projection().ToString();
                 Projection.PreferenceChange += OnProjectionPreferenceChange;
 
-                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference("Geoide");
+                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference(Global.Pref_Geoide);
                 Geoide.Summary = GetGeoideSummary(Global.getSetting_Geoide());
                 Geoide.PreferenceChange += OnGeoidePreferenceChange;
 
-                ListPreference AreaUnit = (ListPreference)FindPreference("AreaUnit");
+                ListPreference AreaUnit = (ListPreference)FindPreference(Global.AreaUnit);
                 AreaUnit.Summary = AreaUnit.Value;
                 AreaUnit.PreferenceChange += OnAreaUnitPreferenceChange;
             }
             private void OnEtiquetteChoicePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                ListPreference EtiquetteChoice = (ListPreference)FindPreference("EtiquetteChoice");
+                ListPreference EtiquetteChoice = (ListPreference)FindPreference(Global.Pref_EtiquetteChoice);
                 // FindIndexOfValue gives -1 for a value not in the list, and that index would
                 // throw.
                 EtiquetteChoice.Summary = EtiquetteChoice.GetEntries()[EtiquetteChoice.FindIndexOfValue(e.NewValue.ToString())];
             }
             private void OnAreaSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference AreaSize = (EditTextPreference)FindPreference("AreaSize");
+                EditTextPreference AreaSize = (EditTextPreference)FindPreference(Global.Pref_AreaSize);
                 AreaSize.Summary = this.GetAreaSizeSummary(e.NewValue.ToString());
             }
             private void OnEtiquetteSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference("EtiquetteSize");
+                EditTextPreference EtiquetteSize = (EditTextPreference)FindPreference(Global.Pref_EtiquetteSize);
                 EtiquetteSize.Summary = this.GetEtiquetteSizeSummary(e.NewValue.ToString());
             }
             private void OnLineSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference LineSize = (EditTextPreference)FindPreference("LineSize");
+                EditTextPreference LineSize = (EditTextPreference)FindPreference(Global.Pref_LineSize);
                 LineSize.Summary = this.GetLineSizeSummary(e.NewValue.ToString());
             }
             private void OnSymbolSizePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference SymbolSize = (EditTextPreference)FindPreference("SymbolSize");
+                EditTextPreference SymbolSize = (EditTextPreference)FindPreference(Global.Pref_SymbolSize);
                 SymbolSize.Summary = this.GetSymbolSizeSummary(e.NewValue.ToString());
             }
             private void OnProjectionPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference("Projection");
+                CustomProjectionListPreference Projection = (CustomProjectionListPreference)FindPreference(Global.Pref_Projection);
                 Projection.Summary = ProjectionManager.Deserialize(e.NewValue.ToString()).ToString();
             }
             private void OnGeoidePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference("Geoide");
+                CustomGeoideListPreference Geoide = (CustomGeoideListPreference)FindPreference(Global.Pref_Geoide);
                 Geoide.Summary = GetGeoideSummary(e.NewValue.ToString());
             }
             private string GetSymbolSizeSummary(string value)
@@ -577,9 +577,9 @@ namespace ObsaNex.Droid.Activities
             void OnAreaUnitPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
 
-                ListPreference Language = (ListPreference)FindPreference("AreaUnit");
+                ListPreference AreaUnit = (ListPreference)FindPreference(Global.AreaUnit);
 
-                Language.Summary = e.NewValue.ToString();
+                AreaUnit.Summary = e.NewValue.ToString();
 
 
             }
@@ -592,7 +592,7 @@ namespace ObsaNex.Droid.Activities
                 base.OnCreate(savedInstanceState);
                 this.AddPreferencesFromResource(Resource.Xml.prefs_gps_setting);
                 //freq GPS
-                EditTextPreference GpsF = (EditTextPreference)FindPreference("Freq_GPS");
+                EditTextPreference GpsF = (EditTextPreference)FindPreference(Global.Pref_FreqGPS);
                 GpsF.Summary = getGpsFreqSummary(GpsF.Text);
                 GpsF.PreferenceChange += OnGpsFreqPreferenceChange;
 
@@ -625,7 +625,7 @@ namespace ObsaNex.Droid.Activities
 
             private void OnGpsFreqPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference GpsF = (EditTextPreference)FindPreference("Freq_GPS");
+                EditTextPreference GpsF = (EditTextPreference)FindPreference(Global.Pref_FreqGPS);
                 GpsF.Summary = getGpsFreqSummary(e.NewValue.ToString());
             }
 
@@ -661,11 +661,11 @@ namespace ObsaNex.Droid.Activities
                     FindPreference("RD8000_AlerteProfondeur").SetIcon(Resource.Mipmap.ic_lockmenu2);
                 }
 
-                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference("RD8000_DiametreCanalisation");
+                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference(Global.Pref_RD8000_DiametreCanalisation_cm);
                 Rd8000diam.Summary = getRd8000DiametreCanalisationSummary(Rd8000diam.Text);
                 Rd8000diam.PreferenceChange += OnRd8000DiametreCanalisationPreferenceChange;
 
-                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference("RD8000_AlerteProfondeur");
+                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference(Global.Pref_RD8000_AlerteProfondeur_cm);
                 Rd8000Pro.Summary = getRD8000_AlerteProfondeurSummary(Rd8000Pro.Text);
                 Rd8000Pro.PreferenceChange += OnRD8000_AlerteProfondeurPreferenceChange;
             }
@@ -684,7 +684,7 @@ namespace ObsaNex.Droid.Activities
             }
             private void OnRD8000_AlerteProfondeurPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference("RD8000_AlerteProfondeur");
+                EditTextPreference Rd8000Pro = (EditTextPreference)FindPreference(Global.Pref_RD8000_AlerteProfondeur_cm);
                 Rd8000Pro.Summary = getRD8000_AlerteProfondeurSummary(e.NewValue.ToString());
             }
             private string getRd8000DiametreCanalisationSummary(string value)
@@ -702,7 +702,7 @@ namespace ObsaNex.Droid.Activities
             }
             private void OnRd8000DiametreCanalisationPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference("RD8000_DiametreCanalisation");
+                EditTextPreference Rd8000diam = (EditTextPreference)FindPreference(Global.Pref_RD8000_DiametreCanalisation_cm);
                 Rd8000diam.Summary = getRd8000DiametreCanalisationSummary(e.NewValue.ToString());
             }
 
@@ -754,7 +754,7 @@ namespace ObsaNex.Droid.Activities
                 base.OnCreate(savedInstanceState);
                 // The cache object is made before the preferences load, because the clean entry
                 // summary reads its file size.
-                _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGP_v799", "GP_v799");
+                _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGPId, Global.TileCacheGPId);
 
                 this.AddPreferencesFromResource(Resource.Xml.prefs_geoportail);
                 this.Activity.ActionBar.SetDisplayHomeAsUpEnabled(true);
@@ -780,18 +780,18 @@ namespace ObsaNex.Droid.Activities
                     gppass.Summary = args.NewValue.ToString();
                 };
                 //durée du cache
-                EditTextPreference cache = (EditTextPreference)FindPreference("CacheDurationGP");
+                EditTextPreference cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationGP);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
 
                 //clean GP Cache
-                Preference Clean_Cache_GP = (Preference)FindPreference("CleanCacheGP");
+                Preference Clean_Cache_GP = FindPreference("CleanCacheGP");
                 Clean_Cache_GP.PreferenceClick += onCleanGPCacheClick;
                 Clean_Cache_GP.Summary = getCleanCacheSummary(_tiledbGP);
 
                 //infos GP Cache
-                Preference Get_Infos = (Preference)FindPreference("GetInformations");
+                Preference Get_Infos = FindPreference("GetInformations");
                 Get_Infos.PreferenceClick += onInfoGeoportail;    
             }
             private void onInfoGeoportail(object sender, Preference.PreferenceClickEventArgs e)
@@ -805,14 +805,14 @@ namespace ObsaNex.Droid.Activities
                 _tiledbGP.ClearCache();
                 // After clearing, the database file is deleted if it exists. A new cache object is
                 // then made, so later size reads and clears use a fresh database.
-                if (System.IO.File.Exists("/mnt/sdcard/MapSuiteData/TileCachesGP_v799"))
+                if (System.IO.File.Exists(Global.TileCachePath + Global.TileCacheGPId))
                 {
-                    System.IO.File.Delete("/mnt/sdcard/MapSuiteData/TileCachesGP_v799");
-                    _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGP_v799", "GP_v799");
+                    System.IO.File.Delete(Global.TileCachePath + Global.TileCacheGPId);
+                    _tiledbGP = new ThinkGeo.MapSuite.Android.SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGPId, Global.TileCacheGPId);
                 }
 
 
-                Preference Clean_Cache_GP = (Preference)FindPreference("CleanCacheGP");
+                Preference Clean_Cache_GP = FindPreference("CleanCacheGP");
                 Clean_Cache_GP.Summary = this.getCleanCacheSummary(_tiledbGP);
             }
 
@@ -882,50 +882,50 @@ namespace ObsaNex.Droid.Activities
                 base.OnCreate(savedInstanceState);
                 // All caches are opened before the preferences load, because each clean summary
                 // reads its file size.
-                _tiledbOsm = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesOSM_v799", "OSM_v799");
+                _tiledbOsm = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheOsmId, Global.TileCacheOsmId);
                 _tiledbOsmLayer = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesOSM_v799_layer", "OSM_v799_layer");
 
-                _tiledbGm0 = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGM0_v799", "GM0_v799");
-                _tiledbGm2 = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesGM2_v799", "GM2_v799");
+                _tiledbGm0 = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGM0Id, Global.TileCacheGM0Id);
+                _tiledbGm2 = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheGM2Id, Global.TileCacheGM2Id);
 
-                _tiledbWms = new SqliteBitmapTileCache("/mnt/sdcard/MapSuiteData/TileCachesWMS_v799", "WMS_v799");
+                _tiledbWms = new SqliteBitmapTileCache(Global.TileCachePath + Global.TileCacheWmsId, Global.TileCacheWmsId);
 
 
                 this.AddPreferencesFromResource(Resource.Xml.prefs_caches);
                 this.Activity.ActionBar.SetDisplayHomeAsUpEnabled(true);
 
                 //durée du cache
-                EditTextPreference cache = (EditTextPreference)FindPreference("CacheDurationOSM");
+                EditTextPreference cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationOSM);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
                 //clean OSM Cache
-                Preference Clean_Cache_OSM = (Preference)FindPreference("CleanCacheOSM");
+                Preference Clean_Cache_OSM = FindPreference("CleanCacheOSM");
                 Clean_Cache_OSM.PreferenceClick += onCleanOSMCacheClick;
                 Clean_Cache_OSM.Summary = this.getCleanCacheSummary(_tiledbOsm);
 
                 //clean GM0
-                Preference Clean_Cache_GM0 = (Preference)FindPreference("CleanCacheGM0");
+                Preference Clean_Cache_GM0 = FindPreference("CleanCacheGM0");
                 Clean_Cache_GM0.PreferenceClick += onCleanGM0CacheClick;
                 Clean_Cache_GM0.Summary = this.getCleanCacheSummary(_tiledbGm0);
 
                 //durée du cache
-                cache = (EditTextPreference)FindPreference("CacheDurationGM2");
+                cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationGM2);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
                 //clean GM2
-                Preference Clean_Cache_GM2 = (Preference)FindPreference("CleanCacheGM2");
+                Preference Clean_Cache_GM2 = FindPreference("CleanCacheGM2");
                 Clean_Cache_GM2.PreferenceClick += onCleanGM2CacheClick;
                 Clean_Cache_GM2.Summary = this.getCleanCacheSummary(_tiledbGm2);
 
                 //durée du cache
-                cache = (EditTextPreference)FindPreference("CacheDurationWMS");
+                cache = (EditTextPreference)FindPreference(Global.Pref_CacheDurationWMS);
                 cache.Summary = this.getCacheDurationSummary(cache.Text);
                 cache.PreferenceChange += OnCacheDurationPreferenceChange;
 
                 //clean wms
-                Preference Clean_Cache_WMS = (Preference)FindPreference("CleanCacheWMS");
+                Preference Clean_Cache_WMS = FindPreference("CleanCacheWMS");
                 Clean_Cache_WMS.PreferenceClick += onCleanWMSCacheClick;
                 Clean_Cache_WMS.Summary = this.getCleanCacheSummary(_tiledbWms);
             }
@@ -934,7 +934,7 @@ namespace ObsaNex.Droid.Activities
                 //// WMS
                 _tiledbWms.ClearCache();
 
-                Preference Clean_Cache_WMS = (Preference)FindPreference("CleanCacheWMS");
+                Preference Clean_Cache_WMS = FindPreference("CleanCacheWMS");
                 Clean_Cache_WMS.Summary = this.getCleanCacheSummary(_tiledbWms);
             }
 
@@ -944,7 +944,7 @@ namespace ObsaNex.Droid.Activities
                 _tiledbGm2.ClearCache();
 
 
-                Preference Clean_Cache_GM2 = (Preference)FindPreference("CleanCacheGM2");
+                Preference Clean_Cache_GM2 = FindPreference("CleanCacheGM2");
                 Clean_Cache_GM2.Summary = this.getCleanCacheSummary(_tiledbGm2);
             }
             private void onCleanGM0CacheClick(object sender, Preference.PreferenceClickEventArgs e)
@@ -952,7 +952,7 @@ namespace ObsaNex.Droid.Activities
                 //// Google maps
                 _tiledbGm0.ClearCache();
 
-                Preference Clean_Cache_GM0 = (Preference)FindPreference("CleanCacheGM0");
+                Preference Clean_Cache_GM0 = FindPreference("CleanCacheGM0");
                 Clean_Cache_GM0.Summary = this.getCleanCacheSummary(_tiledbGm0);
             }
 
@@ -964,7 +964,7 @@ namespace ObsaNex.Droid.Activities
                 // base cache file size.
                 _tiledbOsmLayer.ClearCache();
 
-                Preference Clean_Cache_OSM = (Preference)FindPreference("CleanCacheOSM");
+                Preference Clean_Cache_OSM = FindPreference("CleanCacheOSM");
                 Clean_Cache_OSM.Summary = this.getCleanCacheSummary(_tiledbOsm);
             }
 
@@ -1023,12 +1023,12 @@ namespace ObsaNex.Droid.Activities
                 this.AddPreferencesFromResource(Resource.Xml.prefs_laser);
 
                 //hauteur laser
-                EditTextPreference LaserHT = (EditTextPreference)FindPreference("HauteurLaser");
-                LaserHT.Summary = getGpsHauteurLaserSummary(LaserHT.Text);
-                LaserHT.PreferenceChange += OnGpsHauteurLaserPreferenceChange;
+                EditTextPreference LaserHT = (EditTextPreference)FindPreference(Global.Pref_HauteurLaser);
+                LaserHT.Summary = getHauteurLaserSummary(LaserHT.Text);
+                LaserHT.PreferenceChange += OnHauteurLaserPreferenceChange;
             }
 
-            private string getGpsHauteurLaserSummary(string value)
+            private string getHauteurLaserSummary(string value)
             {
                 if (value == "0" || string.IsNullOrEmpty(value))
                 {
@@ -1042,10 +1042,10 @@ namespace ObsaNex.Droid.Activities
                 }
             }
 
-            private void OnGpsHauteurLaserPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
+            private void OnHauteurLaserPreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
-                EditTextPreference LaserHT = (EditTextPreference)FindPreference("HauteurLaser");
-                LaserHT.Summary = getGpsHauteurLaserSummary(e.NewValue.ToString());
+                EditTextPreference LaserHT = (EditTextPreference)FindPreference(Global.Pref_HauteurLaser);
+                LaserHT.Summary = getHauteurLaserSummary(e.NewValue.ToString());
             }
         }
         public class Prefs7Fragment : PreferenceFragment
@@ -1056,7 +1056,7 @@ namespace ObsaNex.Droid.Activities
                 this.AddPreferencesFromResource(Resource.Xml.prefs_language);
 
                 //langue appli
-                ListPreference Language = (ListPreference)FindPreference("Language");
+                ListPreference Language = (ListPreference)FindPreference(Global.Pref_Language);
                 Language.Summary = GetLanguageSummary(Language.Value, false);
                 Language.SetIcon(getLanguageIcon(Language.Value));
                 Language.PreferenceChange += OnLanguagePreferenceChange;
@@ -1087,7 +1087,7 @@ namespace ObsaNex.Droid.Activities
             private void OnLanguagePreferenceChange(object sender, Preference.PreferenceChangeEventArgs e)
             {
 
-                ListPreference Language = (ListPreference)FindPreference("Language");
+                ListPreference Language = (ListPreference)FindPreference(Global.Pref_Language);
 
                 Language.Summary = GetLanguageSummary(e.NewValue.ToString(), Language.Value != e.NewValue.ToString());
                 Language.SetIcon(getLanguageIcon(e.NewValue.ToString()));
@@ -1131,12 +1131,12 @@ namespace ObsaNex.Droid.Activities
                 productKey.PreferenceChange += OnProductKeyPreferenceChange;
 
                 //Contact The Developer via email
-                Preference MailMe = (Preference)FindPreference("MailMe");
+                Preference MailMe = FindPreference("MailMe");
                 MailMe.PreferenceClick += onMailMe;
 
 
                 //Contact Tech Service via Phone Call
-                Preference CallMe = (Preference)FindPreference("CallMe");
+                Preference CallMe = FindPreference("CallMe");
                 CallMe.PreferenceClick += onCallMe;
 
             }
@@ -1164,8 +1164,8 @@ namespace ObsaNex.Droid.Activities
             {
                 var uri = Android.Net.Uri.Parse("tel:0100000000");
                 // ActionDial only fills in the dialer, so no call permission is needed.
-                Intent intent2 = new Intent(Intent.ActionDial, uri);
-                this.StartActivity(intent2);
+                Intent intent = new Intent(Intent.ActionDial, uri);
+                this.StartActivity(intent);
             }
         }
         public class Prefs9Fragment : PreferenceFragment

@@ -164,7 +164,7 @@ namespace ObsaNex.Droid.Activities
                 }
                 var t = view as LinearLayout;
 
-                var layout = t.GetChildAt(0) as View;
+                var layout = t.GetChildAt(0);
 
                 view.FindViewById<TextView>(Resource.Id.txtMemberId).Text = (MatchItems[position]);
                 var s = view.FindViewById<TextView>(Resource.Id.txtMemberId);
@@ -193,23 +193,21 @@ namespace ObsaNex.Droid.Activities
                 // Each line of the asset file is "code;name" and is shown as "code - name";
                 // LoadUrlAction later takes the text before the first '-' as the code. A line
                 // without ';' throws here.
-                var postalCodes1 = new List<string>(36000);
+                var towns = new List<string>(36000);
                 using (var postalCodes = new StreamReader(Assets.Open("cadastre/CommuneInsee.txt")))
                 {
                     string line;
                     while ((line = postalCodes.ReadLine()) != null)
                     {
                         string[] tokens = line.Split(';');
-                        postalCodes1.Add(tokens[0] + " - " + tokens[1]);
+                        towns.Add(tokens[0] + " - " + tokens[1]);
                     }
                 }
-
-                string[] countries = postalCodes1.ToArray();
 
                 var adapter = new AutoAdapter(
                     this,
                     Resource.Layout.id_txtView,
-                    countries
+                    towns.ToArray()
                 );
 
                 adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
@@ -271,8 +269,7 @@ namespace ObsaNex.Droid.Activities
 
         public override bool OnOptionsItemSelected(IMenuItem item)
         {
-            var id = item.ItemId;
-            switch (id)
+            switch (item.ItemId)
             {
                 case Resource.Id.menu_about:
                     // -1 marks the next WMSAdd result as a new entry to append.
@@ -290,7 +287,7 @@ namespace ObsaNex.Droid.Activities
                     alert.SetPositiveButton(Resource.String.ok,
                         (senderAlert, arg) =>
                         {
-                            Intent intent = OpenBrowser(true, @"/mnt/sdcard/ObsaNex", "*.*", false, false, false, false, null, GetString(Resource.String.wms_select_load_file_title));
+                            Intent intent = OpenBrowser(true, Global.UserFolder, "*.*", false, false, false, false, null, GetString(Resource.String.wms_select_load_file_title));
                             this.StartActivityForResult(intent, loadUrlsRequest);
                             OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
                         });
@@ -432,15 +429,15 @@ namespace ObsaNex.Droid.Activities
             }
             else if (requestCode == addUrlsRequest && resultCode == Result.Ok)
             {
-                WmsUrl newFeature = data.GetParcelableExtra(@"WmsUrl") as WmsUrl;
-                // _iUrlToEdit is the row from EditFeature, or -1 from the add menu.
+                WmsUrl wmsUrl = data.GetParcelableExtra(@"WmsUrl") as WmsUrl;
+                // _iUrlToEdit is the row from EditUrl, or -1 from the add menu.
                 if (_iUrlToEdit >= 0)
                 {
-                    _urls[_iUrlToEdit] = newFeature;
+                    _urls[_iUrlToEdit] = wmsUrl;
                 }
                 else
                 {
-                    _urls.Add(newFeature);
+                    _urls.Add(wmsUrl);
                 }
                 RefreshListView(true);
             }
@@ -480,7 +477,7 @@ namespace ObsaNex.Droid.Activities
 
             var titles = Global.getWMS_UrlsTitles();
             var urls = Global.getWMS_Urls();
-            var urll = urls.ToList();
+            var urlList = urls.ToList();
             _urls = new List<WmsUrl>();
             // Titles and URLs are stored as two parallel lists. If there are fewer URLs than
             // titles, the loop throws and keeps only the pairs built so far.
@@ -488,7 +485,7 @@ namespace ObsaNex.Droid.Activities
             {
                 for (int i = 0; i < titles.Count; i++)
                 {
-                    _urls.Add(new WmsUrl() { summary = titles[i], url = urll[i] });
+                    _urls.Add(new WmsUrl() { summary = titles[i], url = urlList[i] });
                 }
             }
             catch (Exception) { }
@@ -496,12 +493,12 @@ namespace ObsaNex.Droid.Activities
             RefreshListView(false);
         }
 
-        internal void EditFeature(WmsUrl entity, int pos)
+        internal void EditUrl(WmsUrl wmsUrl, int pos)
         {
             _iUrlToEdit = pos;
 
             Intent intentEdit = new Intent(this, typeof(WMSAdd));
-            intentEdit.PutExtra(@"WmsUrl", entity);
+            intentEdit.PutExtra(@"WmsUrl", wmsUrl);
             this.StartActivityForResult(intentEdit, addUrlsRequest);
             OverridePendingTransition(Resource.Animation.slide_in_right, Resource.Animation.slide_out_left);
 
@@ -509,7 +506,7 @@ namespace ObsaNex.Droid.Activities
 
         }
 
-        internal void FeatureRemoved()
+        internal void UrlRemoved()
         {
             adapter.CloseAllItems();
         }
@@ -583,9 +580,9 @@ namespace ObsaNex.Droid.Activities
                 // capabilities.
                 if (url == "GMAPS")
                 {
-                    var data2 = new Intent();
-                    data2.PutExtra("url", "GMAPS");
-                    SetResult(Result.Ok, data2);
+                    var data = new Intent();
+                    data.PutExtra("url", "GMAPS");
+                    SetResult(Result.Ok, data);
                     Finish();
                     return;
                 }
@@ -657,18 +654,18 @@ namespace ObsaNex.Droid.Activities
 
         private void SetListViewFromFile(string fn)
         {
-            var habs = new List<WmsUrl>();
+            var servers = new List<WmsUrl>();
             foreach (var line in File.ReadAllLines(fn))
             {
                 if (!string.IsNullOrEmpty(line))
                 {
-                    var hab = new WmsUrl();
-                    hab.summary = line.Split(';')[0];
-                    hab.url = line.Split(';')[1];
-                    habs.Add(hab);
+                    var server = new WmsUrl();
+                    server.summary = line.Split(';')[0];
+                    server.url = line.Split(';')[1];
+                    servers.Add(server);
                 }
             }
-            _urls = habs;
+            _urls = servers;
         }
 
         private Intent OpenBrowser(bool showParent, string initialFolder, string SearchPattern, bool selectMultiFile, bool selectMultiFileAcrossDir, bool selectMultiDir, bool enablefeature, string[] history = null, string title = null)
