@@ -3501,7 +3501,7 @@ namespace ObsaNex.Droid.Activities
             return ((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) > 0;
         }
 
-        internal class StudentNameComparer : IEqualityComparer<Vertex>
+        internal class VertexComparer : IEqualityComparer<Vertex>
         {
             public bool Equals(Vertex v1, Vertex v2)
             {
@@ -3726,7 +3726,7 @@ namespace ObsaNex.Droid.Activities
                             linestring = (LineShape)TheMap.GetDeprojectedPointShape(linestring);
 
                             // remove duplicated vertices
-                            List<Vertex> linest = linestring.Vertices.Distinct(new StudentNameComparer()).ToList();
+                            List<Vertex> linest = linestring.Vertices.Distinct(new VertexComparer()).ToList();
                             if (linest.Count > 1)
                             {
                                 linestring.Vertices.Clear();
@@ -3760,7 +3760,7 @@ namespace ObsaNex.Droid.Activities
                             polygonshape = (PolygonShape)TheMap.GetDeprojectedPointShape(polygonshape);
 
                             // remove duplicated vertices
-                            List<Vertex> currentvert = polygonshape.OuterRing.Vertices.Distinct(new StudentNameComparer()).ToList();
+                            List<Vertex> currentvert = polygonshape.OuterRing.Vertices.Distinct(new VertexComparer()).ToList();
                             polygonshape.OuterRing.Vertices.Clear();
                             foreach (Vertex cur in currentvert)
                             {
