@@ -2404,7 +2404,7 @@ namespace ObsaNex.Droid.Activities
 
                 if (isRD8000Measure)
                 {
-                    FillinRd800Measure(ProjectControler.CurrentAgiEntity);
+                    FillInRd8000Measure(ProjectControler.CurrentAgiEntity);
                 }
 
                 if (showAttributeActivity)
@@ -2446,7 +2446,7 @@ namespace ObsaNex.Droid.Activities
             SetActionBarCounter(0, true);
         }
 
-        private void FillinRd800Measure(agiEntity entity)
+        private void FillInRd8000Measure(agiEntity entity)
         {
             try
             {
@@ -2917,7 +2917,7 @@ namespace ObsaNex.Droid.Activities
             { classe = rd8000Class.Name, type = GsiShapeType.Point, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
 
             ProjectControler.FillInDefaultAttributes(rd8000Class, aoe);
-            FillinRd800Measure(aoe);
+            FillInRd8000Measure(aoe);
 
             agiPoint agiGps = new agiPoint(GpsCurrInfo.Longitude, GpsCurrInfo.Latitude)
             {
