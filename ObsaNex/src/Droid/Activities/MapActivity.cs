@@ -2015,14 +2015,14 @@ namespace ObsaNex.Droid.Activities
             toast.Show();
         }
 
-        private int noGpsReceptionCouter;
+        private int noGpsReceptionCounter;
 
         private void ToastNoGps()
         {
             // The counter is post-incremented, so the warning first appears on the 12th
             // consecutive call without a fresh fix. From then on it appears on every call until a
             // new fix resets the counter.
-            if (noGpsReceptionCouter++ > 10)
+            if (noGpsReceptionCounter++ > 10)
             {
                 bool precisionPopupDisplayed = false;
                 if (Magneto.GetMode() == MagnetoFragment.MagnetoMode.Rec ||
@@ -2094,7 +2094,7 @@ namespace ObsaNex.Droid.Activities
                     _prevLongitude = GpsCurrInfo.Longitude;
                     _prevTime = GpsCurrInfo.DtTime;
                     // A fresh fix resets the no-reception counter used by ToastNoGps.
-                    noGpsReceptionCouter = 0;
+                    noGpsReceptionCounter = 0;
 
                     //Tracklog part
                     if (ProjectControler.TracklogAgi != null)
