@@ -2883,7 +2883,7 @@ namespace ObsaNex.Droid.Activities
                                     Show_Dialog sd = new Show_Dialog(this);
                                     Show_Dialog.MessageResult result = await sd.ShowDialog(Global.theRD8000.TPDevice.Name, "ID: " + Global.theRD8000.ID.ToString() + "\nCourant: " + Global.theRD8000.Courant.ToString() + "\nGradient: " + Global.theRD8000.Gradient.ToString() + "\nProfondeur: " + getRD8000Profondeur_cm().ToString() + " cm\nFrequence: " + Global.theRD8000.Frequence,
                                            false, false, Show_Dialog.MessageResult.OK, "", Show_Dialog.MessageResult.CANCEL, "", Show_Dialog.MessageResult.NONE, "",
-                                           16843605, 0);
+                                           Android.Resource.Attribute.AlertDialogIcon, 0);
 
                                     if (result == Show_Dialog.MessageResult.OK)
                                     {
