@@ -838,7 +838,7 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miExploration:
-                    Intent intentExploration = Helpers.OpenBrowser(this, true, "/mnt/sdcard/ObsaNex", "*.*",
+                    Intent intentExploration = Helpers.OpenBrowser(this, true, Global.UserFolder, "*.*",
                     true, false, true, true, null, null);
                     StartActivityForResult(intentExploration, OpenProjectRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
@@ -932,7 +932,7 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miUserDefinedBackGround:
-                    Intent intent = Helpers.OpenBrowser(this, true, string.IsNullOrEmpty(lastBackgroundPath) ? "/mnt/sdcard/ObsaNex" : lastBackgroundPath, "*.tif|*.shp|*.agi|*.kml|*.gpx|*.jpg|*.jp2|*.png|*.csv|*.json|*.geojson|*.dxf",
+                    Intent intent = Helpers.OpenBrowser(this, true, string.IsNullOrEmpty(lastBackgroundPath) ? Global.UserFolder : lastBackgroundPath, "*.tif|*.shp|*.agi|*.kml|*.gpx|*.jpg|*.jp2|*.png|*.csv|*.json|*.geojson|*.dxf",
                         true, true, false, true, TheMap.BkgFileNames, GetString(Resource.String.open_background_map));
                     StartActivityForResult(intent, UserDefinedBackGroundRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
@@ -994,7 +994,7 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miImportGazTracker:
-                    Intent intentImportGazTracker = Helpers.OpenBrowser(this, true, "/mnt/sdcard/ObsaNex", "*.csv|",
+                    Intent intentImportGazTracker = Helpers.OpenBrowser(this, true, Global.UserFolder, "*.csv|",
                         true, true, false, true, null, GetString(Resource.String.menu_import_gaz));
                     StartActivityForResult(intentImportGazTracker, ImportGazTrackerRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
