@@ -2044,7 +2044,7 @@ namespace ObsaNex.Droid.Activities
                         : GetString(Resource.String.msg_gps_internal_not_available));
                 }
 
-                Color infoC = new Color(0, 0, 0);
+                Color infoC = Color.Black;
                 Magneto.SetInfos("",
                     "EPSG:" + TheMap.UserBackgroundProjection.ProjCode,
                     infoC);
@@ -3893,11 +3893,11 @@ namespace ObsaNex.Droid.Activities
             // rejected.
             if (Global.getSetting_FiltreGps() != "" || !IsPrecisionValid())
             {
-                infoC = new Color(255, 0, 0); //Color.Red;
+                infoC = Color.Red;
             }
             else
             {
-                infoC = new Color(0, 0, 0);// Color.Black
+                infoC = Color.Black;
             }
 
             Magneto.SetInfos(
