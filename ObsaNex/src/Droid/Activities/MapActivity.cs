@@ -176,7 +176,7 @@ namespace ObsaNex.Droid.Activities
                     if (TheMap.Proj4ProjectionToWGS84 != null)
                     {
                         targetPointShape = _targetFeature.GetShape().GetClosestPointTo(
-                                ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToInternalProjection(
+                                TheMap.Proj4ProjectionToWGS84.ConvertToInternalProjection(
                                     gps) as PointShape,
                                 GeographyUnit.Meter);
                     }
@@ -194,7 +194,7 @@ namespace ObsaNex.Droid.Activities
 
                             if (TheMap.Proj4ProjectionToWGS84 != null)
                             {
-                                targetPointShape = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(
+                                targetPointShape = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(
                                     targetPointShape) as PointShape;
                             }
 
@@ -1785,7 +1785,7 @@ namespace ObsaNex.Droid.Activities
             PointShape targetPointShape;
             if (TheMap.Proj4ProjectionToWGS84 != null)
             {
-                targetPointShape = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(
+                targetPointShape = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(
                 new PointShape(x, y)) as PointShape;
             }
             else
@@ -1838,7 +1838,7 @@ namespace ObsaNex.Droid.Activities
                 PointShape newPoint;
                 if (TheMap.Proj4ProjectionToWGS84 != null)
                 {
-                    newPoint = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(new PointShape(e.MovedVertex.X, e.MovedVertex.Y)) as PointShape;
+                    newPoint = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(new PointShape(e.MovedVertex.X, e.MovedVertex.Y)) as PointShape;
                 }
                 else
                 {
@@ -1879,7 +1879,7 @@ namespace ObsaNex.Droid.Activities
             PointShape newPoint;
             if (TheMap.Proj4ProjectionToWGS84 != null)
             {
-                newPoint = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(new PointShape(e.AddedVertex.X, e.AddedVertex.Y)) as PointShape;
+                newPoint = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(new PointShape(e.AddedVertex.X, e.AddedVertex.Y)) as PointShape;
             }
             else
             {
