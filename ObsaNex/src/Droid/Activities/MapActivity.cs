@@ -1886,9 +1886,8 @@ namespace ObsaNex.Droid.Activities
                 newPoint = new PointShape(e.AddedVertex.X, e.AddedVertex.Y);
             }
 
-            agiPoint temp = new agiPoint(newPoint.X, newPoint.Y) { date = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd"), time = DateTime.Now.ToUniversalTime().ToString("HH:mm:ss") };
+            agiPoint point = new agiPoint(newPoint.X, newPoint.Y) { date = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd"), time = DateTime.Now.ToUniversalTime().ToString("HH:mm:ss") };
 
-            agiPoint point = temp;
             bool answer = false;
 
             foreach (agiPoint s in SommetsToUpdate)
