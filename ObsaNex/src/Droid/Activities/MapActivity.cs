@@ -1888,7 +1888,7 @@ namespace ObsaNex.Droid.Activities
 
             agiPoint point = new agiPoint(newPoint.X, newPoint.Y) { date = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd"), time = DateTime.Now.ToUniversalTime().ToString("HH:mm:ss") };
 
-            bool answer = false;
+            bool alreadyListed = false;
 
             foreach (agiPoint s in SommetsToUpdate)
             {
@@ -1896,11 +1896,11 @@ namespace ObsaNex.Droid.Activities
                 // This keeps the replay of original vertices from duplicating SommetsToUpdate.
                 if (s.x.ToString() == point.x.ToString() && s.y.ToString() == point.y.ToString())
                 {
-                    answer = true;
+                    alreadyListed = true;
                     break;
                 }
             }
-            if (!answer)
+            if (!alreadyListed)
             {
                 agiEntity newPointEntity = TheMap.GetAgiEntityAtPoint(new PointShape(e.AddedVertex.X, e.AddedVertex.Y), false);
                 if (newPointEntity != null)
