@@ -2850,11 +2850,11 @@ namespace ObsaNex.Droid.Activities
             {
                 ToastInTimer(string.Format(GetString(Resource.String.rd8000_mesureStatus), getRD8000Profondeur_cm(), sender.Courant));
 
-                int key = Global.getSetting_RD8000_AlerteProfondeur_cm();
+                int alertDepth = Global.getSetting_RD8000_AlerteProfondeur_cm();
                 // An alert depth of 0 disables the shallow-depth sound.
-                if (key != 0)
+                if (alertDepth != 0)
                 {
-                    if (getRD8000Profondeur_cm() < key)
+                    if (getRD8000Profondeur_cm() < alertDepth)
                     {
                         _playerMisc = MediaPlayer.Create(this, Resource.Raw.DetecteurDepth);
                         _playerMisc.Start();
