@@ -1466,8 +1466,8 @@ namespace ObsaNex.Droid.Activities
                 {
                     if (resultCode == Result.Ok)
                     {
-                        bool isGPs = data.GetBooleanExtra("GPS", true);
-                        if (isGPs)
+                        bool isGps = data.GetBooleanExtra("GPS", true);
+                        if (isGps)
                         {
                             StartRecordingGPS();
                         }
