@@ -2370,27 +2370,27 @@ namespace ObsaNex.Droid.Activities
 
         private void CreateObject(string agiClass, bool isRD8000Measure, bool showAttributeActivity = true)
         {
-            fdiClass gazClass = ProjectControler.CurrentDico.GetClassByName(agiClass);
+            fdiClass objectClass = ProjectControler.CurrentDico.GetClassByName(agiClass);
 
-            if (gazClass == null)
+            if (objectClass == null)
             {
                 return;
             }
 
-            switch (gazClass.Type)
+            switch (objectClass.Type)
             {
                 case ClassType.Point:
                     ProjectControler.CurrentAgiEntity = new agiEntity(new ao_point())
-                    { classe = gazClass.Name, type = GsiShapeType.Point, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
+                    { classe = objectClass.Name, type = GsiShapeType.Point, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
                     break;
                 case ClassType.Ligne:
                     ProjectControler.CurrentAgiEntity = new agiEntity(new ao_polyline())
-                    { classe = gazClass.Name, type = GsiShapeType.Ligne, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
+                    { classe = objectClass.Name, type = GsiShapeType.Ligne, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
 
                     break;
                 case ClassType.Surface:
                     ProjectControler.CurrentAgiEntity = new agiEntity(new ao_polygon())
-                    { classe = gazClass.Name, type = GsiShapeType.Surface, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
+                    { classe = objectClass.Name, type = GsiShapeType.Surface, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
                     break;
                 default:
                     ProjectControler.CurrentAgiEntity = null;
@@ -2399,7 +2399,7 @@ namespace ObsaNex.Droid.Activities
 
             if (ProjectControler.CurrentAgiEntity != null)
             {
-                ProjectControler.FillInDefaultAttributes(gazClass, ProjectControler.CurrentAgiEntity);
+                ProjectControler.FillInDefaultAttributes(objectClass, ProjectControler.CurrentAgiEntity);
 
                 if (isRD8000Measure)
                 {
