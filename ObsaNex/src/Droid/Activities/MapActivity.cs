@@ -3120,7 +3120,7 @@ namespace ObsaNex.Droid.Activities
             {
                 if (ProjectControler.CurrentAgiEntity != null)
                 {
-                    bool alreadySaved = false;
+                    bool mustSave = false;
                     if (_modeMoyenneSommet && _moyenneSommets.Count > 0)
                     {
                         SaveMoyenneSommet();
@@ -3248,7 +3248,7 @@ namespace ObsaNex.Droid.Activities
                                     ProjectControler.applyDeportDouble = false;
                                 }
                                 playFinEnregistrement(Resource.Raw.endRecPointFR);
-                                alreadySaved = true;
+                                mustSave = true;
                             }
                             break;
 
@@ -3280,7 +3280,7 @@ namespace ObsaNex.Droid.Activities
                                 return;
                             }
                             playFinEnregistrement(Resource.Raw.endRecLineFR);
-                            alreadySaved = true;
+                            mustSave = true;
 
                             break;
 
@@ -3309,7 +3309,7 @@ namespace ObsaNex.Droid.Activities
                                 return;
                             }
                             playFinEnregistrement(Resource.Raw.endRecSurfaceFR);
-                            alreadySaved = true;
+                            mustSave = true;
                             break;
                     }
 
@@ -3318,7 +3318,7 @@ namespace ObsaNex.Droid.Activities
                     // Only an entity that reached the end of its case is added if needed and
                     // saved. It then becomes the template for "repeat last", and the project is
                     // reloaded to redraw it.
-                    if (alreadySaved)
+                    if (mustSave)
                     {
                         if (!ProjectControler.CurrentAgi.entities.Contains(ProjectControler.CurrentAgiEntity))
                         {
