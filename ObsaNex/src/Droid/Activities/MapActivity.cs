@@ -805,22 +805,22 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miClearFilter:
-                    AlertDialog.Builder alerFilter = new AlertDialog.Builder(this);
-                    alerFilter.SetTitle(Resource.String.EmptyFilterTitle);
-                    alerFilter.SetMessage(Resource.String.EmptyFilterMessage);
+                    AlertDialog.Builder alertFilter = new AlertDialog.Builder(this);
+                    alertFilter.SetTitle(Resource.String.EmptyFilterTitle);
+                    alertFilter.SetMessage(Resource.String.EmptyFilterMessage);
 
-                    alerFilter.SetPositiveButton(Resource.String.OkFr, (senderAlert, arg) =>
+                    alertFilter.SetPositiveButton(Resource.String.OkFr, (senderAlert, arg) =>
                     {
                         clearFilters();
                     });
 
-                    alerFilter.SetNegativeButton(Resource.String.NoFr, (senderAlert, arg) =>
+                    alertFilter.SetNegativeButton(Resource.String.NoFr, (senderAlert, arg) =>
                     {
                         return;
                     });
 
-                    Dialog diata = alerFilter.Create();
-                    diata.Show();
+                    Dialog dialogFilter = alertFilter.Create();
+                    dialogFilter.Show();
                     return true;
                 case Resource.Id.miCreateProject:
                     Intent intentProject = new Intent(BaseContext, typeof(CreateProjectActivity));
