@@ -433,14 +433,14 @@ namespace ObsaNex.Droid.Activities
                     {
                         if (TheMap.NavCsvFeatures.Where(x => x.ColumnValues["Implantation Realisée"] == "non").Any())
                         {
-                            var temp = TheMap.NavCsvFeatures.Where(x => x.ColumnValues["Implantation Realisée"] == "non").First();
-                            foreach (var items in TheMap.BkgOverlay.Layers)
+                            var nextFeature = TheMap.NavCsvFeatures.Where(x => x.ColumnValues["Implantation Realisée"] == "non").First();
+                            foreach (var layer in TheMap.BkgOverlay.Layers)
                             {
-                                if (items.IsVisible)
+                                if (layer.IsVisible)
                                 {
-                                    if (items is FeatureLayer fl)
+                                    if (layer is FeatureLayer fl)
                                     {
-                                        var s = fl.QueryTools.GetFeatureById(temp.Id, ReturningColumnsType.NoColumns);
+                                        var s = fl.QueryTools.GetFeatureById(nextFeature.Id, ReturningColumnsType.NoColumns);
                                         if (s != null)
                                         {
                                             TheMap.Navigation(s, true);
@@ -449,7 +449,7 @@ namespace ObsaNex.Droid.Activities
                                     }
                                 }
                             }
-                            TheMap.NavCsvFeature = temp;
+                            TheMap.NavCsvFeature = nextFeature;
                         }
                     }
                 };
