@@ -1006,15 +1006,15 @@ namespace ObsaNex.Droid.Activities
 
         private void ExportAndShare()
         {
-            string administrationPath = System.IO.Path.Combine(Global.GetExportFolder, "ExportAndShare");
+            string exportAndSharePath = System.IO.Path.Combine(Global.GetExportFolder, "ExportAndShare");
 
             //force refresh
-            if (System.IO.Directory.Exists(administrationPath))
+            if (System.IO.Directory.Exists(exportAndSharePath))
             {
-                Directory.Delete(administrationPath, true);
+                Directory.Delete(exportAndSharePath, true);
             }
 
-            System.IO.Directory.CreateDirectory(administrationPath);
+            System.IO.Directory.CreateDirectory(exportAndSharePath);
 
             if (!Global.getSetting_ExportCompressed())
             {
@@ -1067,12 +1067,12 @@ namespace ObsaNex.Droid.Activities
 
                 if (Global.getSetting_ExportSHP())
                 {
-                    TheMap.ExportShp(administrationPath);
+                    TheMap.ExportShp(exportAndSharePath);
                 }
 
                 if (Global.getSetting_ExportDXF())
                 {
-                    TheMap.ExportDxf(administrationPath);
+                    TheMap.ExportDxf(exportAndSharePath);
                 }
 
                 if (Global.getSetting_ExportCSV())
@@ -1081,17 +1081,17 @@ namespace ObsaNex.Droid.Activities
                     // the project name inside the export folder (one CSV per layer goes into that
                     // folder). SHP and DXF are exported to the folder itself. Every file written
                     // is then attached by the loop below.
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
-                    TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, ProjectControler.CurrentAgi.name));
+                    TheMap.ExportCsv(System.IO.Path.Combine(exportAndSharePath, ProjectControler.CurrentAgi.name));
                 }
 
                 if (Global.getSetting_ExportGeoJson())
                 {
-                    TheMap.ExportGeoJson(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
+                    TheMap.ExportGeoJson(System.IO.Path.Combine(exportAndSharePath, ProjectControler.CurrentAgi.name));
                 }
 
                 // The files of the sub-folders (CSV per layer, GeoJSON) are attached too.
-                string[] files = System.IO.Directory.GetFiles(administrationPath, "*", SearchOption.AllDirectories);
+                string[] files = System.IO.Directory.GetFiles(exportAndSharePath, "*", SearchOption.AllDirectories);
 
                 foreach (string file in files)
                 {
@@ -1109,15 +1109,15 @@ namespace ObsaNex.Droid.Activities
             {
                 if (Global.getSetting_ExportAGI())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "agi"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "agi"));
                     System.IO.File.Copy(ProjectControler.CurrentAgi.fileName,
-                        System.IO.Path.Combine(administrationPath, "agi",
+                        System.IO.Path.Combine(exportAndSharePath, "agi",
                             System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName)));
                 }
 
                 if (Global.getSetting_ExportPhotos())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "media"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "media"));
                     foreach (var ent in ProjectControler.Entities)
                     {
                         foreach (var att in ent.Attrib)
@@ -1130,7 +1130,7 @@ namespace ObsaNex.Droid.Activities
 
                                 if (System.IO.File.Exists(path))
                                 {
-                                    System.IO.File.Copy(path, System.IO.Path.Combine(administrationPath, "media", att.Value), true);
+                                    System.IO.File.Copy(path, System.IO.Path.Combine(exportAndSharePath, "media", att.Value), true);
                                 }
                             }
 
@@ -1140,20 +1140,20 @@ namespace ObsaNex.Droid.Activities
 
                 if (Global.getSetting_ExportSHP())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "shp"));
-                    TheMap.ExportShp(System.IO.Path.Combine(administrationPath, "shp"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "shp"));
+                    TheMap.ExportShp(System.IO.Path.Combine(exportAndSharePath, "shp"));
                 }
 
                 if (Global.getSetting_ExportDXF())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "dxf"));
-                    TheMap.ExportDxf(System.IO.Path.Combine(administrationPath, "dxf"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "dxf"));
+                    TheMap.ExportDxf(System.IO.Path.Combine(exportAndSharePath, "dxf"));
                 }
 
                 if (Global.getSetting_ExportGeoJson())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "geojson"));
-                    TheMap.ExportGeoJson(System.IO.Path.Combine(administrationPath, "geojson"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "geojson"));
+                    TheMap.ExportGeoJson(System.IO.Path.Combine(exportAndSharePath, "geojson"));
                 }
 
                 if (Global.getSetting_ExportCSV())
@@ -1163,13 +1163,13 @@ namespace ObsaNex.Droid.Activities
                     // that name.
                     if (Global.getSetting_ExportCSV("ExportCSVFileByLayer"))
                     {
-                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "csv"));
-                        TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, "csv"));
+                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "csv"));
+                        TheMap.ExportCsv(System.IO.Path.Combine(exportAndSharePath, "csv"));
                     }
                     else
                     {
-                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "csv"));
-                        TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, "csv",
+                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "csv"));
+                        TheMap.ExportCsv(System.IO.Path.Combine(exportAndSharePath, "csv",
                             System.IO.Path.GetFileNameWithoutExtension(ProjectControler.CurrentAgi.fileName)));
                     }
                 }
@@ -1177,14 +1177,14 @@ namespace ObsaNex.Droid.Activities
                 // The archive name is the project file name with an "x" appended, for example
                 // "site.agi" becomes "site.agix". The sharing block below rebuilds the same path
                 // to find it, so both expressions must stay identical.
-                using (FileStream fos = new FileStream(System.IO.Path.Combine(administrationPath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"), FileMode.Create))
+                using (FileStream fos = new FileStream(System.IO.Path.Combine(exportAndSharePath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"), FileMode.Create))
                 {
                     // The buffer is reused for every file. Each read copies at most 1024 bytes,
                     // and only the "length" bytes actually read are written to the entry.
                     ZipOutputStream zos = new ZipOutputStream(fos);
                     byte[] data = new byte[1024];
 
-                    foreach (string filename in System.IO.Directory.GetFiles(administrationPath, "*", SearchOption.AllDirectories))
+                    foreach (string filename in System.IO.Directory.GetFiles(exportAndSharePath, "*", SearchOption.AllDirectories))
                     {
                         // The archive is written inside the same folder it is enumerating, so its
                         // own ".agix" file shows up in GetFiles. Skipping that suffix keeps the
@@ -1219,7 +1219,7 @@ namespace ObsaNex.Droid.Activities
                 }
 
                 {
-                    Java.IO.File FileLocation = new Java.IO.File(System.IO.Path.Combine(administrationPath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"));
+                    Java.IO.File FileLocation = new Java.IO.File(System.IO.Path.Combine(exportAndSharePath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"));
 
                     // The sharing intent is built only if the archive was actually written.
                     // Otherwise a message is shown instead of opening an empty chooser.
