@@ -176,7 +176,7 @@ namespace ObsaNex.Droid.Activities
                     if (TheMap.Proj4ProjectionToWGS84 != null)
                     {
                         targetPointShape = _targetFeature.GetShape().GetClosestPointTo(
-                                ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToInternalProjection(
+                                TheMap.Proj4ProjectionToWGS84.ConvertToInternalProjection(
                                     gps) as PointShape,
                                 GeographyUnit.Meter);
                     }
@@ -194,7 +194,7 @@ namespace ObsaNex.Droid.Activities
 
                             if (TheMap.Proj4ProjectionToWGS84 != null)
                             {
-                                targetPointShape = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(
+                                targetPointShape = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(
                                     targetPointShape) as PointShape;
                             }
 
@@ -433,14 +433,14 @@ namespace ObsaNex.Droid.Activities
                     {
                         if (TheMap.NavCsvFeatures.Where(x => x.ColumnValues["Implantation Realisée"] == "non").Any())
                         {
-                            var temp = TheMap.NavCsvFeatures.Where(x => x.ColumnValues["Implantation Realisée"] == "non").First();
-                            foreach (var items in TheMap.BkgOverlay.Layers)
+                            var nextFeature = TheMap.NavCsvFeatures.Where(x => x.ColumnValues["Implantation Realisée"] == "non").First();
+                            foreach (var layer in TheMap.BkgOverlay.Layers)
                             {
-                                if (items.IsVisible)
+                                if (layer.IsVisible)
                                 {
-                                    if (items is FeatureLayer fl)
+                                    if (layer is FeatureLayer fl)
                                     {
-                                        var s = fl.QueryTools.GetFeatureById(temp.Id, ReturningColumnsType.NoColumns);
+                                        var s = fl.QueryTools.GetFeatureById(nextFeature.Id, ReturningColumnsType.NoColumns);
                                         if (s != null)
                                         {
                                             TheMap.Navigation(s, true);
@@ -449,7 +449,7 @@ namespace ObsaNex.Droid.Activities
                                     }
                                 }
                             }
-                            TheMap.NavCsvFeature = temp;
+                            TheMap.NavCsvFeature = nextFeature;
                         }
                     }
                 };
@@ -805,22 +805,22 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miClearFilter:
-                    AlertDialog.Builder alerFilter = new AlertDialog.Builder(this);
-                    alerFilter.SetTitle(Resource.String.EmptyFilterTitle);
-                    alerFilter.SetMessage(Resource.String.EmptyFilterMessage);
+                    AlertDialog.Builder alertFilter = new AlertDialog.Builder(this);
+                    alertFilter.SetTitle(Resource.String.EmptyFilterTitle);
+                    alertFilter.SetMessage(Resource.String.EmptyFilterMessage);
 
-                    alerFilter.SetPositiveButton(Resource.String.OkFr, (senderAlert, arg) =>
+                    alertFilter.SetPositiveButton(Resource.String.OkFr, (senderAlert, arg) =>
                     {
                         clearFilters();
                     });
 
-                    alerFilter.SetNegativeButton(Resource.String.NoFr, (senderAlert, arg) =>
+                    alertFilter.SetNegativeButton(Resource.String.NoFr, (senderAlert, arg) =>
                     {
                         return;
                     });
 
-                    Dialog diata = alerFilter.Create();
-                    diata.Show();
+                    Dialog dialogFilter = alertFilter.Create();
+                    dialogFilter.Show();
                     return true;
                 case Resource.Id.miCreateProject:
                     Intent intentProject = new Intent(BaseContext, typeof(CreateProjectActivity));
@@ -838,7 +838,7 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miExploration:
-                    Intent intentExploration = Helpers.OpenBrowser(this, true, "/mnt/sdcard/ObsaNex", "*.*",
+                    Intent intentExploration = Helpers.OpenBrowser(this, true, Global.UserFolder, "*.*",
                     true, false, true, true, null, null);
                     StartActivityForResult(intentExploration, OpenProjectRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
@@ -932,7 +932,7 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miUserDefinedBackGround:
-                    Intent intent = Helpers.OpenBrowser(this, true, string.IsNullOrEmpty(lastBackgroundPath) ? "/mnt/sdcard/ObsaNex" : lastBackgroundPath, "*.tif|*.shp|*.agi|*.kml|*.gpx|*.jpg|*.jp2|*.png|*.csv|*.json|*.geojson|*.dxf",
+                    Intent intent = Helpers.OpenBrowser(this, true, string.IsNullOrEmpty(lastBackgroundPath) ? Global.UserFolder : lastBackgroundPath, "*.tif|*.shp|*.agi|*.kml|*.gpx|*.jpg|*.jp2|*.png|*.csv|*.json|*.geojson|*.dxf",
                         true, true, false, true, TheMap.BkgFileNames, GetString(Resource.String.open_background_map));
                     StartActivityForResult(intent, UserDefinedBackGroundRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
@@ -994,7 +994,7 @@ namespace ObsaNex.Droid.Activities
                     return true;
 
                 case Resource.Id.miImportGazTracker:
-                    Intent intentImportGazTracker = Helpers.OpenBrowser(this, true, "/mnt/sdcard/ObsaNex", "*.csv|",
+                    Intent intentImportGazTracker = Helpers.OpenBrowser(this, true, Global.UserFolder, "*.csv|",
                         true, true, false, true, null, GetString(Resource.String.menu_import_gaz));
                     StartActivityForResult(intentImportGazTracker, ImportGazTrackerRequest);
                     OverridePendingTransition(Resource.Animation.fadeInScaleIn, Resource.Animation.fadeOutSlideLeft);
@@ -1006,15 +1006,15 @@ namespace ObsaNex.Droid.Activities
 
         private void ExportAndShare()
         {
-            string administrationPath = System.IO.Path.Combine(Global.GetExportFolder, "ExportAndShare");
+            string exportAndSharePath = System.IO.Path.Combine(Global.GetExportFolder, "ExportAndShare");
 
             //force refresh
-            if (System.IO.Directory.Exists(administrationPath))
+            if (System.IO.Directory.Exists(exportAndSharePath))
             {
-                Directory.Delete(administrationPath, true);
+                Directory.Delete(exportAndSharePath, true);
             }
 
-            System.IO.Directory.CreateDirectory(administrationPath);
+            System.IO.Directory.CreateDirectory(exportAndSharePath);
 
             if (!Global.getSetting_ExportCompressed())
             {
@@ -1067,12 +1067,12 @@ namespace ObsaNex.Droid.Activities
 
                 if (Global.getSetting_ExportSHP())
                 {
-                    TheMap.ExportShp(administrationPath);
+                    TheMap.ExportShp(exportAndSharePath);
                 }
 
                 if (Global.getSetting_ExportDXF())
                 {
-                    TheMap.ExportDxf(administrationPath);
+                    TheMap.ExportDxf(exportAndSharePath);
                 }
 
                 if (Global.getSetting_ExportCSV())
@@ -1081,17 +1081,17 @@ namespace ObsaNex.Droid.Activities
                     // the project name inside the export folder (one CSV per layer goes into that
                     // folder). SHP and DXF are exported to the folder itself. Every file written
                     // is then attached by the loop below.
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
-                    TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, ProjectControler.CurrentAgi.name));
+                    TheMap.ExportCsv(System.IO.Path.Combine(exportAndSharePath, ProjectControler.CurrentAgi.name));
                 }
 
                 if (Global.getSetting_ExportGeoJson())
                 {
-                    TheMap.ExportGeoJson(System.IO.Path.Combine(administrationPath, ProjectControler.CurrentAgi.name));
+                    TheMap.ExportGeoJson(System.IO.Path.Combine(exportAndSharePath, ProjectControler.CurrentAgi.name));
                 }
 
                 // The files of the sub-folders (CSV per layer, GeoJSON) are attached too.
-                string[] files = System.IO.Directory.GetFiles(administrationPath, "*", SearchOption.AllDirectories);
+                string[] files = System.IO.Directory.GetFiles(exportAndSharePath, "*", SearchOption.AllDirectories);
 
                 foreach (string file in files)
                 {
@@ -1109,15 +1109,15 @@ namespace ObsaNex.Droid.Activities
             {
                 if (Global.getSetting_ExportAGI())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "agi"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "agi"));
                     System.IO.File.Copy(ProjectControler.CurrentAgi.fileName,
-                        System.IO.Path.Combine(administrationPath, "agi",
+                        System.IO.Path.Combine(exportAndSharePath, "agi",
                             System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName)));
                 }
 
                 if (Global.getSetting_ExportPhotos())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "media"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "media"));
                     foreach (var ent in ProjectControler.Entities)
                     {
                         foreach (var att in ent.Attrib)
@@ -1130,7 +1130,7 @@ namespace ObsaNex.Droid.Activities
 
                                 if (System.IO.File.Exists(path))
                                 {
-                                    System.IO.File.Copy(path, System.IO.Path.Combine(administrationPath, "media", att.Value), true);
+                                    System.IO.File.Copy(path, System.IO.Path.Combine(exportAndSharePath, "media", att.Value), true);
                                 }
                             }
 
@@ -1140,20 +1140,20 @@ namespace ObsaNex.Droid.Activities
 
                 if (Global.getSetting_ExportSHP())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "shp"));
-                    TheMap.ExportShp(System.IO.Path.Combine(administrationPath, "shp"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "shp"));
+                    TheMap.ExportShp(System.IO.Path.Combine(exportAndSharePath, "shp"));
                 }
 
                 if (Global.getSetting_ExportDXF())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "dxf"));
-                    TheMap.ExportDxf(System.IO.Path.Combine(administrationPath, "dxf"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "dxf"));
+                    TheMap.ExportDxf(System.IO.Path.Combine(exportAndSharePath, "dxf"));
                 }
 
                 if (Global.getSetting_ExportGeoJson())
                 {
-                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "geojson"));
-                    TheMap.ExportGeoJson(System.IO.Path.Combine(administrationPath, "geojson"));
+                    System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "geojson"));
+                    TheMap.ExportGeoJson(System.IO.Path.Combine(exportAndSharePath, "geojson"));
                 }
 
                 if (Global.getSetting_ExportCSV())
@@ -1163,13 +1163,13 @@ namespace ObsaNex.Droid.Activities
                     // that name.
                     if (Global.getSetting_ExportCSV("ExportCSVFileByLayer"))
                     {
-                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "csv"));
-                        TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, "csv"));
+                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "csv"));
+                        TheMap.ExportCsv(System.IO.Path.Combine(exportAndSharePath, "csv"));
                     }
                     else
                     {
-                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(administrationPath, "csv"));
-                        TheMap.ExportCsv(System.IO.Path.Combine(administrationPath, "csv",
+                        System.IO.Directory.CreateDirectory(System.IO.Path.Combine(exportAndSharePath, "csv"));
+                        TheMap.ExportCsv(System.IO.Path.Combine(exportAndSharePath, "csv",
                             System.IO.Path.GetFileNameWithoutExtension(ProjectControler.CurrentAgi.fileName)));
                     }
                 }
@@ -1177,14 +1177,14 @@ namespace ObsaNex.Droid.Activities
                 // The archive name is the project file name with an "x" appended, for example
                 // "site.agi" becomes "site.agix". The sharing block below rebuilds the same path
                 // to find it, so both expressions must stay identical.
-                using (FileStream fos = new FileStream(System.IO.Path.Combine(administrationPath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"), FileMode.Create))
+                using (FileStream fos = new FileStream(System.IO.Path.Combine(exportAndSharePath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"), FileMode.Create))
                 {
                     // The buffer is reused for every file. Each read copies at most 1024 bytes,
                     // and only the "length" bytes actually read are written to the entry.
                     ZipOutputStream zos = new ZipOutputStream(fos);
                     byte[] data = new byte[1024];
 
-                    foreach (string filename in System.IO.Directory.GetFiles(administrationPath, "*", SearchOption.AllDirectories))
+                    foreach (string filename in System.IO.Directory.GetFiles(exportAndSharePath, "*", SearchOption.AllDirectories))
                     {
                         // The archive is written inside the same folder it is enumerating, so its
                         // own ".agix" file shows up in GetFiles. Skipping that suffix keeps the
@@ -1219,7 +1219,7 @@ namespace ObsaNex.Droid.Activities
                 }
 
                 {
-                    Java.IO.File FileLocation = new Java.IO.File(System.IO.Path.Combine(administrationPath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"));
+                    Java.IO.File FileLocation = new Java.IO.File(System.IO.Path.Combine(exportAndSharePath, System.IO.Path.GetFileName(ProjectControler.CurrentAgi.fileName) + "x"));
 
                     // The sharing intent is built only if the archive was actually written.
                     // Otherwise a message is shown instead of opening an empty chooser.
@@ -1466,8 +1466,8 @@ namespace ObsaNex.Droid.Activities
                 {
                     if (resultCode == Result.Ok)
                     {
-                        bool isGPs = data.GetBooleanExtra("GPS", true);
-                        if (isGPs)
+                        bool isGps = data.GetBooleanExtra("GPS", true);
+                        if (isGps)
                         {
                             StartRecordingGPS();
                         }
@@ -1785,7 +1785,7 @@ namespace ObsaNex.Droid.Activities
             PointShape targetPointShape;
             if (TheMap.Proj4ProjectionToWGS84 != null)
             {
-                targetPointShape = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(
+                targetPointShape = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(
                 new PointShape(x, y)) as PointShape;
             }
             else
@@ -1838,7 +1838,7 @@ namespace ObsaNex.Droid.Activities
                 PointShape newPoint;
                 if (TheMap.Proj4ProjectionToWGS84 != null)
                 {
-                    newPoint = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(new PointShape(e.MovedVertex.X, e.MovedVertex.Y)) as PointShape;
+                    newPoint = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(new PointShape(e.MovedVertex.X, e.MovedVertex.Y)) as PointShape;
                 }
                 else
                 {
@@ -1879,17 +1879,16 @@ namespace ObsaNex.Droid.Activities
             PointShape newPoint;
             if (TheMap.Proj4ProjectionToWGS84 != null)
             {
-                newPoint = ((Proj4Projection)(TheMap.Proj4ProjectionToWGS84)).ConvertToExternalProjection(new PointShape(e.AddedVertex.X, e.AddedVertex.Y)) as PointShape;
+                newPoint = TheMap.Proj4ProjectionToWGS84.ConvertToExternalProjection(new PointShape(e.AddedVertex.X, e.AddedVertex.Y)) as PointShape;
             }
             else
             {
                 newPoint = new PointShape(e.AddedVertex.X, e.AddedVertex.Y);
             }
 
-            agiPoint temp = new agiPoint(newPoint.X, newPoint.Y) { date = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd"), time = DateTime.Now.ToUniversalTime().ToString("HH:mm:ss") };
+            agiPoint point = new agiPoint(newPoint.X, newPoint.Y) { date = DateTime.Now.ToUniversalTime().ToString("yyyy-MM-dd"), time = DateTime.Now.ToUniversalTime().ToString("HH:mm:ss") };
 
-            agiPoint point = temp;
-            bool answer = false;
+            bool alreadyListed = false;
 
             foreach (agiPoint s in SommetsToUpdate)
             {
@@ -1897,11 +1896,11 @@ namespace ObsaNex.Droid.Activities
                 // This keeps the replay of original vertices from duplicating SommetsToUpdate.
                 if (s.x.ToString() == point.x.ToString() && s.y.ToString() == point.y.ToString())
                 {
-                    answer = true;
+                    alreadyListed = true;
                     break;
                 }
             }
-            if (!answer)
+            if (!alreadyListed)
             {
                 agiEntity newPointEntity = TheMap.GetAgiEntityAtPoint(new PointShape(e.AddedVertex.X, e.AddedVertex.Y), false);
                 if (newPointEntity != null)
@@ -2015,14 +2014,14 @@ namespace ObsaNex.Droid.Activities
             toast.Show();
         }
 
-        private int noGpsReceptionCouter;
+        private int noGpsReceptionCounter;
 
         private void ToastNoGps()
         {
             // The counter is post-incremented, so the warning first appears on the 12th
             // consecutive call without a fresh fix. From then on it appears on every call until a
             // new fix resets the counter.
-            if (noGpsReceptionCouter++ > 10)
+            if (noGpsReceptionCounter++ > 10)
             {
                 bool precisionPopupDisplayed = false;
                 if (Magneto.GetMode() == MagnetoFragment.MagnetoMode.Rec ||
@@ -2044,7 +2043,7 @@ namespace ObsaNex.Droid.Activities
                         : GetString(Resource.String.msg_gps_internal_not_available));
                 }
 
-                Color infoC = new Color(0, 0, 0);
+                Color infoC = Color.Black;
                 Magneto.SetInfos("",
                     "EPSG:" + TheMap.UserBackgroundProjection.ProjCode,
                     infoC);
@@ -2094,7 +2093,7 @@ namespace ObsaNex.Droid.Activities
                     _prevLongitude = GpsCurrInfo.Longitude;
                     _prevTime = GpsCurrInfo.DtTime;
                     // A fresh fix resets the no-reception counter used by ToastNoGps.
-                    noGpsReceptionCouter = 0;
+                    noGpsReceptionCounter = 0;
 
                     //Tracklog part
                     if (ProjectControler.TracklogAgi != null)
@@ -2371,27 +2370,27 @@ namespace ObsaNex.Droid.Activities
 
         private void CreateObject(string agiClass, bool isRD8000Measure, bool showAttributeActivity = true)
         {
-            fdiClass gazClass = ProjectControler.CurrentDico.GetClassByName(agiClass);
+            fdiClass objectClass = ProjectControler.CurrentDico.GetClassByName(agiClass);
 
-            if (gazClass == null)
+            if (objectClass == null)
             {
                 return;
             }
 
-            switch (gazClass.Type)
+            switch (objectClass.Type)
             {
                 case ClassType.Point:
                     ProjectControler.CurrentAgiEntity = new agiEntity(new ao_point())
-                    { classe = gazClass.Name, type = GsiShapeType.Point, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
+                    { classe = objectClass.Name, type = GsiShapeType.Point, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
                     break;
                 case ClassType.Ligne:
                     ProjectControler.CurrentAgiEntity = new agiEntity(new ao_polyline())
-                    { classe = gazClass.Name, type = GsiShapeType.Ligne, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
+                    { classe = objectClass.Name, type = GsiShapeType.Ligne, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
 
                     break;
                 case ClassType.Surface:
                     ProjectControler.CurrentAgiEntity = new agiEntity(new ao_polygon())
-                    { classe = gazClass.Name, type = GsiShapeType.Surface, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
+                    { classe = objectClass.Name, type = GsiShapeType.Surface, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
                     break;
                 default:
                     ProjectControler.CurrentAgiEntity = null;
@@ -2400,11 +2399,11 @@ namespace ObsaNex.Droid.Activities
 
             if (ProjectControler.CurrentAgiEntity != null)
             {
-                ProjectControler.FillInDefaultAttributes(gazClass, ProjectControler.CurrentAgiEntity);
+                ProjectControler.FillInDefaultAttributes(objectClass, ProjectControler.CurrentAgiEntity);
 
                 if (isRD8000Measure)
                 {
-                    FillinRd800Measure(ProjectControler.CurrentAgiEntity);
+                    FillInRd8000Measure(ProjectControler.CurrentAgiEntity);
                 }
 
                 if (showAttributeActivity)
@@ -2446,7 +2445,7 @@ namespace ObsaNex.Droid.Activities
             SetActionBarCounter(0, true);
         }
 
-        private void FillinRd800Measure(agiEntity entity)
+        private void FillInRd8000Measure(agiEntity entity)
         {
             try
             {
@@ -2851,11 +2850,11 @@ namespace ObsaNex.Droid.Activities
             {
                 ToastInTimer(string.Format(GetString(Resource.String.rd8000_mesureStatus), getRD8000Profondeur_cm(), sender.Courant));
 
-                int key = Global.getSetting_RD8000_AlerteProfondeur_cm();
+                int alertDepth = Global.getSetting_RD8000_AlerteProfondeur_cm();
                 // An alert depth of 0 disables the shallow-depth sound.
-                if (key != 0)
+                if (alertDepth != 0)
                 {
-                    if (getRD8000Profondeur_cm() < key)
+                    if (getRD8000Profondeur_cm() < alertDepth)
                     {
                         _playerMisc = MediaPlayer.Create(this, Resource.Raw.DetecteurDepth);
                         _playerMisc.Start();
@@ -2883,7 +2882,7 @@ namespace ObsaNex.Droid.Activities
                                     Show_Dialog sd = new Show_Dialog(this);
                                     Show_Dialog.MessageResult result = await sd.ShowDialog(Global.theRD8000.TPDevice.Name, "ID: " + Global.theRD8000.ID.ToString() + "\nCourant: " + Global.theRD8000.Courant.ToString() + "\nGradient: " + Global.theRD8000.Gradient.ToString() + "\nProfondeur: " + getRD8000Profondeur_cm().ToString() + " cm\nFrequence: " + Global.theRD8000.Frequence,
                                            false, false, Show_Dialog.MessageResult.OK, "", Show_Dialog.MessageResult.CANCEL, "", Show_Dialog.MessageResult.NONE, "",
-                                           16843605, 0);
+                                           Android.Resource.Attribute.AlertDialogIcon, 0);
 
                                     if (result == Show_Dialog.MessageResult.OK)
                                     {
@@ -2917,7 +2916,7 @@ namespace ObsaNex.Droid.Activities
             { classe = rd8000Class.Name, type = GsiShapeType.Point, AntennaMethod = Global.getSetting_MethodeAntenneGPS(), AntennaType = Global.getSetting_TypeAntenneGPS(), AntennaHeight = Global.getSetting_GpsHauteurAntenne().ToString(CultureInfo.InvariantCulture) };
 
             ProjectControler.FillInDefaultAttributes(rd8000Class, aoe);
-            FillinRd800Measure(aoe);
+            FillInRd8000Measure(aoe);
 
             agiPoint agiGps = new agiPoint(GpsCurrInfo.Longitude, GpsCurrInfo.Latitude)
             {
@@ -3121,7 +3120,7 @@ namespace ObsaNex.Droid.Activities
             {
                 if (ProjectControler.CurrentAgiEntity != null)
                 {
-                    bool alreadySaved = false;
+                    bool mustSave = false;
                     if (_modeMoyenneSommet && _moyenneSommets.Count > 0)
                     {
                         SaveMoyenneSommet();
@@ -3249,7 +3248,7 @@ namespace ObsaNex.Droid.Activities
                                     ProjectControler.applyDeportDouble = false;
                                 }
                                 playFinEnregistrement(Resource.Raw.endRecPointFR);
-                                alreadySaved = true;
+                                mustSave = true;
                             }
                             break;
 
@@ -3281,7 +3280,7 @@ namespace ObsaNex.Droid.Activities
                                 return;
                             }
                             playFinEnregistrement(Resource.Raw.endRecLineFR);
-                            alreadySaved = true;
+                            mustSave = true;
 
                             break;
 
@@ -3310,7 +3309,7 @@ namespace ObsaNex.Droid.Activities
                                 return;
                             }
                             playFinEnregistrement(Resource.Raw.endRecSurfaceFR);
-                            alreadySaved = true;
+                            mustSave = true;
                             break;
                     }
 
@@ -3319,7 +3318,7 @@ namespace ObsaNex.Droid.Activities
                     // Only an entity that reached the end of its case is added if needed and
                     // saved. It then becomes the template for "repeat last", and the project is
                     // reloaded to redraw it.
-                    if (alreadySaved)
+                    if (mustSave)
                     {
                         if (!ProjectControler.CurrentAgi.entities.Contains(ProjectControler.CurrentAgiEntity))
                         {
@@ -3501,7 +3500,7 @@ namespace ObsaNex.Droid.Activities
             return ((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X)) > 0;
         }
 
-        internal class StudentNameComparer : IEqualityComparer<Vertex>
+        internal class VertexComparer : IEqualityComparer<Vertex>
         {
             public bool Equals(Vertex v1, Vertex v2)
             {
@@ -3726,7 +3725,7 @@ namespace ObsaNex.Droid.Activities
                             linestring = (LineShape)TheMap.GetDeprojectedPointShape(linestring);
 
                             // remove duplicated vertices
-                            List<Vertex> linest = linestring.Vertices.Distinct(new StudentNameComparer()).ToList();
+                            List<Vertex> linest = linestring.Vertices.Distinct(new VertexComparer()).ToList();
                             if (linest.Count > 1)
                             {
                                 linestring.Vertices.Clear();
@@ -3760,7 +3759,7 @@ namespace ObsaNex.Droid.Activities
                             polygonshape = (PolygonShape)TheMap.GetDeprojectedPointShape(polygonshape);
 
                             // remove duplicated vertices
-                            List<Vertex> currentvert = polygonshape.OuterRing.Vertices.Distinct(new StudentNameComparer()).ToList();
+                            List<Vertex> currentvert = polygonshape.OuterRing.Vertices.Distinct(new VertexComparer()).ToList();
                             polygonshape.OuterRing.Vertices.Clear();
                             foreach (Vertex cur in currentvert)
                             {
@@ -3893,11 +3892,11 @@ namespace ObsaNex.Droid.Activities
             // rejected.
             if (Global.getSetting_FiltreGps() != "" || !IsPrecisionValid())
             {
-                infoC = new Color(255, 0, 0); //Color.Red;
+                infoC = Color.Red;
             }
             else
             {
-                infoC = new Color(0, 0, 0);// Color.Black
+                infoC = Color.Black;
             }
 
             Magneto.SetInfos(
