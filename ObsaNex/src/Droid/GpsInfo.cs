@@ -16,7 +16,7 @@ namespace ObsaNex.Droid
         /// DiffModeString has no separate case for Sbas; the value 3 has no member and falls to the
         /// default text.
         /// </summary>
-        public enum DifferentialMode { Network = 0, [Description("GPS")] Gps = 1, [Description("GNSS")] Dgnss = 2, [Description("Rtk Fixe")] RtkFixe = 4, [Description("Rtk Flottant")] RtkFlottant = 5, [Description("Rtx")] Rtx = 6, [Description("Rtx Code")] RtxCode = 7, [Description("SBAS")] Sbas = 2,[Description("XFill")] Xfill = 8, [Description("XFill Rtx")]XfillRtx = 9}
+        public enum DiffentialMode { Network = 0, [Description("GPS")] Gps = 1, [Description("GNSS")] Dgnss = 2, [Description("Rtk Fixe")] RtkFixe = 4, [Description("Rtk Flottant")] RtkFlottant = 5, [Description("Rtx")] Rtx = 6, [Description("Rtx Code")] RtxCode = 7, [Description("SBAS")] Sbas = 2,[Description("XFill")] Xfill = 8, [Description("XFill Rtx")]XfillRtx = 9}
 
 
 
@@ -70,7 +70,7 @@ namespace ObsaNex.Droid
 		/// </summary>
 		internal double PDop;
 		/// <summary>
-		/// Differential GPS status (see DifferentialMode)
+		/// Differential GPS status (see DiffentialMode)
 		/// </summary>
 		internal int DGps; 
 		/// <summary>
@@ -82,7 +82,7 @@ namespace ObsaNex.Droid
         /// The cast never checks range, so a DGps value with no member still yields an enum value
         /// without a name.
         /// </summary>
-        internal DifferentialMode DiffMode => (DifferentialMode)this.DGps;
+        internal DiffentialMode DiffMode => (DiffentialMode)this.DGps;
         //---------------------------------------------
         #endregion
 
@@ -177,23 +177,23 @@ namespace ObsaNex.Droid
         internal string DiffModeString(Context context)
 		{
 			switch (this.DGps) {
-			case (int)DifferentialMode.Network:
+			case (int)DiffentialMode.Network:
 				return context.GetString(Resource.String.DGpsNetwork);
-			case (int)DifferentialMode.Gps:
+			case (int)DiffentialMode.Gps:
 				return context.GetString(Resource.String.DGpsGS);
-			case (int)DifferentialMode.Dgnss:
+			case (int)DiffentialMode.Dgnss:
                 return context.GetString(Resource.String.DGpsDGPS);
-            case (int)DifferentialMode.RtkFixe:
+            case (int)DiffentialMode.RtkFixe:
 				return context.GetString(Resource.String.DGpsRtkFixe);
-			case (int)DifferentialMode.RtkFlottant:
+			case (int)DiffentialMode.RtkFlottant:
 				return context.GetString(Resource.String.DGpsRtkFlottant);
-			case (int)DifferentialMode.Rtx:
+			case (int)DiffentialMode.Rtx:
 				return context.GetString(Resource.String.DGpsRtx);
-			case (int)DifferentialMode.RtxCode:
+			case (int)DiffentialMode.RtxCode:
 				return context.GetString(Resource.String.DGpsRtxCode);
-			case (int)DifferentialMode.Xfill:
+			case (int)DiffentialMode.Xfill:
 				return context.GetString(Resource.String.DGpsXFill);
-			case (int)DifferentialMode.XfillRtx:
+			case (int)DiffentialMode.XfillRtx:
 				return context.GetString(Resource.String.DGpsXFillRtx);
 			default:
 				// pas de def

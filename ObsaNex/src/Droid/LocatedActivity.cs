@@ -178,16 +178,16 @@ namespace ObsaNex.Droid
             return (float)Math.Sqrt(tilt.X * tilt.X + tilt.Y * tilt.Y);
         }
 
-        // SSI solution type to the GpsInfo mode code (GpsInfo.DifferentialMode)
+        // SSI solution type to the GpsInfo mode code (GpsInfo.DiffentialMode)
         private static int DGps(SolutionType solution)
         {
             switch (solution)
             {
                 case SolutionType.Invalid: return -1;
-                case SolutionType.DifferentialFix: return (int)GpsInfo.DifferentialMode.Dgnss;
-                case SolutionType.Float: return (int)GpsInfo.DifferentialMode.RtkFlottant;
-                case SolutionType.RtkFixed: return (int)GpsInfo.DifferentialMode.RtkFixe;
-                default: return (int)GpsInfo.DifferentialMode.Gps;
+                case SolutionType.DifferentialFix: return (int)GpsInfo.DiffentialMode.Dgnss;
+                case SolutionType.Float: return (int)GpsInfo.DiffentialMode.RtkFlottant;
+                case SolutionType.RtkFixed: return (int)GpsInfo.DiffentialMode.RtkFixe;
+                default: return (int)GpsInfo.DiffentialMode.Gps;
             }
         }
 

@@ -66,7 +66,7 @@ namespace ObsaNex.Droid
                 Global.geoidesName.Add(new MntGrid(mnt, true).Name);
             }
             Fill(Global.filtresValue, Global.filtresName, "", "-");
-            foreach (var mode in Enum.GetValues(typeof(GpsInfo.DifferentialMode)).Cast<GpsInfo.DifferentialMode>().Distinct())
+            foreach (var mode in Enum.GetValues(typeof(GpsInfo.DiffentialMode)).Cast<GpsInfo.DiffentialMode>().Distinct())
             {
                 Global.filtresValue.Add(mode.ToString());
                 Global.filtresName.Add(new GpsInfo { DGps = (int)mode }.DiffModeString(activity));
