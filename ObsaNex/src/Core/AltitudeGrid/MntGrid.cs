@@ -61,8 +61,8 @@ namespace ObsaNex.Core.AltitudeGrid
                     // before the height, so the first height is at index 2 and nodes span 3 tokens.
                     var withCoordinates = int.Parse(items[7]) > 0;
                     var nbValPerNode = int.Parse(items[8]);
-                    // withPrecision adds one more token per node after the height.
-                    var withPrecision = int.Parse(items[9]) > 0;
+                    // withTrailingValue adds one more token per node after the height.
+                    var withTrailingValue = int.Parse(items[9]) > 0;
                     var translation = double.Parse(items[10], CultureInfo.InvariantCulture);
 
                     Name = "";
@@ -110,7 +110,7 @@ namespace ObsaNex.Core.AltitudeGrid
                     var decal = withCoordinates ? 2 : 0;
                     var step = withCoordinates ? 3 : 1;
 
-                    if (withPrecision)
+                    if (withTrailingValue)
                         step++;
                     // The read orders differ by which axis varies fastest and which axis is
                     // flipped; storage is always [x, y] with y rising from yMin.
